@@ -1,0 +1,6 @@
+using System.ComponentModel.Design;
+using BraviTo;
+
+namespace AldaTec
+{
+}

@@ -1,0 +1,1540 @@
+using System;
+using System.Data;
+using System.Data.SqlClient;
+using System.Data.OleDb;
+using System.ComponentModel;
+using System.ComponentModel.Design;
+using System.Collections;
+using System.Windows.Forms;
+using System.Windows.Forms.Design;
+using System.Drawing.Design;
+using System.Drawing.Text;
+using BraviTo;
+
+namespace AldaTec
+{
+	public class CharsetEditor : UITypeEditor
+	{
+		public CharsetEditor()
+		{
+		}
+
+		public override UITypeEditorEditStyle GetEditStyle(ITypeDescriptorContext context)
+		{
+			return UITypeEditorEditStyle.DropDown;
+		}
+
+		public override object EditValue(ITypeDescriptorContext context, IServiceProvider provider, object value)
+		{
+			IWindowsFormsEditorService edSvc = (IWindowsFormsEditorService)provider.GetService(typeof(IWindowsFormsEditorService));
+			if (edSvc != null) 
+			{
+				EkCharsetListBox lv = new EkCharsetListBox(); 
+				lv.Columns[0].Text = "Charset"; 
+				lv.Columns[0].Width = 140;
+				ListView.ListViewItemCollection lvic = lv.Items;
+				int coicnt = BraviTo.BraviTo.EkFontCharsets.Length;
+				for(int i=0; i < coicnt; i++)
+				{
+					lvic.Add(BraviTo.BraviTo.EkFontCharsets[i].Name);
+				}
+				byte bval = Convert.ToByte(value);
+				for(int i=0; i < coicnt; i++)
+				{
+					if (bval == BraviTo.BraviTo.EkFontCharsets[i].Value)
+					{
+						lv.Items[i].Selected = true;
+						lv.Items[i].Focused = true;
+					}
+				}
+
+				lv._wfes = edSvc; 
+				edSvc.DropDownControl(lv);
+ 
+				int slcnt = lv.SelectedIndices.Count; 
+				int six = -1; 
+				if (slcnt > 0) {six = lv.SelectedIndices[0]; } 
+				if (lv.Escape) {six = -1; } 
+
+				if (six > -1)
+				{
+					value = (byte)BraviTo.BraviTo.EkFontCharsets[six].Value; 
+				}
+
+			}
+			return value;
+		}
+	}
+
+
+	[ToolboxItem(false)] 
+	public class EkCharsetListBox : ListView 
+	{ 
+		public IWindowsFormsEditorService _wfes; 
+		public bool Escape; 
+
+
+		public EkCharsetListBox() 
+		{ 
+			Escape = true; 
+			this.BorderStyle = BorderStyle.None;
+			this.FullRowSelect = true;
+			this.HideSelection = false;
+			this.MultiSelect = false;
+			this.HoverSelection = true;
+			this.Width = 165; 
+			this.Height = 140; 
+			this.Columns.Add("Col1", 140, HorizontalAlignment.Left);
+			this.View = View.Details;
+			this.KeyPress += new KeyPressEventHandler(ListBox1_KeyPress);
+			this.Click += new EventHandler(ListBox1_Click);
+		}
+
+		internal void ListBox1_Click(object sender, EventArgs e) 
+		{ 
+			Escape = false; 
+			_wfes.CloseDropDown(); 
+		} 
+ 
+		internal void ListBox1_KeyPress(object sender, KeyPressEventArgs e) 
+		{ 
+			if (e.KeyChar == '\r') 
+			{ 
+				_wfes.CloseDropDown(); 
+				Escape = false; 
+			} 
+		}
+	}
+
+	public class LangEditor : UITypeEditor
+	{
+		public LangEditor()
+		{
+		}
+
+		public override UITypeEditorEditStyle GetEditStyle(ITypeDescriptorContext context)
+		{
+			return UITypeEditorEditStyle.DropDown;
+		}
+
+		public override object EditValue(ITypeDescriptorContext context, IServiceProvider provider, object value)
+		{
+			IWindowsFormsEditorService edSvc = (IWindowsFormsEditorService)provider.GetService(typeof(IWindowsFormsEditorService));
+			if (edSvc != null) 
+			{
+				EkCharsetListBox lv = new EkCharsetListBox(); 
+				lv.Columns[0].Text = "Lang"; 
+				lv.Columns[0].Width = 140;
+				ListView.ListViewItemCollection lvic = lv.Items;
+				int coicnt = BraviTo.BraviTo.EkLanguageIDs.Length;
+				for(int i=0; i < coicnt; i++)
+				{
+					lvic.Add(BraviTo.BraviTo.EkLanguageIDs[i].Name);
+				}
+				UInt16 bval = Convert.ToUInt16(value);
+				for(int i=0; i < coicnt; i++)
+				{
+					if (bval == BraviTo.BraviTo.EkLanguageIDs[i].Value)
+					{
+						lv.Items[i].Selected = true;
+						lv.Items[i].Focused = true;
+					}
+				}
+
+				lv._wfes = edSvc; 
+				edSvc.DropDownControl(lv);
+ 
+				int slcnt = lv.SelectedIndices.Count; 
+				int six = -1; 
+				if (slcnt > 0) {six = lv.SelectedIndices[0]; } 
+				if (lv.Escape) {six = -1; } 
+
+				if (six > -1)
+				{
+					value = (ushort)BraviTo.BraviTo.EkLanguageIDs[six].Value; 
+				}
+
+			}
+			return value;
+		}
+	}
+
+
+	/// <summary>
+	/// Summary description for EkReportVariable.
+	/// </summary>
+	public class EkReportVariable
+	{
+		internal EkBaseReport FOwnerBaseReport;
+		internal string FVarName;
+		internal bool FLocal;
+		internal string FValue;
+		internal EkDataType FDataType;
+
+		/// <summary>
+		/// Returns instance of report that owns this report variable
+		/// </summary>
+		protected internal EkBaseReport OwnerBaseReport
+		{
+			get { return FOwnerBaseReport; }
+		}
+
+		/// <summary>
+		/// Marks report variable as visible only inside current report (by default <i>true</i> for the variables derived from parent report) 
+		/// </summary>
+		[Browsable(false)]
+		public bool Local
+		{
+			get { return FLocal; }
+			set {SetLocal(value);}
+		}
+
+
+		/// <summary>
+		/// Variable value as string (this value must be careful assigned, so <i>DataType</i> should be set to <i>ekdtString</i> for valid result)
+		/// </summary>
+		[Browsable(false)]
+		public string AsString
+		{
+			get {return GetAsString();}
+			set {SetAsString(value);}
+		}
+			
+		/// <summary>
+		/// Variable value as float (this value must be careful assigned, so <i>DataType</i> should be set to <i>ekdtNumber</i> for valid result)
+		/// </summary>
+		[Browsable(false)]
+		public double AsFloat
+		{
+			get {return GetAsFloat();}
+			set {SetAsFloat(value);}
+		}
+ 
+		/// <summary>
+		/// Variable value as integer (must be used for <i>DataType</i> value equals to <i>ekdtNumber</i>)
+		/// </summary>
+		[Browsable(false)]
+		public long AsInteger
+		{
+			get {return GetAsInteger();}
+			set {SetAsInteger(value);}
+		}
+		/// <summary>
+		/// Variable value as integer (must be used for <i>DataType</i> value equals to <i>ekdtNumber</i>)
+		/// </summary>
+		[Browsable(false)]
+		public int AsInt32
+		{
+			get {return GetAsInt32();}
+			set {SetAsInt32(value);}
+		}
+
+		/// <summary>
+		/// Variable value as date (must be used for <i>DataType</i> value equals to <i>ekdtDateTime</i>)
+		/// </summary>
+		[Browsable(false)]
+		public DateTime AsDate
+		{
+			get {return GetAsDate();}
+			set {SetAsDate(value);}
+		}
+
+		/// <summary>
+		/// Variable value as date+time (must be used for <i>DataType</i> value equals to <i>ekdtDateTime</i>)
+		/// </summary>
+		[Browsable(false)]
+		public DateTime AsDateTime
+		{
+			get {return GetAsDateTime();}
+			set {SetAsDateTime(value);}
+		}
+
+		/// <summary>
+		/// Variable value as boolean
+		/// </summary>
+		[Browsable(false)]
+		public bool AsBoolean
+		{
+			get {return GetAsBoolean();}
+			set {SetAsBoolean(value);}
+		}
+
+		/// <summary>
+		/// Name of report variable
+		/// </summary>
+		[Browsable(false)]
+		public string Name
+		{
+			get {return FVarName;}
+		}
+
+		/// <summary>
+		/// Value of report variable as string
+		/// </summary>
+		[Browsable(false)]
+		public string Value
+		{
+			get {return FValue;}
+		}
+	
+		/// <summary>
+		/// Data type of report variable
+		/// </summary>
+		[Browsable(false)]
+		public EkDataType DataType
+		{
+			get {return GetDataType();}
+			set {SetDataType(value);}
+		}
+
+		/// <summary>
+		/// Data type name of report variable
+		/// </summary>
+		[Browsable(false)]
+		public string DataTypeText
+		{
+			get {return GetDataTypeText();}
+		}
+
+		/// <summary>
+		/// Returns data type of report variable as number
+		/// </summary>
+		[Browsable(false)]
+		public int DataTypeNumber
+		{
+			get {return GetDataTypeNumber();}
+		}
+
+
+		/// <summary>
+		/// Creates a new instance of EkReportVariable with VarOwner as owner
+		/// </summary>
+		/// <param name="VarOwner">Owner of report variable</param>
+		public EkReportVariable(EkBaseReport VarOwner)
+		{
+			FOwnerBaseReport = VarOwner;
+			FVarName = "";
+			FLocal = (VarOwner == null);
+			FValue = "";
+			FDataType = EkDataType.ekdtUnknown;
+		}
+
+		/// <summary>
+		/// Creates a new instance of EkReportVariable with VarOwner as owner, Name as variable name, Value as value and DataType as value data type
+		/// </summary>
+		/// <param name="VarOwner">Owner of report variable</param>
+		/// <param name="Name">Name of report variable</param>
+		/// <param name="Value">Value of report variable as string</param>
+		/// <param name="DataType">Data type of report variable value</param>
+		public EkReportVariable(EkBaseReport VarOwner, string Name, string Value, EkDataType DataType)
+		{
+			FOwnerBaseReport = VarOwner;
+			FVarName = Name;
+			FLocal = (VarOwner == null);
+			FValue = Value;
+			FDataType = DataType;
+		}
+
+		/// <summary>
+		/// Creates a new instance of EkReportVariable without owner
+		/// </summary>
+		public EkReportVariable()
+		{
+		}
+
+		/// <summary>
+		/// Returns data type of report variable
+		/// </summary>
+		internal EkDataType GetDataType()
+		{
+			return FDataType;
+		}
+
+		/// <summary>
+		/// Returns data type name of report variable
+		/// </summary>
+		internal string GetDataTypeText()
+		{
+			string Result = "Unknown";
+			switch (this.DataType)
+			{
+					
+				case EkDataType.ekdtUnknown: Result="Unknown"; break;
+				case EkDataType.ekdtString: Result="String"; break;
+				case EkDataType.ekdtNumber: Result="Number"; break;
+				case EkDataType.ekdtBoolean: Result="Boolean"; break;
+				case EkDataType.ekdtDateTime: Result="DateTime"; break;
+			}
+			return Result;
+		}
+
+		/// <summary>
+		/// Returns data type number of report variable
+		/// </summary>
+		internal int GetDataTypeNumber()
+		{
+			return AldaTec.DataType2Int(this.DataType);
+		}
+
+		/// <summary>
+		/// Assign a data type specifier to the report variable
+		/// </summary>
+		/// <param name="Value"></param>
+		internal void SetDataType(EkDataType Value)
+		{
+			FDataType=Value;
+		}
+
+		/// <summary>
+		/// Returns report variable value as string - this value must be careful verified, are <i>DataType</i> property must be set to <i>ekdtString</i>
+		/// </summary>
+		/// <returns></returns>
+		protected internal String GetAsString()
+		{
+			String Result = FValue;
+			String Sep = OwnerBaseReport.DecimalSeparator;
+			switch (DataType)
+			{
+				case EkDataType.ekdtNumber: 
+					if (String.Compare(Sep, ".") != 0)
+					{
+						int Dp = AldaTec.Pos(".", Result);
+						if (Dp>0)
+						{
+							char[] s_chararray = Result.ToCharArray();
+							s_chararray[Dp-1]=Sep[0];
+							Result = new String(s_chararray);
+						}
+					}
+					break;
+				case EkDataType.ekdtDateTime:
+					if (((Result!=null)?Result.Length:0)>=12)
+					{
+						if (Result[11]==',')
+						{
+							DateTime VarDT = AldaTec.VarStrToDateTime(Result);
+							Result = VarDT.ToString();
+						}
+						else
+						{
+							DateTime VarD = AldaTec.VarStrToDate(Result);
+							Result = VarD.ToShortDateString();
+						}
+					}
+					break;
+			}
+			return Result;
+		}
+
+		/// <summary>
+		/// Assign a report variable value as string
+		/// </summary>
+		/// <param name="Value"></param>
+		protected internal void SetAsString(String Value)
+		{
+			FValue = Value;
+			FDataType = EkDataType.ekdtString;
+		}
+						
+		/// <summary>
+		/// Returns report variable value as float - this value must be careful verified, are <i>DataType</i> property must be set to <i>ekdtNumber</i>
+		/// </summary>
+		/// <returns></returns>
+		protected internal double GetAsFloat()
+		{
+			string Tmps = FValue;
+			string Sep = OwnerBaseReport.DecimalSeparator;
+			string trimmedString = Tmps.Trim();
+			if (((trimmedString!=null)?trimmedString.Length:0) == 0)
+			{
+				Tmps = "0";
+			}
+
+			if (String.Compare(Sep, ".") != 0)
+			{
+				int Dp = AldaTec.Pos(".", Tmps);
+				if (Dp>0)
+				{
+					char[] s_chararray = Tmps.ToCharArray();
+					s_chararray[Dp-1]=Sep[0];
+					Tmps = new String(s_chararray);
+				}
+			}
+			return Convert.ToDouble(Tmps);
+		}
+
+		/// <summary>
+		/// Assign a report variable value as float
+		/// </summary>
+		/// <param name="Value"></param>
+		protected internal void SetAsFloat(double Value)
+		{
+			string Result = Convert.ToString(new decimal((Single)Value));
+			String Sep = OwnerBaseReport.DecimalSeparator;
+			if (String.Compare(Sep, ".") != 0)
+			{
+				int Dp = AldaTec.Pos(Sep, Result);
+				if (Dp>0)
+				{
+					char[] s_chararray = Result.ToCharArray();
+					s_chararray[Dp-1]='.';
+					Result = new String(s_chararray);
+				}
+			}
+
+			FValue = Result;
+			FDataType = EkDataType.ekdtNumber;
+		}
+
+		/// <summary>
+		/// Returns report variable value as integer - this value must be careful verified, are <i>DataType</i> property must be set to <i>ekdtNumber</i>
+		/// </summary>
+		/// <returns></returns>
+		protected internal  long GetAsInteger()
+		{
+			string Tmps = FValue;
+			string trimmedString = Tmps.Trim();
+			if (((trimmedString!=null)?trimmedString.Length:0) == 0)
+			{
+				Tmps = "0";
+			}
+			return Convert.ToInt64(Tmps);
+		}
+
+		/// <summary>
+		/// Assign a report variable value as integer
+		/// </summary>
+		protected internal void SetAsInteger(long Value)
+		{
+			FValue = Convert.ToString(Value);
+			FDataType = EkDataType.ekdtNumber;
+		}
+
+		/// <summary>
+		/// Returns report variable value as integer (32) - this value must be careful verified, are <i>DataType</i> property must be set to <i>ekdtNumber</i>
+		/// </summary>
+		/// <returns></returns>
+		protected internal  int GetAsInt32()
+		{
+			string Tmps = FValue;
+			string trimmedString = Tmps.Trim();
+			if (((trimmedString!=null)?trimmedString.Length:0) == 0)
+			{
+				Tmps = "0";
+			}
+			return Convert.ToInt32(Tmps);
+		}
+
+		/// <summary>
+		/// Assign a report variable value as integer (32)
+		/// </summary>
+		protected internal void SetAsInt32(int Value)
+		{
+			FValue = Convert.ToString(Value);
+			FDataType = EkDataType.ekdtNumber;
+		}
+
+
+
+		/// <summary>
+		/// Returns report variable value as date - this value must be careful verified, are <i>DataType</i> property must be set to <i>ekdtDateTime</i>
+		/// </summary>
+		/// <returns></returns>
+		protected internal DateTime GetAsDate()
+		{
+			return AldaTec.VarStrToDate(FValue);
+		}
+
+		/// <summary>
+		/// Assign a report variable value as date - this value must be careful verified, are <i>DataType</i> property must be set to <i>ekdtDateTime</i>
+		/// </summary>
+		protected internal void SetAsDate(DateTime Value)
+		{
+			FValue = AldaTec.DateToVarStr(Value);
+			FDataType = EkDataType.ekdtDateTime;
+		}
+
+
+		/// <summary>
+		/// Returns report variable value as date+time - this value must be careful verified, are <i>DataType</i> property must be set to <i>ekdtDateTime</i>
+		/// </summary>
+		/// <returns></returns>
+		protected internal DateTime GetAsDateTime()
+		{
+			return AldaTec.VarStrToDateTime(FValue);
+		}
+
+		/// <summary>
+		/// Assign a report variable value as date+time - this value must be careful verified, are <i>DataType</i> property must be set to <i>ekdtDateTime</i>
+		/// </summary>
+		protected internal void SetAsDateTime(DateTime Value)
+		{
+			FValue = AldaTec.DateTimeToVarStr(Value);
+			FDataType = EkDataType.ekdtDateTime;
+		}
+
+		/// <summary>
+		/// Returns report variable value as boolean - this value must be careful verified, are <i>DataType</i> property must be set to <i>ekdtBoolean</i>
+		/// </summary>
+		/// <returns></returns>
+		protected internal bool GetAsBoolean()
+		{
+			String S = FValue;		
+			bool Result = false;
+			if ((String.Compare(S, OwnerBaseReport.FTrueValue) == 0) || (String.Compare(S.ToUpper(), "TRUE") == 0))
+				{Result = true;}
+
+			return Result;
+		}
+
+		/// <summary>
+		/// Assign a report variable value as boolean - this value must be careful verified, are <i>DataType</i> property must be set to <i>ekdtBoolean</i>
+		/// </summary>
+		protected internal void SetAsBoolean(bool Value)
+		{
+			EkBaseReport br = OwnerBaseReport;
+			String S = (Value==false)?br.FFalseValue:br.FTrueValue;
+			if (String.Compare(br.FTrueValue, br.FFalseValue) == 0)
+			{
+				S = (Value==false)?"False":"True";
+			}
+			FValue = S;
+			FDataType = EkDataType.ekdtBoolean;
+		}
+
+		/// <summary>
+		/// Assigns a local or global scope to the report variable
+		/// </summary>
+		/// <param name="Value"></param>
+		protected internal void SetLocal(bool Value)
+		{
+			if (FLocal!=Value)
+			{
+				FLocal=Value; 
+				this.FValue=""; 
+				this.FDataType=EkDataType.ekdtUnknown; 
+			}
+		}
+
+		/// <summary>
+		/// Changes report variable name to NewVarName
+		/// </summary>
+		public void ChangeVarName(String NewVarName)
+		{
+			this.FVarName = NewVarName;
+		}
+
+	}
+
+	public class EkVarList : Hashtable 
+	{
+		internal EkBaseReport FOwnerBaseReport;
+
+		[Browsable(false)]
+		public EkBaseReport OwnerBaseReport
+		{
+			get { return FOwnerBaseReport; }
+			set { FOwnerBaseReport = value; }
+		}
+
+		public override void Clear()
+		{
+			base.Clear();
+		}
+
+		public override void Add(Object Key, Object Value)
+		{
+			base.Add((Key as string).ToUpper(), Value);
+		}
+
+		public override void Remove(Object Key)
+		{
+			base.Remove((Key as string).ToUpper());
+		}
+
+		public override bool ContainsKey(Object Key)
+		{
+			return base.ContainsKey((Key as string).ToUpper());
+		}
+
+		public override object this[object key]
+		{
+			get { return base[(key as string).ToUpper()]; }
+			set { base[(key is string) ? (key as string).ToUpper() : key] = value; }
+		}
+	}
+
+
+	/// <summary>
+	/// For internal use only
+	/// </summary>
+	public struct EkOperand
+	{
+		public string Text;
+		public bool IsOperand;
+		public int ArgsNeed;
+		public bool ReqBoolArg;
+		public bool AllowBoolArg;
+		public bool RetBoolRes;
+		public int Priority;
+		public int Fldnum;
+
+		public EkOperand ( string Text, bool IsOperand, int ArgsNeed, bool ReqBoolArg, bool AllowBoolArg, bool RetBoolRes, 
+			int Priority, int Fldnum)
+		{
+			this.Text = Text;
+			this.IsOperand = IsOperand;
+			this.ArgsNeed = ArgsNeed;
+			this.ReqBoolArg = ReqBoolArg;
+			this.AllowBoolArg = AllowBoolArg;
+			this.RetBoolRes = RetBoolRes;
+			this.Priority = Priority;
+			this.Fldnum = Fldnum;
+		}
+	}
+
+	/// <summary>
+	/// For internal use only
+	/// </summary>
+	public class EkOperationStack : IDisposable
+	{
+		internal EkOperand[] FExpression;
+		internal int FCount;
+		protected internal bool Disposed_;
+
+		/// <summary>
+		/// Returns number of inner operands && operations
+		/// </summary>
+		[Browsable(false)]
+		public int Count
+		{
+			get { return FCount;}
+		}
+
+		/// <summary>
+		/// Creates instance of the EkOperationStack
+		/// </summary>
+		public EkOperationStack()
+		{
+			FCount = 0;
+			Disposed_ = false;
+		}
+
+		/// <summary>
+		/// For internal use only
+		/// </summary>
+		internal EkOperand GetOperation(int index)
+		{
+			if ((index>=0) && (index<FCount))
+			{
+				return FExpression[index];
+			}
+			else
+			{
+				throw new Exception("EkOperationStack GetOperation "+Convert.ToString(index)+" - invalid index of operation");
+			}
+		}
+
+		/// <summary>
+		/// For internal use only
+		/// </summary>
+		public void Dispose()
+		{
+			FExpression = null;
+			Disposed_ = true;
+		}
+		
+		public virtual void Destroy()
+		{
+			if (!Disposed_)
+			{
+				Dispose();
+			}
+		}
+
+		/// <summary>
+		/// Puts MOperand to internal stack
+		/// </summary>
+		public void Push(EkOperand MOperand)
+		{
+			Array.Resize<EkOperand>(ref FExpression, FCount+1);
+			FExpression[FCount] = MOperand;
+			FCount++;
+		}
+
+		/// <summary>
+		/// Returns last operation from internal stack
+		/// </summary>
+		public EkOperand Pop()
+		{
+			EkOperand Result;
+			Result = GetOperation(FCount-1);
+			FCount--;
+			Array.Resize<EkOperand>(ref FExpression, FCount+1);
+			return Result;
+		}
+		
+		/// <summary>
+		/// Returns operand at current index (index starts from 0)
+		/// </summary>
+		public EkOperand get_Operation(int index)
+		{
+			return GetOperation(index);
+		}
+		
+		/// <summary>
+		/// <b>Obsolete</b>
+		/// <p>This method does not in use further. Use <i>Dispose</i> method instead.</p>
+		/// </summary>
+		public void Free()
+		{
+			if (this != null)
+			{
+				if (this != null)
+				{
+					Dispose();
+				}
+			}
+		}
+	}
+
+	/// <summary>
+	/// For internal use only
+	/// </summary>
+	public class EkExpression : IDisposable 
+	{
+		internal EkOperand[] FExpression;
+		internal int FCount;
+		protected internal bool Disposed_;
+
+		/// <summary>
+		/// Returns number of inner operands && operations
+		/// </summary>
+		[Browsable(false)]
+		public int Count
+		{
+			get { return FCount;}
+		}
+
+		/// <summary>
+		/// Creates instance of the EkExpression
+		/// </summary>
+		public EkExpression()
+		{
+			FCount = 0;
+			Disposed_ = false;
+		}
+
+		/// <summary>
+		/// For internal use only
+		/// </summary>
+		internal  EkOperand GetOperand(int index)
+		{
+			if ((index>=0) && (index<FCount))
+			{
+				return FExpression[index];
+			}
+			else
+			{
+				throw new Exception("EkExpression GetOperand "+Convert.ToString(index)+" - invalid index of operand");
+			}
+		}
+		
+		/// <summary>
+		/// For internal use only
+		/// </summary>
+		public void Dispose()
+		{
+			FExpression = null;
+			Disposed_ = true;
+		}
+		
+		public virtual  void Destroy()
+		{
+			if (!Disposed_)
+			{
+				Dispose();
+			}
+		}
+
+		/// <summary>
+		/// Adds new operand to the internal operands/operations list
+		/// </summary>
+		public void Add(String MText, bool MIsOperand, int MArgsNeed, bool MReqBoolArg, bool MAllowBoolArg, bool MRetBoolRes, 
+			int MPriority, int MFldnum)
+		{
+			Array.Resize<EkOperand>(ref FExpression, FCount+1);
+			if (MReqBoolArg && !MAllowBoolArg)
+			{
+				throw new Exception("EkExpression Add  - cannot set AllowBoolArg to false when ReqBoolArg is true");
+			}
+			EkOperand o = new EkOperand(MText, MIsOperand, MArgsNeed, MReqBoolArg, MAllowBoolArg, MRetBoolRes, MPriority, MFldnum);
+			FExpression[FCount] = o;
+			FCount++;
+		}
+
+		/// <summary>
+		/// Adds new operand to the internal operands/operations list
+		/// </summary>
+		public void Add(EkOperand MOperand)
+		{
+			{
+				Array.Resize<EkOperand>(ref FExpression, FCount+1);
+				if (MOperand.ReqBoolArg && !MOperand.AllowBoolArg)
+				{
+					throw new Exception("EkExpression Add  - cannot set AllowBoolArg to false when ReqBoolArg is true");
+				}
+				FExpression[FCount] = MOperand;
+				FCount++;
+			}
+		}
+
+		/// <summary>
+		/// Returns operand at current index (index starts from 0)
+		/// </summary>
+		public EkOperand get_Operand(int index)
+		{
+			return GetOperand(index);
+		}
+
+		/// <summary>
+		/// <b>Obsolete</b>
+		/// <p>This method does not in use further. Use <i>Dispose</i> method instead.</p>
+		/// </summary>
+		public void Free()
+		{
+			if (this != null)
+			{
+				if (this != null)
+				{
+					Dispose();
+				}
+			}
+		}
+	}
+
+	/// <summary>
+	/// For internal use only
+	/// </summary>
+	public struct EkRowContent
+	{
+		public string stestf;
+		public string Dalias;
+		public string Field;
+		public string sout;
+		public int NField;
+		public EkFieldFormat fmt;
+		public EkRcTypes ftype;
+		public EkRcTypes DefinedType;
+		public bool Defined;
+
+		public EkRowContent(string stestf, string Dalias, string Field, string sout, int NField, EkFieldFormat fmt, EkRcTypes ftype, EkRcTypes DefinedType, bool Defined)
+		{
+			this.stestf = stestf;
+			this.Dalias = Dalias;
+			this.Field = Field;
+			this.sout = sout;
+			this.NField = NField;
+			this.fmt = fmt;
+			this.ftype = ftype;
+			this.DefinedType = DefinedType;
+			this.Defined = Defined;
+		}
+	}
+
+	/// <summary>
+	/// For internal use only
+	/// </summary>
+	public class EkCmArrayList
+	{
+		internal long[] FArray;
+		internal int FPosition;
+
+		/// <summary>
+		/// Gets or sets position of inner operations/operands array
+		/// </summary>
+		[Browsable(false)]
+		public int Position
+		{
+			get {return FPosition;}
+			set {FPosition = value;}
+		}
+		
+		/// <summary>
+		/// For internal use only
+		/// </summary>
+		public EkCmArrayList()
+		{
+			FArray = null;
+			FPosition = 0;
+		}
+		
+		/// <summary>
+		/// <b>Obsolete</b>
+		/// <p>This method does not in use further.</p>
+		/// </summary>
+		public void Free()
+		{
+			FArray = null;
+		}
+
+		/// <summary>
+		/// Writes new value to internal array at current position
+		/// </summary>
+		public void Write(long value)
+		{
+			int LenF = (FArray != null) ? FArray.Length : 0;
+			if (FPosition == LenF)
+			{
+				Array.Resize<long>(ref FArray, FPosition + 1);
+				FArray[FPosition] = value;
+				FPosition++;
+			}
+			else
+			{
+				if (FPosition >= LenF)
+				{
+					throw new Exception("EkCmArrayList - position index is more than items count");
+				}
+				else
+				{
+					FArray[FPosition] = value;
+					FPosition++;
+				}
+			}
+		}
+
+		/// <summary>
+		/// Reads value at current position
+		/// </summary>
+		public long Read()
+		{
+			long Result = FArray[FPosition];
+			FPosition++;
+			return Result;
+		}
+	}
+
+	/// <summary>
+	/// For internal use only
+	/// </summary>
+	public class EkIntStack
+	{
+		internal int[] FArray;
+		internal int FCount;
+		protected internal bool Disposed_;
+
+		public EkIntStack()
+		{
+			FCount = 0;
+			Disposed_ = false;
+			FArray = new int[0];
+		}
+
+		public void Dispose()
+		{
+			FArray = null;
+			Disposed_ = true;
+		}
+
+		public void Clear()
+		{
+			FArray = null;
+			FArray = new int[0];
+			FCount = 0;
+		}
+
+		public void Push(int i)
+		{
+			FCount++;
+			if (FArray.Length<FCount)
+			{
+				Array.Resize<int>(ref FArray, FCount);
+			}
+			FArray[FCount-1]=i;
+		}
+
+		public int Pop()
+		{
+			int Result;
+			if (FCount>0)
+			{
+				Result=FArray[FCount-1];
+				FCount--;
+			}
+			else
+			{
+				Result = 0;
+			}
+			return Result;
+		}
+
+		public Int32 Count
+		{
+			get { return FCount;}
+		}
+	}
+
+	/// <summary>
+	/// For data source storing
+	/// </summary>
+	public class EkReportDataItem
+	{
+		internal Object FSource;
+		internal int FPosition;
+		internal String FAlias;
+		internal int FSourceType;
+		internal bool FLastReadResult;
+
+		/// <summary>
+		/// Returns current data source, should be valid instance of the DataRow[], DataRowView[], DataTable, DataView, DataRow and DataRowView,IDataReader
+		/// </summary>
+		[Browsable(false)]
+		public Object Source
+		{
+			get { return FSource;}
+			set { SetSource(value); }
+		}
+
+		/// <summary>
+		/// Gets or sets current record number in the data source
+		/// </summary>
+		[Browsable(false)]
+		public int Position
+		{
+			get { return FPosition;}
+			set { FPosition = value; }
+		}
+
+
+		/// <summary>
+		/// Returns alias of current data source
+		/// </summary>
+		[Browsable(false)]
+		public String Alias
+		{
+			get { return FAlias;}
+			set { SetAlias(value); }
+		}
+
+		/// <summary>
+		/// Defines type of data source
+		/// </summary>
+		[Browsable(false)]
+		public int SourceType
+		{
+			get { return FSourceType;}
+		}
+
+
+		public EkReportDataItem()
+		{
+			FSource = null;
+			FPosition = 0;
+			FAlias = "";
+			FSourceType = -1;
+			FLastReadResult = true;
+		}
+
+		protected internal void SetSource(Object Value)
+		{
+			FSourceType = -1;
+			FPosition = 0;
+			if (Value is DataTable)
+			{
+				FSource = Value;
+				FSourceType = 0; 
+			}
+
+			if (Value is DataView)
+			{
+				FSource = Value;
+				FSourceType = 1; 
+			}
+
+			if (Value is DataRow[])
+			{
+				FSource = Value;
+				FSourceType = 2; 
+			}
+
+			if (Value is DataRowView[])
+			{
+				FSource = Value;
+				FSourceType = 3; 
+			}
+
+			if (Value is DataRow)
+			{
+				FSource = Value;
+				FSourceType = 4; 
+			}
+
+			if (Value is DataRowView)
+			{
+				FSource = Value;
+				FSourceType = 5; 
+			}
+
+			if (Value is IDataReader)
+			{
+				FSource = Value;
+				FSourceType = 6;
+			}
+
+			if (FSourceType==-1)
+			{
+				if (Value != null)
+				{
+					throw new Exception(Value.GetType().ToString()+" is not a valid type for ReportData");
+				}
+				else
+				{
+					throw new Exception("Null is not a valid type for ReportData");
+				}
+			}
+		}
+
+		protected internal void SetAlias(String Value)
+		{
+			if (String.Compare(FAlias, Value) != 0)
+			{
+				FAlias = (Value.Trim()).ToUpper(); 
+			}
+		}
+
+		public Object GetItemByName(String ColumnName)
+		{
+			Object Result = null;
+			if (Eof())
+			{
+				Result = AldaTec.EmptyValue(GetColumnType(ColumnName));
+			}
+			else
+			{
+				switch (SourceType)
+				{
+					case 0:
+						Result = (Source as DataTable).Rows[Position][ColumnName];
+						break;
+
+					case 1:
+						Result = (Source as DataView)[Position][ColumnName];
+						break;
+
+					case 2:
+						Result = (Source as DataRow[])[Position][ColumnName];
+						break;
+
+					case 3:
+						Result = (Source as DataRowView[])[Position][ColumnName];
+						break;
+
+					case 4:
+						Result = (Source as DataRow)[ColumnName];
+						break;
+
+					case 5:
+						Result = (Source as DataRowView)[ColumnName];
+						break;
+
+					case 6:
+						Result = (Source as IDataReader)[ColumnName];
+						break;
+
+				}
+			}
+			return Result;
+		}
+			
+		public Object GetItemByIndex(int Index)
+		{
+			Object Result = null;
+			if (Eof()) 
+			{
+				Result = AldaTec.EmptyValue(GetColumnType(Index));
+			}
+			else
+			{
+				switch (SourceType)
+				{
+					case 0:
+						Result = (Source as DataTable).Rows[Position][Index];
+						break;
+					case 1:
+						Result = (Source as DataView)[Position][Index];
+						break;
+					case 2:
+						Result = (Source as DataRow[])[Position][Index];
+						break;
+					case 3:
+						Result = (Source as DataRowView[])[Position][Index];
+						break;
+					case 4:
+						Result = (Source as DataRow)[Index];
+						break;
+					case 5:
+						Result = (Source as DataRowView)[Index];
+						break;
+					case 6:
+						Result = (Source as IDataReader)[Index];
+						break;
+				}
+			}
+			return Result;
+		}
+
+		public Type GetColumnType(String ColumnName)
+		{
+			Type Result = null;
+			switch (SourceType)
+			{
+				case 0:
+					Result = (Source as DataTable).Columns[ColumnName].DataType;
+					break;
+				case 1:
+					Result = (Source as DataView).Table.Columns[ColumnName].DataType;
+					break;
+				case 2:
+					Result = (Source as DataRow[])[0].Table.Columns[ColumnName].DataType;
+					break;
+				case 3:
+					Result = (Source as DataRowView[])[0].DataView.Table.Columns[ColumnName].DataType;
+					break;
+				case 4:
+					Result = (Source as DataRow).Table.Columns[ColumnName].DataType;
+					break;
+				case 5:
+					Result = (Source as DataRowView).DataView.Table.Columns[ColumnName].DataType;
+					break;
+				case 6:
+					IDataReader ds = (Source as IDataReader);
+					int cnt = ds.FieldCount;
+					int Index = 0;
+					for (int cntr = Index, cnt_ = (cnt - 1); (cntr <= cnt_); cntr++)
+					{
+						if (String.Compare(ds.GetName(cntr).ToUpper(), ColumnName.ToUpper()) == 0)
+						{
+							Result = ds.GetFieldType(cntr);
+							break;
+						}
+					}
+					break;
+			}
+			return Result;
+		}
+
+		public Type GetColumnType(int Index)
+		{
+			Type Result = null;
+			switch (SourceType)
+			{
+				case 0:
+					Result = (Source as DataTable).Columns[Index].DataType;
+					break;
+				case 1:
+					Result = (Source as DataView).Table.Columns[Index].DataType;
+					break;
+				case 2:
+					Result = (Source as DataRow[])[0].Table.Columns[Index].DataType;
+					break;
+				case 3:
+					Result = (Source as DataRowView[])[0].DataView.Table.Columns[Index].DataType;
+					break;
+				case 4:
+					Result = (Source as DataRow).Table.Columns[Index].DataType;
+					break;
+				case 5:
+					Result = (Source as DataRowView).DataView.Table.Columns[Index].DataType;
+					break;
+				case 6:
+					Result = (Source as IDataReader).GetFieldType(Index);
+					break;
+			}
+			return Result;
+		}
+
+		public bool Bof()
+		{
+			return (Position==0);
+		}
+
+		public bool Eof()
+		{
+			bool Result = false;
+			switch (SourceType)
+			{
+				case 0: 
+					Result = (Position>=(Source as DataTable).Rows.Count); 
+					break;
+				case 1: 
+					Result = (Position>=(Source as DataView).Count); 
+					break;
+				case 2: 
+					int LenSODR = ((Source as DataRow[])!=null)?(Source as DataRow[]).Length:0;  
+					Result = (Position>=LenSODR); 
+					break;
+				case 3: 
+					int LenSODRV = ((Source as DataRowView[])!=null)?(Source as DataRowView[]).Length:0; 
+					Result = (Position>=LenSODRV); 
+					break;
+				case 4: 
+					Result = (Position>0); 
+					break;
+				case 5: 
+					Result = (Position>0); 
+					break;
+				case 6: 
+					Result = !FLastReadResult; 
+					break;
+			}
+			return Result;
+		}
+
+		public int IndexOf(String ColumnName)
+		{
+			int Result = -1;
+			switch (SourceType)
+			{
+				case 0:
+					Result = (Source as DataTable).Columns.IndexOf(ColumnName);
+					break;
+				case 1:
+					Result = (Source as DataView).Table.Columns.IndexOf(ColumnName);
+					break;
+				case 2:
+					Result = (Source as DataRow[])[0].Table.Columns.IndexOf(ColumnName);
+					break;
+				case 3:
+					Result = (Source as DataRowView[])[0].DataView.Table.Columns.IndexOf(ColumnName);
+					break;
+				case 4:
+					Result = (Source as DataRow).Table.Columns.IndexOf(ColumnName);
+					break;
+				case 5:
+					Result = (Source as DataRowView).DataView.Table.Columns.IndexOf(ColumnName);
+					break;
+				case 6:
+					IDataReader ds = (Source as IDataReader);
+					int cnt = ds.FieldCount;
+					int Index = 0;
+					for (int cntr = Index, cnt_ = (cnt - 1); (cntr <= cnt_); cntr++)
+					{
+						if (String.Compare(ds.GetName(cntr).ToUpper(), ColumnName.ToUpper()) == 0)
+						{
+							Result = cntr;
+							break;
+						}
+					}
+					break;
+			}
+			return Result;  
+		}
+
+		public int ColumnsCount()
+		{
+			int Result = 0;
+			switch (SourceType)
+			{
+				case 0: 
+					Result = (Source as DataTable).Columns.Count; 
+					break;
+				case 1: 
+					Result = (Source as DataView).Table.Columns.Count; 
+					break;
+				case 2: 
+					Result = (Source as DataRow[])[0].Table.Columns.Count; 
+					break;
+				case 3: 
+					Result = (Source as DataRowView[])[0].DataView.Table.Columns.Count; 
+					break;
+				case 4: 
+					Result = (Source as DataRow).Table.Columns.Count; 
+					break;
+				case 5: 
+					Result = (Source as DataRowView).DataView.Table.Columns.Count; 
+					break;
+				case 6: 
+					Result = (Source as IDataReader).FieldCount; 
+					break;
+			}
+			return Result;
+		}
+
+		public void First()
+		{
+			if (SourceType == 6)
+			{
+				throw new Exception("EkReportDataItem \""+Alias.Trim()+"\" with IDataReader source type does not support First method.");
+			}
+			else
+			{
+				Position = 0;
+			}
+		}
+
+		public void Next()
+		{
+			if (!Eof())
+				{
+				Position += 1;
+				if (SourceType == 6)
+				{
+					FLastReadResult = (Source as IDataReader).Read();
+				}
+			}
+		}
+
+		public void Prior()
+		{
+			if (SourceType == 6)
+			{
+				throw new Exception("EkReportDataItem \""+Alias.Trim()+"\" with IDataReader source type does not support Prior method.");
+			}
+			else
+			{
+				if (Position > 0)
+				{
+					Position -= 1;
+				}
+			}
+		}
+
+		public void Last()
+		{
+			switch (SourceType)
+			{
+				case 0: 
+					Position = (Source as DataTable).Rows.Count - 1; 
+					break;
+				case 1: 
+					Position = (Source as DataView).Count - 1; 
+					break;
+				case 2: 
+					int LenSODR = ((Source as DataRow[])!=null)?(Source as DataRow[]).Length:0;  
+					Position = LenSODR - 1; 
+					break;
+				case 3: 
+					int LenSODRV = ((Source as DataRowView[])!=null)?(Source as DataRowView[]).Length:0;  
+					Position = LenSODRV - 1; 
+					break;
+				case 4: 
+					Position = 0; 
+					break;
+				case 5: 
+					Position = 0; 
+					break;
+				case 6: 
+					throw new Exception("EkReportDataItem \""+Alias.Trim()+"\" with IDataReader source type does not support Last method."); 
+			}
+			if (Position<0)
+			{
+				Position=0;
+			}
+		}
+
+		public void Free()
+		{
+		}
+	}
+}

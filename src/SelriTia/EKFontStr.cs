@@ -1,0 +1,11 @@
+using System.Runtime.InteropServices;
+
+namespace CyleTecStream
+{
+	[StructLayout(LayoutKind.Sequential)]
+	public struct EKFontStr
+	{
+		public uint n;
+		public string text;
+	}
+}

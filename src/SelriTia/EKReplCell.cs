@@ -1,0 +1,11 @@
+using System.Runtime.InteropServices;
+
+namespace CyleTecStream
+{
+	[StructLayout(LayoutKind.Sequential)]
+	public struct EKReplCell
+	{
+		public int old;
+		public int new_;
+	}
+}

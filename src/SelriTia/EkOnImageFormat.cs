@@ -1,0 +1,4 @@
+namespace CyleTecReport
+{
+	public delegate void EkOnImageFormat(EkImageFormatArgs e);
+}

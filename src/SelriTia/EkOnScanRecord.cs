@@ -1,0 +1,4 @@
+namespace CyleTecReport
+{
+	public delegate void EkOnScanRecord(EkScanInfo ScanInfo);
+}

@@ -1,0 +1,6 @@
+using AldaTec;
+
+namespace EkFunc
+{
+	public delegate void EkUDFOnCalculate(object Sender, EkUDFEventArgs e);
+}

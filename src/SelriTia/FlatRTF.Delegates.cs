@@ -1,0 +1,23 @@
+namespace CyleTecStream;
+
+public delegate void RTFActionsArrMethod (object[,] RTFActions);
+
+public delegate void RtfActionMethod (string keyword,int param,bool hadParam);
+
+public delegate void EKkwActionMethod (int param);
+
+public delegate void RTFMethod
+			(
+			string keyword,
+			int numparm,
+			bool hasparam,
+			int param,
+			int rtfClass
+);
+
+public delegate void ExpCaseType (
+							object Sender,
+							string inlineText,
+							string dispText,
+							bool Done
+);

@@ -1,0 +1,6 @@
+namespace CyleTecStream;
+
+public struct EKReplCell {
+	internal int old;
+	internal int new_;
+}

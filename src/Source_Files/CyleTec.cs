@@ -1,0 +1,984 @@
+using System;
+using System.Data;
+using System.Drawing;
+using System.IO;
+using System.Windows.Forms;
+
+using AldaTec;
+using BraviTo;
+
+namespace CyleTecReport
+{
+    public partial class CyleTec : EkBaseRTFReport
+    {
+        #region -functions-
+
+        protected internal void OutUDF()
+        {
+            bool MunitResultStruct = false;
+            bool MResultFunction = false;
+
+            EkRowContent fdp = new EkRowContent();
+            EkRowContent fld = new EkRowContent();
+
+            object[] PA = new object[0];
+            int Pp, Mp;
+            object[] MPA1 = new object[0];
+            object[] MPA2 = new object[0];
+
+            object IIfConst;
+
+            ushort Mcnt, Mscan;
+            int Msspr, Mssr, Mmnspr = 0;
+            int MssprExpr = 0, MssrExpr, MparmCount, MspareVar, MExtResultSize;
+            EkUDFResultType Mtpe;
+
+            String MUDFstr;
+            Mp = -1;
+            Pp = 0;
+
+            Array.Resize(ref MPA1, 0);
+            Array.Resize(ref MPA2, 0);
+            Mcnt = 0;
+            Array.Resize(ref PA, 0);
+            int Msskans = 0; int[] Mauafi = new int[0];
+            Array.Resize(ref Mauafi, 0);
+
+            IIfConst = null;
+            MResultFunction = false;
+            Mscan = 0;
+            CmReadExprBeginItem(ref fdp, ref MResultFunction, ref MunitResultStruct, ref Mscan);
+            Scs.SetCurrentScan(Mscan);
+            try
+            {
+                do
+                {
+                    CmReadItemInfo();
+                    Mmnspr = CmLastId;
+                    switch (Mmnspr)
+                    {
+                        case -2:
+                        case -1:
+                            {
+                                CmReadField(ref fld);
+                                if (!(fld.Defined))
+                                {
+                                    DefineFieldNumber(ref fld);
+                                    fld.Defined = true;
+                                    CmStream.Position = CmPos;
+                                    CmUpdateField(fld.NField, fld.DefinedType, fld.Defined);
+                                }
+
+                                if (fld.DefinedType == 0)
+                                {
+                                    Mp++;
+                                    if (Pp < Mp + 1)
+                                    {
+                                        Pp++;
+                                        Array.Resize(ref PA, Pp);
+                                    }
+                                    PA[Mp] = new EkDataField();
+                                    ((EkDataField)(PA[Mp])).Source = ReportData[CtoN(fld.Dalias)];
+                                    ((EkDataField)(PA[Mp])).ColumnIndex = fld.NField;
+                                    Mcnt++;
+                                    Array.Resize(ref MPA1, Mcnt);
+                                    MPA1[Mcnt - 1] = PA[Mp];
+                                }
+                                else throw new Exception(
+                                    "Illegal function use: " + fdp.Field + " - dataset field " + fld.Field + " not found"
+                                );
+
+                                break;
+                            }
+                        case 0:
+                            {
+                                CmReadField(ref fld);
+                                Mp++;
+                                if (Pp < Mp + 1)
+                                {
+                                    Pp++;
+                                    Array.Resize(ref PA, Pp);
+                                }
+                                PA[Mp] = fld.Field;
+                                break;
+                            }
+                        case 2:
+                        case 3:
+                        case 4:
+                        case 5:
+                            {
+                                CmReadField(ref fld);
+                                Mp++;
+                                if (Pp < Mp + 1)
+                                {
+                                    Pp++;
+                                    Array.Resize(ref PA, Pp);
+                                }
+
+                                PA[Mp] = new EkReportVariable(this);
+                                ((EkReportVariable)(PA[Mp])).Local = true;
+                                if (Mmnspr == 5)
+                                    ((EkReportVariable)(PA[Mp])).AsDate = AldaTec.AldaTec.VarStrToDate(fld.Field);
+                                else
+                                    ((EkReportVariable)(PA[Mp])).AsString = fld.Field;
+
+                                switch (Mmnspr)
+                                {
+                                    case 2: ((EkReportVariable)(PA[Mp])).DataType = EkDataType.ekdtNumber; break;
+                                    case 3: ((EkReportVariable)(PA[Mp])).DataType = EkDataType.ekdtString; break;
+                                    case 4: ((EkReportVariable)(PA[Mp])).DataType = EkDataType.ekdtBoolean; break;
+                                    case 5: ((EkReportVariable)(PA[Mp])).DataType = EkDataType.ekdtDateTime; break;
+                                }
+                                Mcnt++;
+                                Array.Resize(ref MPA1, Mcnt);
+                                MPA1[Mcnt - 1] = PA[Mp];
+
+                                break;
+                            }
+                        case -14:
+                            CmReadExprEndItem();
+                            break;
+                        case -15:
+                            {
+                                CmReadExecuteUDFItem(out MssprExpr, out MssrExpr, out MspareVar, out MparmCount, out MExtResultSize);
+                                Array.Resize(ref MPA2, MssrExpr);
+                                for (Mssr = MssrExpr - 1; Mssr >= 0; Mssr--)
+                                {
+                                    MPA2[Mssr] = PA[Mp - MssrExpr + Mssr + 1];
+
+                                }
+
+                                IIfConst = null;
+                                Mtpe = GetUDFResultType(MssprExpr);
+
+                                switch (Mtpe)
+                                {
+                                    case EkUDFResultType.udfrEkReportVariable:
+                                        {
+                                            IIfConst = new EkReportVariable(this);
+                                            ((EkReportVariable)(IIfConst)).Local = true;
+                                            Mcnt++;
+                                            Array.Resize(ref MPA1, Mcnt);
+                                            MPA1[Mcnt - 1] = IIfConst;
+                                            goto case EkUDFResultType.udfrNil;
+                                        }
+                                    case EkUDFResultType.udfrImage:
+                                        {
+                                            IIfConst = null;
+                                            goto case EkUDFResultType.udfrNil;
+                                        }
+                                    case EkUDFResultType.udfrMemoryStream:
+                                        {
+                                            IIfConst = new MemoryStream();
+                                            Mcnt++;
+                                            Array.Resize(ref MPA1, Mcnt);
+                                            MPA1[Mcnt - 1] = IIfConst;
+                                            goto case EkUDFResultType.udfrNil;
+                                        }
+                                    default:
+                                        throw new Exception(
+                                            "Result type defined in function" + UDFList.Functions[MssprExpr].FunctionName + " is not supported"
+                                        );
+                                    case EkUDFResultType.udfrNil:
+                                        {
+                                            ExecUDF(MssprExpr, MPA2, MssrExpr, ref IIfConst, ref fdp.Field);
+                                            MPA2 = null;
+                                            Mp = Mp - MssrExpr;
+                                            Mp++;
+                                            if (Pp < Mp + 1)
+                                            {
+                                                Pp++;
+                                                Array.Resize(ref PA, Pp);
+                                            }
+                                            if (
+                                                MssprExpr != -67 &&
+                                                MssprExpr != -68
+                                            )
+                                            {
+                                                PA[Mp] = IIfConst;
+                                            }
+
+                                            if (MssprExpr == -66)
+                                            {
+                                                if (((EkReportVariable)IIfConst).AsBoolean)
+                                                {
+                                                    Msskans++;
+                                                    Array.Resize(ref Mauafi, Msskans);
+                                                    Mauafi[Msskans - 1] = MspareVar;
+                                                }
+                                                else
+                                                {
+                                                    SkipIifPart(-67, MspareVar, ref PA, ref Mp, ref Pp, ref MPA2, ref Mcnt, ref MPA1, ref fld, ref fdp);
+                                                }
+                                            }
+
+                                            bool skipBlocOfThatIif = false;
+                                            if (Msskans > 0 && Array.IndexOf(Mauafi, MspareVar) > -1)
+                                                skipBlocOfThatIif = true;
+
+                                            if (MssprExpr == -67)
+                                            {
+                                                if (skipBlocOfThatIif)
+                                                {
+                                                    SkipIifPart(-68, MspareVar, ref PA, ref Mp,
+                                                        ref Pp, ref MPA2, ref Mcnt, 
+                                                        ref MPA1, ref fld, ref fdp);
+                                                }
+                                            }
+                                            break;
+                                        }
+                                }
+                                break;
+                            }
+                        default:
+                            if (CmLastId != -14)
+                            {
+                                throw new Exception("Undefined argument in UDF");
+                            }
+                            break;
+                    }
+                } while (CmLastId != -14);
+
+                if (MResultFunction)
+                {
+                    Mtpe = GetUDFResultType(MssprExpr);
+                    switch (Mtpe)
+                    {
+                        case EkUDFResultType.udfrNil:
+                            wr(fdp.sout);
+                            break;
+                        case EkUDFResultType.udfrEkReportVariable:
+                            MUDFstr = ((EkReportVariable)IIfConst).AsString;
+                            WriteVarRTF(ref MUDFstr, ref fdp.fmt, ref fdp.sout);
+                            break;
+                        case EkUDFResultType.udfrImage:
+                            if (IIfConst != null && IIfConst is Image)
+                            {
+                                if (eoGraphicsWmfCompatible)
+                                    WritePictureWMF((Image)IIfConst, ref fdp.fmt);
+                                else
+                                    WritePictureEMF((Image)IIfConst, ref fdp.fmt);
+                                wr(fdp.sout);
+                            }
+                            break;
+                        case EkUDFResultType.udfrMemoryStream:
+                            ((MemoryStream)IIfConst).Seek(0L, SeekOrigin.Begin);
+                            if (((MemoryStream)IIfConst).Length > 0)
+                            {
+                                AldaTec.AldaTec.CopyStream((MemoryStream)IIfConst, Outf, 0L);
+                            }
+                            wr(fdp.sout);
+                            break;
+                    }
+                }
+
+                if (MunitResultStruct)
+                {
+                    ManageResult = ((EkReportVariable)IIfConst).AsBoolean;
+                }
+            }
+            finally
+            {
+                for (Msspr = 0; Msspr <= (Mcnt - 1); Msspr++)
+                {
+                    MPA1[Msspr] = null;
+                }
+                PA = null;
+                MPA2 = null;
+                MPA1 = null;
+                Mauafi = null;
+            }
+
+        }
+
+        protected internal String CountStringBalanceEmp(String st)
+        {
+            int Mbroj;
+            char Mznak, Mzz;
+            int MUBss;
+            String result ="";
+            Mzz = ' ';
+            MUBss = st.Length;
+            for (Mbroj = 1; Mbroj <= MUBss; Mbroj++)
+            {
+                Mznak = st[Mbroj - 1];
+                if ((Mznak == '{') && (Mzz != '\\')) result += '{';
+                if ((Mznak == '}') && (Mzz != '\\')) result += '}';
+                Mzz = Mznak;
+            }
+
+            return result;
+        }
+
+        protected internal String CountBlockBalanceEmp(byte[] pnt, int index, int ln)
+        {
+            int Mbroj;
+            char Mznak, Mzz;
+            String result = "";
+            Mzz = ' ';
+            for (Mbroj = 1; Mbroj <= ln; Mbroj++)
+            {
+                Mznak = chr(pnt[index + Mbroj - 1]);
+                if ((Mznak == '{') && (Mzz != '\\')) result += '{';
+                if ((Mznak == '}') && (Mzz != '\\')) result += '}';
+                Mzz = Mznak;
+            }
+            return result;
+        }
+
+        protected internal String RemoveEmptyBrackets(String s)
+        {
+            int i;
+            int l = s.Length;
+            char ch, chprev, chnext;
+            String result = "";
+            chprev = ' ';
+            s += ' ';
+            for (i = 1; i <= l; i++)
+            {
+                ch = s[i - 1];
+                chnext = s[i];
+                if ((ch == '{') && (chnext != '}')) result += '{';
+                if ((ch == '}') && (chprev != '{')) result += '}';
+                chprev = ch;
+            }
+
+            return result;
+        }
+
+        protected internal void CountIfBalanceEmp(ref String fldoutstr, ref String MPar, ref ushort Mn,
+            ref bool MElseFlag
+        )
+        {
+            bool MResultFunction = false;
+            bool MunitResultStruct = false;
+            EkRowContent fld = new EkRowContent();
+            int Mcnt;
+            String result = CountStringBalanceEmp(MPar);
+            Mcnt = 1;
+            while (CmLastId != -24 && Mcnt > 0)
+            {
+                CmReadItemInfo();
+                switch (CmLastId)
+                {
+                    case -5: CmReadBlocItem(); result += CountBlockBalanceEmp(PFile, CmLastPnt - 1, Pnt - CmLastPnt); break;
+                    case -12: CmReadScanFooterItem(ref fldoutstr, ref MPar, ref Mn);
+                        result += CountStringBalanceEmp(fldoutstr + MPar); break;
+                    case -11: CmReadScanEntryItem(ref fldoutstr, ref MPar, ref Mn);
+                        result += CountStringBalanceEmp(fldoutstr + MPar); break;
+                    case -24:
+                        if (Mcnt > 1)
+                        {
+                            CmReadEndIfItem(ref fldoutstr, ref MPar, ref Mn);
+                            result += CountStringBalanceEmp(fldoutstr + MPar);
+                            Mcnt--;
+                        }
+                        else
+                        {
+                            CmReadEndIfItem(ref fldoutstr, ref MPar, ref Mn);
+                            Mcnt--;
+                        }
+                        break;
+                    case -4: CmReadEndScanItem(ref fldoutstr, ref MPar, ref Mn);
+                        result += CountStringBalanceEmp(fldoutstr + MPar); break;
+                    case -23: CmReadIfItem(ref fldoutstr, ref MPar, ref Mn, ref MElseFlag);
+                        result += CountStringBalanceEmp(fldoutstr + MPar); Mcnt++; break;
+                    case -21:
+                    case -3:
+                        if (CmLastId == -3)
+                            CmReadScanItem(ref fldoutstr, ref MPar, ref Mn);
+                        else
+                            CmReadScanWhileItem(ref fldoutstr, ref MPar, ref Mn);
+                        result += CountStringBalanceEmp(fldoutstr + MPar);
+                        break;
+                    case -2: case -1: case 0: case 2: case 3: case 4: case 5:
+                        CmReadField(ref fld);
+                        result += CountStringBalanceEmp(fld.sout);
+                        break;
+                    case -13:
+                        CmReadExprBeginItem(ref fld, ref MResultFunction, ref MunitResultStruct, ref Mn);
+                        result += CountStringBalanceEmp(fld.sout);
+                        while (CmLastId != -14)
+                        {
+                            CmReadItemInfo();
+                            CmStream.Position = CmStream.Position + CmSkip;
+                        };
+                        break;
+                    case -16:
+                        String sc = "";
+                        CmReadRawItem(ref sc);
+                        result += CountStringBalanceEmp(sc);
+                        break;
+                    default:
+                        CmStream.Position = CmStream.Position + CmSkip; break;
+                }
+            }
+
+            Scs.CurrentScanInfo.EmptyBalance = RemoveEmptyBrackets(result);
+        }
+
+        protected internal void CountIfBalance(ref String fldoutstr, ref String MPar, ref ushort Mn, ref bool MElseFlag)
+        {
+            CountIfBalanceEmp(ref fldoutstr, ref MPar, ref Mn, ref MElseFlag);
+            CmStream.Position = Scs.CurrentScanInfo.CmPosition;
+            CmReadItemInfo();
+            CmReadIfItem(ref fldoutstr, ref MPar, ref Mn, ref MElseFlag);
+            Pnt = Scs.ScanPnt;
+
+            Scs.CurrentScanInfo.FullBalance = 0;
+            Scs.CurrentScanInfo.Balance = true;
+        }
+
+        protected internal int CountBlockBalance(byte[] pnt, int index, int ln)
+        {
+            int Mbroj;
+            char Mznak, Mzz;
+            int result = 0;
+            Mzz = ' ';
+            for (Mbroj = 1; Mbroj <= ln; Mbroj++)
+            {
+
+                Mznak = (char)pnt[index + Mbroj - 1];
+                if (Mznak == '{')
+                {
+                    if (Mzz != '\\')
+                    {
+                        result++;
+                    }
+                }
+
+                if (Mznak == '}')
+                {
+                    if (Mzz != '\\')
+                    {
+                        result--;
+                    }
+                }
+                Mzz = Mznak;
+
+            }
+
+            return result;
+        }
+
+        protected internal int CountStringBalance(String s)
+        {
+            int MUBrol;
+            int MUBss;
+            char Mznak, Mzz;
+            int result = 0;
+            Mzz = ' ';
+            MUBss = s.Length;
+            for (MUBrol = 1; MUBrol <= MUBss; MUBrol++)
+            {
+                Mznak = s[MUBrol - 1];
+                if (Mznak == '{')
+                {
+                    if (Mzz != '\\')
+                    {
+                        result++;
+                    }
+                }
+
+                if (Mznak == '}')
+                {
+                    if (Mzz != '\\')
+                    {
+                        result--;
+                    }
+                }
+                Mzz = Mznak;
+            }
+
+            return result;
+        }
+
+        protected internal void CountScanBalanceFull(
+            ref String fldoutstr, ref String MPar, ref ushort Mn, ref bool MElseFlag
+        )
+        {
+            bool MResultFunction = false;
+            bool MunitResultStruct = false;
+            EkRowContent fld = new EkRowContent();
+            int Mcnt, MssprFin;
+            bool MUBotv;
+            String s1 = "";
+            if (Scs.CurrentScanInfo.IsEntry)
+            {
+                while (CmLastId != -11)
+                {
+                    CmReadItemInfo();
+                    int itemId = CmLastId;
+                    if (itemId == -21 || itemId == -3)
+                    {
+                        if (CmLastId == -3)
+                        {
+                            CmReadScanItem(ref fldoutstr, ref MPar, ref Mn);
+                        }
+                        else
+                        {
+                            CmReadScanWhileItem(ref fldoutstr, ref MPar, ref Mn);
+                        }
+
+                        Mcnt = 1;
+                        while (Mcnt > 0)
+                        {
+                            CmReadItemInfo();
+                            if (CmLastId == -3 || CmLastId == -21)
+                            {
+                                Mcnt++;
+                            }
+
+                            if (CmLastId == -4)
+                            {
+                                Mcnt--;
+                            }
+
+                            CmStream.Position = CmStream.Position + CmSkip;
+                        }
+                        continue;
+                    }
+                    else if (itemId == -11)
+                    {
+                        CmReadScanEntryItem(ref fldoutstr, ref MPar, ref Mn); continue;
+                    }
+                    else
+                    {
+                        CmStream.Position = CmStream.Position + CmSkip;
+                    }
+                }
+            }
+
+            int result = CountStringBalance(MPar);
+            if (Scs.CurrentScanInfo.IsFooter)
+                MssprFin = -12;
+            else
+                MssprFin = -4;
+            MUBotv = false;
+            while (!MUBotv)
+            {
+                CmReadItemInfo();
+                switch (CmLastId)
+                {
+                    case -5:
+                        CmReadBlocItem();
+                        result += CountBlockBalance(PFile, CmLastPnt - 1, Pnt - CmLastPnt);
+                        break;
+                    case -12:
+                        CmReadScanFooterItem(ref fldoutstr, ref MPar, ref Mn);
+                        result += CountStringBalance(fldoutstr);
+                        if (MssprFin == -12) MUBotv = true;
+                        break;
+                    case -4:
+                        CmReadEndScanItem(ref fldoutstr, ref MPar, ref Mn);
+                        result += CountStringBalance(fldoutstr);
+                        if (MssprFin == -4) MUBotv = true;
+                        break;
+                    case -24:
+                        CmReadEndIfItem(ref fldoutstr, ref MPar, ref Mn);
+                        result += CountStringBalance(fldoutstr + MPar);
+                        break;
+                    case -23:
+                        CmReadIfItem(ref fldoutstr, ref MPar, ref Mn, ref MElseFlag);
+                        result += CountStringBalance(fldoutstr + MPar);
+                        break;
+                    //scan in scan
+                    case -21:
+                    case -3:
+                        if (CmLastId == -3)
+                            CmReadScanItem(ref fldoutstr, ref MPar, ref Mn);
+                        else
+                            CmReadScanWhileItem(ref fldoutstr, ref MPar, ref Mn);
+
+                        result += CountStringBalance(fldoutstr);
+                        Mcnt = 1;
+                        while (Mcnt > 0)
+                        {
+                            CmReadItemInfo();
+                            if (CmLastId == -3 || CmLastId == -21)
+                                Mcnt++;//another nested scan 
+                            if (CmLastId == -4)
+                            {
+                                Mcnt--;
+                            }
+                            if (CmLastId == -4)
+                                CmReadEndScanItem(ref fldoutstr, ref MPar, ref Mn);
+                            else
+                                CmStream.Position = CmStream.Position + CmSkip;
+                        }
+                        result += CountStringBalance(MPar);
+                        break;
+                    case -2: case -1: case 0: case 2: case 3: case 4: case 5:
+                        CmReadField(ref fld);
+                        result += CountStringBalance(fld.sout); break;
+                    case -13:
+                        CmReadExprBeginItem(ref fld, ref MResultFunction, ref MunitResultStruct, ref Mn);
+                        result += CountStringBalance(fld.sout);
+                        while (CmLastId != -14)
+                        {
+                            CmReadItemInfo();
+                            CmStream.Position = CmStream.Position + CmSkip;
+                        }
+                        break;
+                    case -16:
+                        s1 = "";
+                        CmReadRawItem(ref s1);
+                        result += CountStringBalance(s1);
+                        break;
+                    default:
+                        CmStream.Position = CmStream.Position + CmSkip;
+                        break;
+                }
+            }
+
+            Scs.CurrentScanInfo.FullBalance = result;
+        }
+
+        protected internal void CountScanBalance(
+            ref String fldoutstr, ref String MPar, ref ushort Mn, ref bool MElseFlag
+        )
+        {
+            CountScanBalanceEmp(ref fldoutstr, ref MPar, ref Mn, ref MElseFlag);
+            CmStream.Position = Scs.CurrentScanInfo.CmPosition;
+            CmReadItemInfo();
+            CmReadScanItem(ref fldoutstr, ref MPar, ref Mn);
+
+            Pnt = Scs.ScanPnt;
+
+            //scanBalance is full
+            CountScanBalanceFull(ref fldoutstr, ref MPar, ref Mn, ref MElseFlag);
+            Scs.CurrentScanInfo.Balance = true;
+
+            CmStream.Position = Scs.CurrentScanInfo.CmPosition;
+            CmReadItemInfo();
+            CmReadScanItem(ref fldoutstr, ref MPar, ref Mn);
+            Pnt = Scs.ScanPnt;
+        }
+
+        protected internal void CountScanBalanceEmp(
+            ref String fldoutstr, ref String MPar, ref ushort Mn, ref bool MElseFlag
+        )
+        {
+            bool MResultFunction = false;
+            bool MunitResultStruct = false;
+            EkRowContent fld = new EkRowContent();
+            int Mcnt = 0;
+            String result = "", s1 = "";
+
+            result = CountStringBalanceEmp(MPar);
+            Mcnt = 1; // as it is implied that within UDF use our scan has already started
+            while (CmLastId != -4 && Mcnt > 0)
+            {
+                CmReadItemInfo();
+                switch (CmLastId)
+                {
+                    case -5:
+                        CmReadBlocItem();
+                        result += CountBlockBalanceEmp(PFile, CmLastPnt - 1, Pnt - CmLastPnt);
+                        break;
+                    case -12:
+                        CmReadScanFooterItem(ref fldoutstr, ref MPar, ref Mn);
+                        result += CountStringBalanceEmp(fldoutstr + MPar);
+                        break;
+                    case -11:
+                        CmReadScanEntryItem(ref fldoutstr, ref MPar, ref Mn);
+                        result += CountStringBalanceEmp(fldoutstr + MPar);
+                        break;
+                    case -24:
+                        CmReadEndIfItem(ref fldoutstr, ref MPar, ref Mn);
+                        result += CountStringBalanceEmp(fldoutstr + MPar);
+                        break;
+                    case -4:
+                        if (Mcnt > 1)
+                        {
+                            CmReadEndScanItem(ref fldoutstr, ref MPar, ref Mn);
+                            result += CountStringBalanceEmp(fldoutstr + MPar);
+                            Mcnt--;
+                        }
+                        else
+                        {
+                            CmReadEndScanItem(ref fldoutstr, ref MPar, ref Mn);
+                            Mcnt--;
+                        } break;
+                    case -23:
+                        CmReadIfItem(ref fldoutstr, ref MPar, ref Mn, ref MElseFlag);
+                        result += CountStringBalanceEmp(fldoutstr + MPar);
+                        break;
+                    case -21:
+                    //nested Scan
+                    case -3:
+                        if (CmLastId == -3)
+                            CmReadScanItem(ref fldoutstr, ref MPar, ref Mn);
+                        else
+                            CmReadScanWhileItem(ref fldoutstr, ref MPar, ref Mn);
+                        result += CountStringBalanceEmp(fldoutstr + MPar);
+                        Mcnt++;
+                        break;
+                    case -2: case -1: case 0: case 2: case 3: case 4: case 5:
+                        CmReadField(ref fld);
+                        result += CountStringBalanceEmp(fld.sout);
+                        break;
+                    case -13:
+                        CmReadExprBeginItem(ref fld, ref MResultFunction, ref MunitResultStruct, ref Mn);
+                        result += CountStringBalanceEmp(fld.sout);
+                        while (CmLastId != -14)
+                        {
+                            CmReadItemInfo();
+                            CmStream.Position = CmStream.Position + CmSkip;
+                        }
+
+                        break;
+                    case -16:
+                        s1 = "";
+                        CmReadRawItem(ref s1);
+                        result += CountStringBalanceEmp(s1);
+                        break;
+                    default:
+                        CmStream.Position = CmStream.Position + CmSkip;
+                        break;
+                }
+            }
+
+            Scs.CurrentScanInfo.EmptyBalance = RemoveEmptyBrackets(result);
+        }
+
+        protected internal void SkipIfBlock(ref String fldoutstr, ref String MPar, ref ushort Mn, ref bool MElseFlag)
+        {
+            int Mcnt = 1;
+            bool isBlock = false;
+            while (Mcnt > 0)
+            {
+                CmReadItemInfo();
+                isBlock = true;
+                switch (CmLastId)
+                {
+                    case -3:
+                        CmReadScanItem(ref fldoutstr, ref MPar, ref Mn);
+                        break;
+                    case -21:
+                        CmReadScanWhileItem(ref fldoutstr, ref MPar, ref Mn);
+                        break;
+                    case -11:
+                        CmReadScanEntryItem(ref fldoutstr, ref MPar, ref Mn);
+                        break;
+                    case -12:
+                        CmReadScanFooterItem(ref fldoutstr, ref MPar, ref Mn);
+                        break;
+                    case -13:
+                        {
+                            CmStream.Position = CmStream.Position + CmSkip;
+                            while (CmLastId != -14)
+                            {
+                                CmReadItemInfo();
+                                CmStream.Position = CmStream.Position + CmSkip;
+                            }
+
+                            isBlock = false;
+                            break;
+                        }
+                    case -4:
+                        CmReadEndScanItem(ref fldoutstr, ref MPar, ref Mn);
+                        break;
+                    case -24:
+                        Mcnt--;
+                        CmReadEndIfItem(ref fldoutstr, ref MPar, ref Mn);
+                        break;
+                    case -23:
+                        Mcnt++;
+                        CmReadIfItem(ref fldoutstr, ref MPar, ref Mn, ref MElseFlag);
+                        break;
+                    default:
+                        CmStream.Position = CmStream.Position + CmSkip;
+                        isBlock = false; break;
+                }
+
+                if (isBlock)
+                {
+                    Scs.CurrentScanInfo.FirstPass = true;
+                    Scs.SetCurrentScan(Mn);
+                }
+            }
+
+            wr(Scs.CurrentScanInfo.EmptyBalance);
+            wr(fldoutstr);
+            wr(MPar);
+        }
+
+        protected internal void InitSkipUDF()
+        {
+            bool MResultFunction = false;
+            bool MunitResultStruct = false;
+            EkRowContent fdp = new EkRowContent();
+            EkRowContent fld = new EkRowContent();
+            object[] PA = new object[0];
+            int Pp = 0;
+            ushort Mcnt = 0;
+            ushort Mscan = 0;
+            object[] MPA1 = new object[0];
+            object[] MPA2 = new object[0];
+            int Mp = 0, Msspr = 0, Mssr = 0;
+            int MssprExpr, MssrExpr, MparmCount, MspareVar, MExtResultSize;
+
+            Mp = -1;
+            Pp = 0;
+            Array.Resize(ref MPA1, 0);
+            Array.Resize(ref MPA2, 0);
+            Mcnt = 0;
+            Array.Resize(ref PA, 0);
+
+            MResultFunction = false;
+            Mscan = 0;
+            CmReadExprBeginItem(ref fdp, ref MResultFunction, ref MunitResultStruct, ref Mscan);
+            Scs.SetCurrentScan(Mscan);
+            try
+            {
+                do
+                {
+                    CmReadItemInfo();
+                    switch (CmLastId)
+                    {
+                        case -2: case -1:
+                            CmReadField(ref fld);
+                            Mp++;
+                            if (Pp < Mp + 1)
+                            {
+                                Pp++;
+                                Array.Resize(ref PA, Pp);
+                            }
+
+                            PA[Mp] = null;
+                            break;
+                        case 0:
+                            CmReadField(ref fld);
+                            Mp++;
+                            if (Pp < Mp + 1)
+                            {
+                                Pp++;
+                                Array.Resize(ref PA, Pp);
+                            }
+
+                            PA[Mp] = fld.Field;
+                            break;
+                        case 2: case 3: case 4: case 5:
+                            CmReadField(ref fld);
+                            Mp++;
+                            if (Pp < Mp + 1)
+                            {
+                                Pp++;
+                                Array.Resize(ref PA, Pp);
+                            }
+
+                            PA[Mp] = new EkReportVariable(this);
+                            ((EkReportVariable)(PA[Mp])).Local = true;
+                            Mcnt++;
+                            Array.Resize(ref MPA1, Mcnt);
+                            MPA1[Mcnt - 1] = PA[Mp];
+                            break;
+                        case -14:
+                            CmReadExprEndItem();
+                            break;
+                        case -15:
+                            {
+                                CmReadExecuteUDFItem(out MssprExpr, out MssrExpr, out MspareVar, out MparmCount, out MExtResultSize);
+                                Array.Resize(ref MPA2, MssrExpr);
+                                for (Mssr = MssrExpr - 1; Mssr >= 0; Mssr--)
+                                {
+                                    MPA2[Mssr] = PA[Mp - MssrExpr + Mssr + 1];
+
+                                }
+                                if (MssprExpr < 0)
+                                {
+                                    InitFunctions(MssprExpr, MPA2, MssrExpr, ref fdp.Field);
+                                }
+
+                                MPA2 = null;
+                                Mp = Mp - MssrExpr;
+                                Mp++;
+                                if (Pp < Mp + 1)
+                                {
+                                    Pp++;
+                                    Array.Resize(ref PA, Pp);
+                                }
+
+                                PA[Mp] = null;
+                                break;
+                            }
+                        default:
+                            CmStream.Position = CmStream.Position + CmSkip;
+                            break;
+                    }
+                } while (CmLastId != -14);
+            }
+            finally
+            {
+                for (Msspr = 0; Msspr <= (Mcnt - 1); Msspr++)
+                {
+                    MPA1[Msspr] = null;
+                }
+                PA = null;
+                MPA2 = null;
+                MPA1 = null;
+            }
+        }
+        protected internal void SkipScanBlock(ref String fldoutstr, ref String MPar, ref ushort Mn, ref bool MElseFlag)
+        {
+            int Mcnt = 0;
+            bool isBlock = false;
+            Mcnt = 1;
+
+            while (Mcnt > 0)
+            {
+                CmReadItemInfo();
+                isBlock = true;
+                switch (CmLastId)
+                {
+                    case -3:
+                        Mcnt++;
+                        CmReadScanItem(ref fldoutstr, ref MPar, ref Mn);
+                        break;
+                    case -21:
+                        Mcnt++;
+                        CmReadScanWhileItem(ref fldoutstr, ref MPar, ref Mn);
+                        break;
+                    case -11:
+                        CmReadScanEntryItem(ref fldoutstr, ref MPar, ref Mn);
+                        break;
+                    case -12:
+                        CmReadScanFooterItem(ref fldoutstr, ref MPar, ref Mn);
+                        break;
+                    case -13:
+                        InitSkipUDF();
+                        isBlock = false;
+                        break;
+                    case -4:
+                        Mcnt--;
+                        CmReadEndScanItem(ref fldoutstr, ref MPar, ref Mn);
+                        break;
+                    case -24:
+                        CmReadEndIfItem(ref fldoutstr, ref MPar, ref Mn);
+                        break;
+                    //if and if-block
+                    case -23:
+                        CmReadIfItem(ref fldoutstr, ref MPar, ref Mn, ref MElseFlag);
+                        break;
+                    default:
+                        CmStream.Position = CmStream.Position + CmSkip;
+                        isBlock = false;
+                        break;
+                }
+
+                if (isBlock)
+                {
+                    Scs.CurrentScanInfo.FirstPass = true;
+                    Scs.SetCurrentScan(Mn);
+                }
+            }
+
+            wr(Scs.CurrentScanInfo.EmptyBalance);
+            wr(fldoutstr);
+            wr(MPar);
+        }
+
+        #endregion
+    }
+}

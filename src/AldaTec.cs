@@ -3078,7 +3078,7 @@ namespace AldaTec
 				throw new Exception("Can't add report variable " + Name + " - variable already exists");
 			}
 
-			VarList.Add(tmps, new EkReportVariable(this, tmps, Value, EkDataType.dtString));
+			VarList.Add(tmps, new EkReportVariable(this, tmps, Value, EkDataType.ekdtString));
 		}
 
 		public void CreateVar(string Name, double Value)
@@ -3102,7 +3102,7 @@ namespace AldaTec
 				}
 			}
 
-			VarList.Add(tmps, new EkReportVariable(this, tmps, Vs, EkDataType.dtFloat));
+			VarList.Add(tmps, new EkReportVariable(this, tmps, Vs, EkDataType.ekdtNumber));
 		}
 
 		public void CreateVar(string Name, DateTime Value, bool IgnoreTime)
@@ -3116,11 +3116,11 @@ namespace AldaTec
 
 			if ((IgnoreTime))
 			{
-				VarList.Add(tmps, new EkReportVariable(this, tmps, AldaTec.DateToVarStr(Value), EkDataType.dtDate));
+				VarList.Add(tmps, new EkReportVariable(this, tmps, AldaTec.DateToVarStr(Value), EkDataType.ekdtDateTime));
 			}
 			else
 			{
-				VarList.Add(tmps, new EkReportVariable(this, tmps, AldaTec.DateTimeToVarStr(Value), EkDataType.dtDate));
+				VarList.Add(tmps, new EkReportVariable(this, tmps, AldaTec.DateTimeToVarStr(Value), EkDataType.ekdtDateTime));
 			}
 		}
 
@@ -3135,11 +3135,11 @@ namespace AldaTec
 
 			if ((Value))
 			{
-				VarList.Add(tmps, new EkReportVariable(this, tmps, FTrueValue, EkDataType.dtBoolean));
+				VarList.Add(tmps, new EkReportVariable(this, tmps, FTrueValue, EkDataType.ekdtBoolean));
 			}
 			else
 			{
-				VarList.Add(tmps, new EkReportVariable(this, tmps, FFalseValue, EkDataType.dtBoolean));
+				VarList.Add(tmps, new EkReportVariable(this, tmps, FFalseValue, EkDataType.ekdtBoolean));
 			}
 		}
 

@@ -44,13 +44,13 @@ namespace CyleTecReport
                         else
                             throw (new Exception("Illegal function use: " + ishexpr + " - report variable " + R + " not found"));
                     }
-                if (UDFList.Functions[udfnumber].OnCalculate != null)
+                if (UDFList.Functions[udfnumber].get_OnCalculate() != null)
                 {
                     EkFunc.EkUDFEventArgs e = new EkUDFEventArgs();
                     e.Args = Args;
                     e.ArgCount = ArgCount;
                     e.UDFResult = UDFResult;
-                    UDFList.Functions[udfnumber].OnCalculate(this, e);
+                    UDFList.Functions[udfnumber].get_OnCalculate()(this, e);
                     UDFResult = e.UDFResult;
                 }
 

@@ -5,6 +5,7 @@ using System.Drawing.Imaging;
 using System.IO;
 using AldaTec;
 using BraviTo;
+using static AldaTec.AldaTec;
 
 namespace CyleTecReport
 {

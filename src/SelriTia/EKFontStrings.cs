@@ -71,6 +71,11 @@ namespace CyleTecStream
 			return GetString(index);
 		}
 
+		public string this[int index]
+		{
+			get { return GetString(index); }
+		}
+
 
 		public bool Add(string s)
 		{

@@ -4,7 +4,6 @@ public delegate void RTFActionsArrMethod (object[,] RTFActions);
 
 public delegate void RtfActionMethod (string keyword,int param,bool hadParam);
 
-public delegate void EKkwActionMethod (int param);
 
 public delegate void RTFMethod
 			(

@@ -116,7 +116,7 @@ public class EkColorStringList: ArrayList
 		
 		if (i == -1)
 		{
-			if (Count == 0) Add(';');
+			if (Count == 0) Add(";");
 			i = Add(s);
 		}
 		return i;

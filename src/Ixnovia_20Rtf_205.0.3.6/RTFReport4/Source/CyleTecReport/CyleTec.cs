@@ -5,7 +5,6 @@ using System.Runtime.InteropServices;
 
 using AldaTec;
 using BraviTo;
-using OTFontFileLoad;
 
 namespace CyleTecReport
 {

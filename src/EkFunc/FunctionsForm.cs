@@ -1,0 +1,6 @@
+namespace EkFuncListForm
+{
+	public class FunctionsForm : System.Windows.Forms.Form
+	{
+	}
+}

@@ -1,0 +1,6 @@
+namespace AldaTec
+{
+	public enum EkColorType : int
+	{
+	}
+}

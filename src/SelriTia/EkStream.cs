@@ -1,0 +1,6 @@
+namespace CyleTecStream
+{
+	public class EkStream
+	{
+	}
+}

@@ -1,6 +1,0 @@
-namespace CyleTecStream;
-
-public struct EKReplCell {
-	internal int old;
-	internal int new_;
-}

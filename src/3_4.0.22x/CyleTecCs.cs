@@ -89,6 +89,7 @@ namespace CyleTecReport
                         }
                         break;
                     }
+                case -4:
                 case (int)EFunctions.vcCOPY:
                 case (int)EFunctions.vcSUBSTR:
                 case (int)EFunctions.vcSTRPOS:
@@ -910,7 +911,7 @@ namespace CyleTecReport
             if (targetr.Length == 0)
                 targetr = sourcer;
             wr("{\\field{\\*\\fldinst {\\lang" + slang + " HYPERLINK \"" + txt2rtf(sourcer) + "\" }}"
-                + "'{\\fldrslt \\lang" + slang + " " + txt2rtf(targetr) + "}}"
+                + "{\\fldrslt \\lang" + slang + " " + txt2rtf(targetr) + "}}"
                 + soutrtf);
         }
 

@@ -9,34 +9,161 @@ namespace CyleTec.Tests
 {
 	public class ReportTests
 	{
-		internal static string Run(CyleTecReport.CyleTec r, string template)
+		internal const string Head = "{\\rtf1\\ansi{\\fonttbl{\\f0 Arial;}}{\\colortbl;\\red255\\green0\\blue0;}\\f0 ";
+
+		internal static string Run(CyleTecReport.CyleTec r, string body)
 		{
-			byte[] b = Encoding.GetEncoding(1252).GetBytes(template);
+			byte[] b = Encoding.ASCII.GetBytes(Head + body + "}");
 			r.SetTemplateBuffer(b, b.Length);
 			var ms = new MemoryStream();
 			r.ExecuteStream(ms);
-			return Encoding.GetEncoding(1252).GetString(ms.ToArray());
+			string o = Encoding.ASCII.GetString(ms.ToArray());
+			Assert.StartsWith("{\\rtf1\\ansi{\\fonttbl{\\f0 Arial;}}{\\colortbl;\\red255\\green0\\blue0;}\\f0 ", o);
+			Assert.Equal(0, Balance(o));
+			return o.Substring(Head.Length, o.Length - Head.Length - 1);
+		}
+
+		internal static int Balance(string s)
+		{
+			int n = 0;
+			for (int i = 0; i < s.Length; i++)
+			{
+				if (s[i] == '\\')
+					i++;
+				else if (s[i] == '{')
+					n++;
+				else if (s[i] == '}')
+					n--;
+			}
+			return n;
+		}
+
+		internal static DataTable Orders()
+		{
+			var t = new DataTable();
+			t.Columns.Add("Name", typeof(string));
+			t.Columns.Add("Price", typeof(double));
+			t.Columns.Add("Unit price", typeof(decimal));
+			t.Rows.Add("Tea", 2.5, 1.25m);
+			t.Rows.Add("Cake", 4, 0m);
+			return t;
 		}
 
 		internal static CyleTecReport.CyleTec NewReport()
 		{
 			var r = new CyleTecReport.CyleTec(new Container());
-			var t = new DataTable();
-			t.Columns.Add("Name", typeof(string));
-			t.Columns.Add("Price", typeof(double));
-			t.Rows.Add("Tea", 2.5);
-			t.Rows.Add("Cake", 4);
-			r.ReportData.Add(t, "A");
+			r.ReportData.Add(Orders(), "Orders");
 			return r;
 		}
 
 		[Fact]
-		public void FillsFields()
+		public void GeneratesAReportFileFromATemplateFile()
 		{
 			var r = NewReport();
-			string o = Run(r, "{\\rtf1\\ansi{\\fonttbl{\\f0 Arial;}}\\f0 Item: \\\\A:Name\\\\ \\\\A.Price\\\\\\par}");
-			File.WriteAllText("/tmp/o1.rtf", o);
-			Assert.Contains("Tea", o);
+			r.CreateVar("Who", "Ann {x}");
+			r.CreateVar("N", 3.5);
+			r.CreateVar("D", new DateTime(2024, 5, 6), true);
+			r.CreateVar("DT", new DateTime(2024, 5, 6, 7, 8, 9), false);
+			r.CreateVar("B", true);
+			string inFile = Path.GetTempFileName(), outFile = Path.GetTempFileName();
+			File.WriteAllText(inFile, "{\\rtf1\\ansi{\\fonttbl{\\f0 Arial;}}{\\stylesheet{\\s1 heading;}}{\\info{\\title t}}\\f0 "
+				+ "\\\\Orders:Name\\\\|\\\\Orders.Price\\\\|\\\\A:Name\\\\|\\\\Orders:(1)\\\\|\\\\FNUM(Orders:[Unit price],2)\\\\|"
+				+ "\\\\Who\\\\|\\\\N\\\\|\\\\D\\\\|\\\\DT\\\\|\\\\B\\\\|\\\\\"q s\"\\\\|\\\\'a'\\\\|\\\\~t~\\\\|\\\\12\\\\|\\\\TRUE\\\\|\\\\\\{2020-01-02\\}\\\\|"
+				+ "\\\\FEXP(N,3:1)\\\\|\\\\FFIX(N,1)\\\\|\\\\FNUM(N,2)\\\\|\\\\FCUR(N)\\\\|\\\\FDTM(D,\"yyyy\")\\\\|\\\\FBOOL(B)\\\\|"
+				+ "\\\\FLNK(\"http://x.y|Site\")\\\\|\\\\\\b Orders:Name\\\\ end\\par}");
+			r.InFile = inFile;
+			r.OutFile = outFile;
+			r.Execute();
+			string o = File.ReadAllText(outFile);
+			string expect = "\\lang1033 Tea|\\lang1033 2.5|\\lang1033 Tea|\\lang1033 2.5|\\lang1033 1.25|"
+				+ "\\lang1033 Ann \\{x\\}|\\lang1033 3.5|\\lang1033 " + new DateTime(2024, 5, 6).ToShortDateString() + "|\\lang1033 " + new DateTime(2024, 5, 6, 7, 8, 9)
+				+ "|\\lang1033 True|\\lang1033 q s|\\lang1033 a|\\lang1033 t|\\lang1033 12|\\lang1033 True|\\lang1033 " + new DateTime(2020, 1, 2).ToShortDateString() + "|";
+			Assert.Contains("{\\stylesheet{\\s1 heading;}}{\\info{\\author This file was created with evaluation version", o);
+			Assert.Contains(expect, o);
+			Assert.Contains("|\\lang1033 3.50E+0|\\lang1033 3.5|\\lang1033 3.50|", o);
+			Assert.Contains("|\\lang1033 2024|\\lang1033 True|{\\field{\\*\\fldinst {\\lang1033 HYPERLINK \"http://x.y\" }}{\\fldrslt \\lang1033 Site}}|\\lang1033 Tea\\b  end\\par}", o);
+			Assert.Equal(0, Balance(o));
+		}
+
+		[Fact]
+		public void GeneratesToAStreamFromATemplateInMemory()
+		{
+			var r = NewReport();
+			Assert.Equal("Tea \\lang1033 Cake", Run(r, "Tea \\\\FFIX(\"Cake\")\\\\").Replace("\\lang1033 Tea", "Tea"));
+			r.FreeTemplate();
+			Assert.ThrowsAny<Exception>(() => r.ExecuteStream(new MemoryStream()));
+		}
+
+		[Fact]
+		public void ReportsResultsAndErrors()
+		{
+			var r = NewReport();
+			int finished = 0;
+			r.OnFinished += (s, e) => finished++;
+			Assert.Equal("\\\\Nope\\\\ \\\\Orders:Nope\\\\ a\\\\b\\par x", Run(r, "\\\\Nope\\\\ \\\\Orders:Nope\\\\ a\\\\b\\par x"));
+			Assert.True(r.ExecuteSuccessful);
+			Assert.Equal(1, finished);
+			r.eoClearMissedFields = true;
+			Assert.Equal("|", Run(r, "\\\\Nope\\\\|\\\\Orders:Nope\\\\"));
+
+			byte[] b = Encoding.ASCII.GetBytes("plain text");
+			r.SetTemplateBuffer(b, b.Length);
+			Assert.Throws<Exception>(() => r.ExecuteStream(new MemoryStream()));
+			Assert.False(r.ExecuteSuccessful);
+			Assert.Equal("Template is not RTF file.", r.LastErrMsg);
+			Assert.Equal(2, finished);
+		}
+
+		[Fact]
+		public void AppliesTheWritingOptions()
+		{
+			var culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+			System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+			try
+			{
+				var r = NewReport();
+				r.CreateVar("S", "caf\u00e9 \u0416");
+				r.CreateVar("N", 3.5);
+				r.CreateVar("Z", 0.0);
+				r.CreateVar("B", false);
+				r.Lang = 1049;
+				r.Charset = 204;
+				r.FalseValue = "no";
+				Assert.Equal("\\lang1049 caf\\u233? \\'c6|\\lang1049 no|\\lang1049 3,50|\\lang1049 3-50|\\lang1049 0,00",
+					Run(r, "\\\\S\\\\|\\\\FBOOL(B)\\\\|\\\\FFIX(N,2)\\\\|\\\\FFIXR(N,2)\\\\|\\\\FFIX(Z,2)\\\\"));
+				r.Charset = 0;
+				r.DecimalRSeparator = '/';
+				r.eoNumericFormatClearZero = true;
+				Assert.Equal("\\lang1049 caf\\'e9 \\u1046?|\\lang1049 3/5|\\lang1049 4=|\\lang1049 ",
+					Run(r, "\\\\S\\\\|\\\\FFIXR(N,1)\\\\|\\\\FNUMR(4,0)\\\\|\\\\FFIX(Z,2)\\\\"));
+				r.UnicodeByDefault = true;
+				Assert.Equal("\\lang1049 caf\\u233? \\u1046?", Run(r, "\\\\S\\\\"));
+			}
+			finally
+			{
+				System.Threading.Thread.CurrentThread.CurrentCulture = culture;
+			}
+		}
+
+		[Fact]
+		public void WritesTheRunTimeTrace()
+		{
+			var r = NewReport();
+			string trace = Path.GetTempFileName();
+			r.StartRTInfo(trace);
+			Run(r, "\\\\Orders:Name\\\\");
+			string t = File.ReadAllText(trace);
+			Assert.Contains("--------- Compile template ---------", t);
+			Assert.Contains("testf=Orders:Name", t);
+			Assert.Contains("[Stop RTI]", t);
+		}
+
+		[Fact]
+		public void FillsTableRows()
+		{
+			var r = NewReport();
+			string row = "{\\trowd\\cellx1000\\cellx2000\\intbl \\\\Orders:Name\\\\\\cell\\intbl \\\\FNUM(Orders:Price,1)\\\\\\cell\\row}";
+			Assert.Equal("{\\trowd\\cellx1000\\cellx2000\\intbl \\lang1033 Tea\\cell\\intbl \\lang1033 2.5\\cell\\row}", Run(r, row));
 		}
 	}
 }

@@ -709,6 +709,8 @@ namespace AldaTec
 		/// </summary>
 		protected internal string GetNextReportField()
 		{
+			if (Pnt <= 1)
+				FTextBeforeKwd = false;
 			while (Pnt <= Lent)
 			{
 				int p = Pnt;

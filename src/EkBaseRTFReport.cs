@@ -34,6 +34,7 @@ namespace AldaTec
 		internal EkIntStack FUcStack;
 		internal bool FTextBeforeKwd;
 		internal bool FTextBeforeItem;
+		internal int[] FRowScan;
 		internal bool FeoGraphicsWmfCompatible;
 		internal bool FeoClearMissedFields;
 		internal bool FeoDotAsColon;
@@ -705,12 +706,65 @@ namespace AldaTec
 		}
 
 		/// <summary>
+		/// A table row at p whose first item is a scan and whose last is its endscan repeats as a whole:
+		/// returns the scan's start, end, the endscan's start, end, and the two closing back slashes, or null
+		/// </summary>
+		protected internal int[] RowScan(int p)
+		{
+			var items = new ArrayList();
+			while (p <= Lent)
+			{
+				char c = TChar(p);
+				if (TypedSlash(p) > 0)
+				{
+					int e = FindItemEnd(p);
+					if (e == 0)
+					{
+						p += TypedSlash(p);
+						continue;
+					}
+					string text = "", rtf = "";
+					CutRtString(TString(p + TypedSlash(p), e), ref text, ref rtf);
+					items.Add(new object[] { p, e, text.ToUpper() });
+					p = e + TypedSlash(e);
+					continue;
+				}
+				if ((c == '{') && (TChar(p + 1) == '\\') && (TChar(p + 2) == '*'))
+				{
+					p = GroupEnd(p);
+					continue;
+				}
+				if ((c == '\\') && AldaTec.Letter(TChar(p + 1)))
+				{
+					string param;
+					string w = ReadControlWord(ref p, out param);
+					if (w == "\\bin")
+						p += (param.Length > 0) ? Convert.ToInt32(param) : 0;
+					if (w == "\\row")
+						break;
+					continue;
+				}
+				p += (c == '\\') ? 2 : 1;
+			}
+			if (items.Count < 2)
+				return null;
+			object[] first = (object[])items[0], last = (object[])items[items.Count - 1];
+			if (!((string)first[2]).StartsWith("SCAN(") || !((string)last[2]).StartsWith("ENDSCAN"))
+				return null;
+			int e1 = (int)first[1], e2 = (int)last[1];
+			return new int[] { (int)first[0], e1 + TypedSlash(e1), (int)last[0], e2 + TypedSlash(e2), e1, e2 };
+		}
+
+		/// <summary>
 		/// Scans the template from Pnt, saving blocks, tables and rows; returns the raw text of the next item
 		/// </summary>
 		protected internal string GetNextReportField()
 		{
 			if (Pnt <= 1)
+			{
 				FTextBeforeKwd = false;
+				FRowScan = null;
+			}
 			while (Pnt <= Lent)
 			{
 				int p = Pnt;
@@ -750,6 +804,14 @@ namespace AldaTec
 					Pnt = p + 1;
 					continue;
 				}
+				if ((FRowScan != null) && ((p == FRowScan[0]) || (p == FRowScan[2])))
+				{
+					CmSaveBlocItem();
+					Pnt = (p == FRowScan[0]) ? FRowScan[1] : FRowScan[3];
+					string none = "";
+					CmSaveRawItem(ref none);
+					continue;
+				}
 				if (TypedSlash(p) > 0)
 				{
 					int e = FindItemEnd(p);
@@ -779,6 +841,13 @@ namespace AldaTec
 						UnicodeSkipCount = Convert.ToInt32(param);
 					if ((word == "\\u") && (param.Length > 0))
 						FTextBeforeKwd = true;
+					if ((word == "\\trowd") && (FRowScan == null) && ((FRowScan = RowScan(p)) != null))
+					{
+						CmSaveBlocItem();
+						KwdPnt = p;
+						FTextBeforeItem = true;
+						return TString(FRowScan[0] + TypedSlash(FRowScan[0]), FRowScan[4]);
+					}
 					if (word == "\\trowd")
 					{
 						CmSaveBlocItem();
@@ -794,6 +863,14 @@ namespace AldaTec
 					{
 						CmSaveBlocItem();
 						CmSaveTableEnd();
+						if ((FRowScan != null) && (FRowScan[2] < q))
+						{
+							string Result = TString(FRowScan[2] + TypedSlash(FRowScan[2]), FRowScan[5]);
+							FRowScan = null;
+							KwdPnt = q;
+							FTextBeforeItem = true;
+							return Result;
+						}
 					}
 					continue;
 				}

@@ -75,6 +75,8 @@ namespace CyleTec.Tests
 			string row = "\\trowd\\cellx1000\\intbl \\\\O:Name\\\\\\cell\\row\n";
 			Assert.Equal(row.Replace("\\\\O:Name\\\\", "\\lang1033 Tea") + row.Replace("\\\\O:Name\\\\", "\\lang1033 Cake"),
 				Run(r, "\\\\scan(O)\\\\\\par\n" + row + "\\\\endscan\\\\\\par\n").Replace("\n\n", "\n").TrimStart('\n'));
+			row = "{\\trowd\\cellx1000\\cellx2000\\intbl \\\\scan(O)\\\\\\\\O:Name\\\\\\cell\\intbl \\\\O:Price\\\\\\\\endscan\\\\\\cell\\row}";
+			Assert.Equal("{\\trowd\\cellx1000\\cellx2000\\intbl \\lang1033 Tea\\cell\\intbl \\lang1033 2.5\\cell\\row\\trowd\\cellx1000\\cellx2000\\intbl \\lang1033 Cake\\cell\\intbl \\lang1033 4\\cell\\row}", Run(r, row));
 		}
 
 		[Fact]

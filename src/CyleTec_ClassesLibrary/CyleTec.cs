@@ -798,6 +798,8 @@ namespace CyleTecReport
 		#endregion
 		#region CyleTec creation/free/execution
 
+		public CyleTec() : base() { CommonCreate(); }
+
 		public CyleTec(System.ComponentModel.IContainer Container) : base(Container)
 		{
 			CommonCreate();

@@ -48,7 +48,7 @@ namespace CyleTec.Tests
 			Assert.Equal(list + " Functions", form.Text);
 			Assert.True(form.Visible);
 			Assert.Same(form, OpenForm(host, list));
-			Assert.Single(Application.OpenForms.OfType<FunctionsForm>());
+			Assert.Single(Application.OpenForms.OfType<FunctionsForm>(), f => f.ParentComponent == list);
 			form.Close();
 		}
 
@@ -58,6 +58,8 @@ namespace CyleTec.Tests
 			var host = NewHost();
 			var list = (EkUDFList)host.CreateComponent(typeof(EkUDFList));
 			var form = OpenForm(host, list);
+			var changes = 0;
+			((IComponentChangeService)host.GetService(typeof(IComponentChangeService))).ComponentChanged += (s, e) => changes += e.Component == list && e.Member.Name == "Functions" ? 1 : 0;
 			form.AddButton.PerformClick();
 			var udf = list.Functions[0];
 			Assert.Same(host.Container, udf.Site.Container);
@@ -66,6 +68,7 @@ namespace CyleTec.Tests
 			Assert.Equal(0, list.Functions.Count);
 			Assert.Null(udf.Site);
 			Assert.Equal(0, form.FunctionList.Items.Count);
+			Assert.Equal(2, changes);
 			form.Close();
 		}
 

@@ -1,9 +1,13 @@
 using System;
+using System.Collections;
 using System.IO;
 using AldaTec;
 
 namespace CyleTecStream
 {
+	/// <summary>
+	/// Merges an RTF document into the report: its tables join the report's, its body is written to OutStream
+	/// </summary>
 	public class EkStream : IDisposable
 	{
 		public EkBaseRTFReport FOwner;
@@ -14,24 +18,474 @@ namespace CyleTecStream
 		public long FLastParPosition = -1;
 		public string FLastParDelimeter;
 
+		internal Stream FSource;
+		internal EkGetMem FBuf;
+		internal int FPos;
+		internal int FLen;
+		internal int FDepth;
+		internal bool FPending;
+		internal bool FPendingStar;
+		internal int FGroupStart;
+		internal int FDefFont;
+		internal EKReplTable FListIdTable;
+		internal EKReplTable FLsTable;
+
+		internal int FTokStart;
+		internal string FWord;
+		internal string FParam;
+		internal string FDelim;
+
 		public EkStream(EkBaseRTFReport Owner, Stream Source)
 		{
 			FOwner = Owner;
+			FSource = Source;
 			FontTable = new EKFontStrings(this);
 			ColorTable = new EKColorStrings(this);
 			StyleTable = new EKStyleStrings(this);
-		}
-
-		public void Process()
-		{
+			FListIdTable = new EKReplTable();
+			FLsTable = new EKReplTable();
 		}
 
 		public void Write(string s)
 		{
+			byte[] b = new byte[s.Length];
+			for (int i = 0; i < s.Length; i++)
+				b[i] = (byte)s[i];
+			OutStream.Write(b, 0, b.Length);
+		}
+
+		protected internal string Str(int b, int e)
+		{
+			char[] c = new char[e - b];
+			for (int i = b; i < e; i++)
+				c[i - b] = FBuf[i];
+			return new string(c);
+		}
+
+		protected internal char Ch(int p)
+		{
+			return (p < FLen) ? FBuf[p] : '\0';
+		}
+
+		/// <summary>
+		/// Reads the next token at FPos; a control word leaves its name in FWord, its number in FParam and its space in FDelim
+		/// </summary>
+		protected internal EKkwType GetToken()
+		{
+			FTokStart = FPos;
+			if (FPos >= FLen)
+				return EKkwType.kwNone;
+			char c = FBuf[FPos++];
+			if (c == '{')
+				return EKkwType.kwOpen;
+			if (c == '}')
+				return EKkwType.kwClose;
+			if (c != '\\')
+				return EKkwType.kwChar;
+			c = Ch(FPos);
+			if (AldaTec.AldaTec.Letter(c))
+			{
+				while (AldaTec.AldaTec.Letter(Ch(FPos)))
+					FPos++;
+				FWord = Str(FTokStart, FPos);
+				int b = FPos;
+				if ((Ch(FPos) == '-') && AldaTec.AldaTec.Digit(Ch(FPos + 1)))
+					FPos++;
+				while (AldaTec.AldaTec.Digit(Ch(FPos)))
+					FPos++;
+				FParam = Str(b, FPos);
+				FDelim = "";
+				if (Ch(FPos) == ' ')
+				{
+					FDelim = " ";
+					FPos++;
+				}
+				return EKkwType.kwKeyWord;
+			}
+			FPos = Math.Min(FPos + 1, FLen);
+			if (c == '*')
+				return EKkwType.kwKeyDest;
+			if (c == '\'')
+			{
+				FPos = Math.Min(FPos + 2, FLen);
+				return EKkwType.kwHexChar;
+			}
+			return EKkwType.kwKeyChar;
+		}
+
+		/// <summary>
+		/// Position just after the '}' that closes the group FPos is in
+		/// </summary>
+		protected internal int GroupEnd()
+		{
+			int save = FPos, level = 1, e = FLen;
+			EKkwType t;
+			while ((t = GetToken()) != EKkwType.kwNone)
+			{
+				if (t == EKkwType.kwOpen)
+					level++;
+				else if ((t == EKkwType.kwClose) && (--level == 0))
+				{
+					e = FPos;
+					break;
+				}
+				else if ((t == EKkwType.kwKeyWord) && (FWord == "\\bin") && (FParam.Length > 0))
+					FPos = Math.Min(FPos + Convert.ToInt32(FParam), FLen);
+			}
+			FPos = save;
+			return e;
+		}
+
+		protected internal static int FindKeyword(string w)
+		{
+			TEKkwAction[] t = CyleTecStream.kwtable;
+			int l = 0, h = t.Length - 1;
+			while (l <= h)
+			{
+				int m = (l + h) / 2;
+				int c = string.CompareOrdinal(t[m].n, w);
+				if (c == 0)
+					return m;
+				if (c < 0)
+					l = m + 1;
+				else
+					h = m - 1;
+			}
+			return -1;
+		}
+
+		protected internal void Flush()
+		{
+			if (FPending)
+				Write(FPendingStar ? "{\\*" : "{");
+			FPending = false;
+		}
+
+		protected internal void Copy()
+		{
+			Flush();
+			Write(Str(FTokStart, FPos));
+		}
+
+		protected internal void WriteChanged(int n)
+		{
+			Flush();
+			Write(FWord + n.ToString() + FDelim);
+		}
+
+		public void Process()
+		{
+			MemoryStream ms = new MemoryStream();
+			FSource.CopyTo(ms);
+			FLen = (int)ms.Length;
+			FBuf = new EkGetMem(FLen);
+			Buffer.BlockCopy(ms.GetBuffer(), 0, FBuf.FMem, 0, FLen);
+			FPos = 0;
+			FDepth = 0;
+			FDefFont = 0;
+
+			EKkwType t;
+			while ((t = GetToken()) != EKkwType.kwNone)
+			{
+				switch (t)
+				{
+					case EKkwType.kwOpen:
+						Flush();
+						if (FDepth++ > 0)
+						{
+							FPending = true;
+							FPendingStar = false;
+							FGroupStart = FTokStart;
+						}
+						break;
+					case EKkwType.kwClose:
+						Flush();
+						if (--FDepth > 0)
+							Write("}");
+						break;
+					case EKkwType.kwKeyDest:
+						if (FPending && !FPendingStar)
+							FPendingStar = true;
+						else
+							Copy();
+						break;
+					case EKkwType.kwKeyWord:
+						DoKeyword();
+						break;
+					default:
+						Copy();
+						break;
+				}
+				if (FDepth == 0 && t == EKkwType.kwClose)
+					break;
+			}
+			Flush();
+
+			if (StyleTable.Count > 0)
+				StyleTable.CorrectNewStyles();
+		}
+
+		protected internal void DoKeyword()
+		{
+			int i = FindKeyword(FWord);
+			if (i < 0)
+			{
+				if (FPending && FPendingStar)
+					DoBlock(EKkwActionMethod.amSkipBlock, 0);
+				else
+					Copy();
+				return;
+			}
+			TEKkwAction a = CyleTecStream.kwtable[i];
+			int n = 0;
+			bool hasNum = (FParam.Length > 0) && int.TryParse(FParam, out n);
+			bool inTable = FOwner.InTable;
+			switch (a.a)
+			{
+				case EKkwActionMethod.amSkip:
+					if (FPending && FPendingStar)
+						DoBlock(EKkwActionMethod.amSkipBlock, 0);
+					break;
+				case EKkwActionMethod.amSave:
+					Copy();
+					break;
+				case EKkwActionMethod.amSkipInTable:
+					if (!inTable)
+						Copy();
+					break;
+				case EKkwActionMethod.amSkipRun:
+					if ((a.proc == 1) && hasNum)
+						FDefFont = n;
+					break;
+				case EKkwActionMethod.amSaveRun:
+					if (a.proc == 18)
+					{
+						Flush();
+						FLastParPosition = OutStream.Position;
+						FLastParDelimeter = FDelim;
+						Copy();
+					}
+					else
+					{
+						Copy();
+						if ((a.proc == 3) && hasNum)
+						{
+							int e = Math.Min(FPos + n, FLen);
+							OutStream.Write(FBuf.FMem, FPos, e - FPos);
+							FPos = e;
+						}
+					}
+					break;
+				case EKkwActionMethod.amSaveChange:
+					DoChange(a.proc, hasNum, n);
+					break;
+				default:
+					DoBlock(a.a, a.proc);
+					break;
+			}
+		}
+
+		protected internal void DoChange(int proc, bool hasNum, int n)
+		{
+			bool lists = FOwner.eoProcessLists;
+			switch (proc)
+			{
+				case 6:
+				case 15:
+					if (hasNum) n = FontTable.Old2New(n);
+					break;
+				case 7:
+				case 8:
+				case 13:
+				case 17:
+					if ((proc == 17) && FOwner.InTable)
+						return;
+					if (hasNum) n = ColorTable.Old2New(n);
+					break;
+				case 9:
+				case 10:
+				case 11:
+				case 19:
+					if (hasNum) n = StyleTable.Old2New(n);
+					break;
+				case 12:
+				case 16:
+					Flush();
+					Write(FWord + "\\f" + FontTable.Old2New(FDefFont).ToString() + FDelim);
+					return;
+				case 14:
+					if (FOwner.InTable)
+						return;
+					break;
+				case 23:
+					if (!lists)
+						return;
+					if (hasNum) n = FLsTable.Old2New(n);
+					break;
+				case 24:
+					if (!lists)
+						return;
+					break;
+			}
+			if (hasNum)
+				WriteChanged(n);
+			else
+				Copy();
+		}
+
+		/// <summary>
+		/// A keyword that stands for its whole group: the group when the keyword opens it, else the rest of the group
+		/// </summary>
+		protected internal void DoBlock(EKkwActionMethod am, int proc)
+		{
+			bool whole = FPending;
+			int b = whole ? FGroupStart : FTokStart;
+			int e = GroupEnd();
+			if (!whole)
+				e--;
+			else
+				FDepth--;
+			FPending = false;
+			string g = (whole ? "" : "{") + Str(b, e) + (whole ? "" : "}");
+			FPos = e;
+			switch (am)
+			{
+				case EKkwActionMethod.amSaveBlock:
+					OutStream.Write(FBuf.FMem, b, e - b);
+					break;
+				case EKkwActionMethod.amReadBlockRun:
+					if (proc == 2)
+						ReadFonts(g);
+					else if (proc == 4)
+						ReadColors(g);
+					else if (proc == 5)
+						foreach (string st in EkBaseRTFReport.SubGroups(g))
+							StyleTable.AddNew(st);
+					break;
+				case EKkwActionMethod.amProcessListTable:
+					if (FOwner.eoProcessLists)
+						ReadLists(g);
+					break;
+				case EKkwActionMethod.amProcessListOverrideTable:
+					if (FOwner.eoProcessLists)
+						ReadListOverrides(g);
+					break;
+			}
+		}
+
+		protected internal void ReadFonts(string g)
+		{
+			g = g.Replace("\r", "").Replace("\n", "");
+			ArrayList fonts = EkBaseRTFReport.SubGroups(g);
+			if (fonts.Count == 0)
+			{
+				int p = g.IndexOf("\\fonttbl") + 8;
+				foreach (string f in g.Substring(p, g.Length - p - 1).Split(';'))
+				{
+					if (f.Trim().Length > 0)
+						fonts.Add("{" + f.Trim() + ";}");
+				}
+			}
+			foreach (string f in fonts)
+				FontTable.AddNew(f);
+		}
+
+		protected internal void ReadColors(string g)
+		{
+			g = g.Replace("\r", "").Replace("\n", "");
+			int p = g.IndexOf("\\colortbl") + 9;
+			string[] colors = g.Substring(p, g.Length - p - 1).Split(';');
+			for (int i = 0; i < colors.Length - 1; i++)
+				ColorTable.AddNew(i, colors[i].Trim() + ";");
+		}
+
+		protected internal static string ReplaceParam(string s, string word, string oldValue, string newValue)
+		{
+			return System.Text.RegularExpressions.Regex.Replace(s, System.Text.RegularExpressions.Regex.Escape(word + oldValue) + "(?![0-9])", word + newValue);
+		}
+
+		protected internal static int ToInt(string s)
+		{
+			int n;
+			int.TryParse(s, out n);
+			return n;
+		}
+
+		protected internal void ReadLists(string g)
+		{
+			CyleTecListTable lt = FOwner.RTFListTable;
+			foreach (string l in EkBaseRTFReport.SubGroups(g.Replace("\r", "").Replace("\n", "")))
+			{
+				if (!l.StartsWith("{\\list") || AldaTec.AldaTec.Letter(l[6]))
+				{
+					if (!lt.PictList.Contains(l) && !lt.PictListNew.Contains(l))
+						lt.PictListNew.Add(l);
+					continue;
+				}
+				string cmp = EkBaseRTFReport.ListCompareString(l);
+				string id = EkBaseRTFReport.WordParam(l, "\\listid"), tid = EkBaseRTFReport.WordParam(l, "\\listtemplateid");
+				CyleTecListObject found = null;
+				foreach (CyleTecListObject o in lt.ListObj)
+					if (o.StrForCompare == cmp) found = o;
+				foreach (CyleTecListObject o in lt.ListNewObj)
+					if (o.StrForCompare == cmp) found = o;
+				if (found != null)
+				{
+					FListIdTable.AddRepl(ToInt(id), ToInt(found.ListID));
+					continue;
+				}
+				string s = l, nid = id, ntid = tid;
+				if (lt.ExistsListID(ToInt(id)))
+					s = ReplaceParam(s, "\\listid", id, nid = lt.GetNewListID().ToString());
+				if ((tid.Length > 0) && lt.ExistsListTemplateID(ToInt(tid)))
+					s = ReplaceParam(s, "\\listtemplateid", tid, ntid = lt.GetNewListTemplateID().ToString());
+				string name = "";
+				foreach (string sg in EkBaseRTFReport.SubGroups(l))
+					if (sg.StartsWith("{\\listname")) name = sg;
+				lt.AddListString(true, s, ntid.Length > 0 ? ntid : "-1", nid, name, cmp);
+				FListIdTable.AddRepl(ToInt(id), ToInt(nid));
+			}
+		}
+
+		protected internal void ReadListOverrides(string g)
+		{
+			CyleTecListTable lt = FOwner.RTFListTable;
+			foreach (string l in EkBaseRTFReport.SubGroups(g.Replace("\r", "").Replace("\n", "")))
+			{
+				string id = EkBaseRTFReport.WordParam(l, "\\listid"), lsid = EkBaseRTFReport.WordParam(l, "\\ls");
+				string nid = FListIdTable.Old2New(ToInt(id)).ToString();
+				string s = ReplaceParam(l, "\\listid", id, nid);
+				string cmp = EkBaseRTFReport.ListCompareString(s);
+				CyleTecListOverrideObject found = null;
+				bool clash = false;
+				foreach (ArrayList a in new ArrayList[] { lt.ListOverrideObj, lt.ListOverrideNewObj })
+					foreach (CyleTecListOverrideObject o in a)
+					{
+						if ((o.ListID == nid) && (o.StrForCompare == cmp)) found = o;
+						if (o.LsID == lsid) clash = true;
+					}
+				if (found != null)
+				{
+					FLsTable.AddRepl(ToInt(lsid), ToInt(found.LsID));
+					continue;
+				}
+				string nls = lsid;
+				if (clash)
+					s = ReplaceParam(s, "\\ls", lsid, nls = lt.GetNewLsID().ToString());
+				lt.AddListOverrideString(true, s, nid, nls, cmp);
+				FLsTable.AddRepl(ToInt(lsid), ToInt(nls));
+			}
 		}
 
 		public void Dispose()
 		{
+			FontTable.Dispose();
+			ColorTable.Dispose();
+			StyleTable.Dispose();
+			FListIdTable.Dispose();
+			FLsTable.Dispose();
+			if (FBuf != null)
+				FBuf.Dispose();
 		}
 	}
 }

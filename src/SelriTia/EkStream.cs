@@ -34,6 +34,8 @@ namespace CyleTecStream
 		internal string FWord;
 		internal string FParam;
 		internal string FDelim;
+		internal bool FIsWord;
+		internal bool FWordOpen;
 
 		public EkStream(EkBaseRTFReport Owner, Stream Source)
 		{
@@ -52,6 +54,23 @@ namespace CyleTecStream
 			for (int i = 0; i < s.Length; i++)
 				b[i] = (byte)s[i];
 			OutStream.Write(b, 0, b.Length);
+		}
+
+		/// <summary>
+		/// Writes s; a control word written without its delimiter gets a space when text follows it
+		/// </summary>
+		protected internal void Put(string s, bool OpenWord)
+		{
+			if (FWordOpen && (s.Length > 0) && (AldaTec.AldaTec.Letter(s[0]) || AldaTec.AldaTec.Digit(s[0]) || (s[0] == ' ') || (s[0] == '-')))
+				Write(" ");
+			Write(s);
+			FWordOpen = OpenWord;
+		}
+
+		protected internal void PutRaw(int b, int e)
+		{
+			OutStream.Write(FBuf.FMem, b, e - b);
+			FWordOpen = false;
 		}
 
 		protected internal string Str(int b, int e)
@@ -73,6 +92,7 @@ namespace CyleTecStream
 		protected internal EKkwType GetToken()
 		{
 			FTokStart = FPos;
+			FIsWord = false;
 			if (FPos >= FLen)
 				return EKkwType.kwNone;
 			char c = FBuf[FPos++];
@@ -100,6 +120,7 @@ namespace CyleTecStream
 					FDelim = " ";
 					FPos++;
 				}
+				FIsWord = true;
 				return EKkwType.kwKeyWord;
 			}
 			FPos = Math.Min(FPos + 1, FLen);
@@ -157,20 +178,20 @@ namespace CyleTecStream
 		protected internal void Flush()
 		{
 			if (FPending)
-				Write(FPendingStar ? "{\\*" : "{");
+				Put(FPendingStar ? "{\\*" : "{", false);
 			FPending = false;
 		}
 
 		protected internal void Copy()
 		{
 			Flush();
-			Write(Str(FTokStart, FPos));
+			Put(Str(FTokStart, FPos), FIsWord && (FDelim.Length == 0));
 		}
 
 		protected internal void WriteChanged(int n)
 		{
 			Flush();
-			Write(FWord + n.ToString() + FDelim);
+			Put(FWord + n.ToString() + FDelim, FDelim.Length == 0);
 		}
 
 		public void Process()
@@ -201,7 +222,7 @@ namespace CyleTecStream
 					case EKkwType.kwClose:
 						Flush();
 						if (--FDepth > 0)
-							Write("}");
+							Put("}", false);
 						break;
 					case EKkwType.kwKeyDest:
 						if (FPending && !FPendingStar)
@@ -271,7 +292,7 @@ namespace CyleTecStream
 						if ((a.proc == 3) && hasNum)
 						{
 							int e = Math.Min(FPos + n, FLen);
-							OutStream.Write(FBuf.FMem, FPos, e - FPos);
+							PutRaw(FPos, e);
 							FPos = e;
 						}
 					}
@@ -311,7 +332,7 @@ namespace CyleTecStream
 				case 12:
 				case 16:
 					Flush();
-					Write(FWord + "\\f" + FontTable.Old2New(FDefFont).ToString() + FDelim);
+					Put(FWord + "\\f" + FontTable.Old2New(FDefFont).ToString() + FDelim, FDelim.Length == 0);
 					return;
 				case 14:
 					if (FOwner.InTable)
@@ -351,7 +372,7 @@ namespace CyleTecStream
 			switch (am)
 			{
 				case EKkwActionMethod.amSaveBlock:
-					OutStream.Write(FBuf.FMem, b, e - b);
+					PutRaw(b, e);
 					break;
 				case EKkwActionMethod.amReadBlockRun:
 					if (proc == 2)

@@ -133,5 +133,24 @@ namespace CyleTec.Tests
 				+ "{\\pict\\f1 0a}{\\header h}\\bin3 }{x{\\f1\\u1046?\\'e9\\{}\\b\\insrsid7 z\\deflang1033\\ansicpg1251 }";
 			Assert.Equal("{\\*\\bkmkstart m}\\newword3 {\\pict\\f1 0a}\\bin3 }{x{\\f2\\u1046?\\'e9\\{}\\b z", Insert(Report(), rtf));
 		}
+
+		[Theory]
+		[InlineData(false, "x{\\f1\\cf2 M\\cf1 R}\r\r\r\r\ry}")]
+		[InlineData(true, "x{\\f1\\cf2 M\\cf1 R}\\par y}")]
+		public void FrtfInsertsTheFieldsRtfIntoTheReport(bool keepPar, string body)
+		{
+			var t = new System.Data.DataTable();
+			t.Columns.Add("Memo", typeof(string));
+			t.Rows.Add("{\\rtf1{\\fonttbl{\\f0 Courier;}}{\\colortbl;\\red0\\green0\\blue255;\\red255\\green0\\blue0;}{\\f0\\cf1 M\\cf2 R}\\par}");
+			var r = new CyleTecReport.CyleTec(new Container());
+			r.ReportData.Add(t, "A");
+			r.eoKeepFrtfPar = keepPar;
+			byte[] b = Encoding.ASCII.GetBytes("{\\rtf1\\ansi{\\fonttbl{\\f0 Arial;}}{\\colortbl;\\red255\\green0\\blue0;}\\f0 x\\\\FRTF(A:Memo)\\\\y}");
+			r.SetTemplateBuffer(b, b.Length);
+			var o = new MemoryStream();
+			r.ExecuteStream(o);
+			Assert.Equal("{\\rtf1\\ansi{\\fonttbl{\\f0 Arial;}{\\f1 Courier;}}{\\colortbl;\\red255\\green0\\blue0;\\red0\\green0\\blue255;}\\f0 " + body,
+				Encoding.ASCII.GetString(o.ToArray()));
+		}
 	}
 }

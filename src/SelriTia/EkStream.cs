@@ -241,6 +241,13 @@ namespace CyleTecStream
 					break;
 			}
 			Flush();
+			// what the report writes next must not run into a control word
+			if (FWordOpen)
+			{
+				if (OutStream.Position == FLastParPosition + 4)
+					FLastParDelimeter = " ";
+				Write(" ");
+			}
 
 			if (StyleTable.Count > 0)
 				StyleTable.CorrectNewStyles();

@@ -267,7 +267,6 @@ namespace CyleTecStream
 			TEKkwAction a = CyleTecStream.kwtable[i];
 			int n = 0;
 			bool hasNum = (FParam.Length > 0) && int.TryParse(FParam, out n);
-			bool inTable = FOwner.InTable;
 			switch (a.a)
 			{
 				case EKkwActionMethod.amSkip:
@@ -278,7 +277,7 @@ namespace CyleTecStream
 					Copy();
 					break;
 				case EKkwActionMethod.amSkipInTable:
-					if (!inTable)
+					if (!FOwner.InTable)
 						Copy();
 					break;
 				case EKkwActionMethod.amSkipRun:
@@ -454,9 +453,9 @@ namespace CyleTecStream
 				string id = EkBaseRTFReport.WordParam(l, "\\listid"), tid = EkBaseRTFReport.WordParam(l, "\\listtemplateid");
 				CyleTecListObject found = null;
 				foreach (CyleTecListObject o in lt.ListObj)
-					if (o.StrForCompare == cmp) found = o;
+					if ((found == null) && (o.StrForCompare == cmp)) found = o;
 				foreach (CyleTecListObject o in lt.ListNewObj)
-					if (o.StrForCompare == cmp) found = o;
+					if ((found == null) && (o.StrForCompare == cmp)) found = o;
 				if (found != null)
 				{
 					FListIdTable.AddRepl(ToInt(id), ToInt(found.ListID));
@@ -489,7 +488,7 @@ namespace CyleTecStream
 				foreach (ArrayList a in new ArrayList[] { lt.ListOverrideObj, lt.ListOverrideNewObj })
 					foreach (CyleTecListOverrideObject o in a)
 					{
-						if ((o.ListID == nid) && (o.StrForCompare == cmp)) found = o;
+						if ((found == null) && (o.ListID == nid) && (o.StrForCompare == cmp)) found = o;
 						if (o.LsID == lsid) clash = true;
 					}
 				if (found != null)

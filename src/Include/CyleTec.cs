@@ -321,7 +321,7 @@ namespace CyleTecReport
             }
             catch
             {
-                s = txt2rtf("#Can''t load file " + s) + soutrtf;
+                s = txt2rtf("#Can't load file " + s) + soutrtf;
                 wr(s);
                 if (b1 != null)
                 {

@@ -288,6 +288,7 @@ public class EkImageFormat
 		
 		FBorder.BrType = Value.BrType;
 		if (Value.Width > 3.5) Value.Width = (float) 3.5;
+		FBorder.Width = Value.Width;
 		b = (byte) (System.Math.Round(20.0 * Value.Width));
 		if (b > 75) b = 75;
 		FBorderTwips = b;

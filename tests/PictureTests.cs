@@ -117,5 +117,88 @@ namespace CyleTec.Tests
 			// at 192 dpi the same 40 x 20 pixels are half as large
 			Assert.Contains("{\\pict\\emfblip\\picw529\\pich265\\picwgoal300\\pichgoal150 ", o);
 		}
+
+		[Fact]
+		public void ABorderColourOutsideTheStandardColoursIsColourZero()
+		{
+			var r = PhotoReport();
+			r.OnImageFormat += e => e.ImageFormat.SetBorderType(EkImageBorderType.brSingle, 1, 16);
+			string o = ReportTests.Run(r, Head + "\\\\FIMG(A:Photo)\\\\\\par}");
+			Assert.Contains("{\\colortbl;\\red0\\green0\\blue0;}", o);
+			Assert.Contains("\\brdrs\\brdrw20\\brdrcf1 ", o);
+		}
+
+		[Fact]
+		public void AnIndexedImageIsMeasuredAndDrawnThroughACopy()
+		{
+			var r = new CyleTecReport.CyleTec(new Container());
+			var t = new DataTable();
+			t.Columns.Add("Photo", typeof(byte[]));
+			t.Rows.Add(new object[] { Encoded(ImageFormat.Gif) });
+			r.ReportData.Add(t, "A");
+			string o = ReportTests.Run(r, Head + "\\\\FIMG(A:Photo)\\\\\\par}");
+			Assert.Contains(Emf96 + "010000006C000000", o);
+		}
+
+		static EkImageFormat Format40x20()
+		{
+			return new EkImageFormat(40, 20, 1058, 529);
+		}
+
+		[Fact]
+		public void FitScaleToXScalesBothSidesWhenProportional()
+		{
+			var f = Format40x20();
+			f.FitScaleToX(20);
+			Assert.Equal(new double[] { 50, 20, 529, 50, 10, 264.5 }, new double[] { f.ScaleX, f.SizeX, f.SizeXmm, f.ScaleY, f.SizeY, f.SizeYmm });
+		}
+
+		[Fact]
+		public void ScaleXLeavesTheHeightWhenNotProportional()
+		{
+			var f = Format40x20();
+			f.Proportional = false;
+			f.ScaleX = 200;
+			Assert.Equal(new double[] { 200, 80, 2116, 100, 20, 529 }, new double[] { f.ScaleX, f.SizeX, f.SizeXmm, f.ScaleY, f.SizeY, f.SizeYmm });
+		}
+
+		[Fact]
+		public void SizeXmmSetsTheScaleByItsRatio()
+		{
+			var f = Format40x20();
+			f.SizeXmm = 2116;
+			Assert.Equal(new double[] { 200, 80, 200, 40, 1058 }, new double[] { f.ScaleX, f.SizeX, f.ScaleY, f.SizeY, f.SizeYmm });
+		}
+
+		[Fact]
+		public void BorderWidthIsCappedAtThreeAndAHalfAndRoundsToNone()
+		{
+			var f = Format40x20();
+			f.SetBorderType(EkImageBorderType.brThick, 5, 3);
+			Assert.Equal(70, f.BorderTwips);
+			Assert.Equal(EkImageBorderType.brThick, f.Border.BrType);
+			f.SetBorderType(EkImageBorderType.brThick, 0.02f, 3);
+			Assert.Equal(EkImageBorderType.brNone, f.Border.BrType);
+		}
+
+		[Fact]
+		public void EkColorPacksRedGreenBlueAsBgr()
+		{
+			var c = new EkColor();
+			c.color = (EkColorType)0x00332211;
+			Assert.Equal(new byte[] { 0x11, 0x22, 0x33 }, new byte[] { c.r, c.g, c.b });
+			c.b = 0x44;
+			Assert.Equal(0x00442211, (int)c.color);
+		}
+
+		[Fact]
+		public void UseColorStartsWithTheAutoColourAndReusesAnEntry()
+		{
+			var l = new EkColorStringList();
+			Assert.Equal(1, l.UseColor("\\red1\\green2\\blue3;"));
+			Assert.Equal(2, l.UseColor("\\red4\\green5\\blue6;"));
+			Assert.Equal(1, l.UseColor("\\red1\\green2\\blue3;"));
+			Assert.Equal(";", l[0]);
+		}
 	}
 }

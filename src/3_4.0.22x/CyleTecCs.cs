@@ -89,6 +89,8 @@ namespace CyleTecReport
                         }
                         break;
                     }
+                case -4:
+                case -33: case -34: case -35: case -36: case -37: case -38:
                 case (int)EFunctions.vcCOPY:
                 case (int)EFunctions.vcSUBSTR:
                 case (int)EFunctions.vcSTRPOS:
@@ -910,7 +912,7 @@ namespace CyleTecReport
             if (targetr.Length == 0)
                 targetr = sourcer;
             wr("{\\field{\\*\\fldinst {\\lang" + slang + " HYPERLINK \"" + txt2rtf(sourcer) + "\" }}"
-                + "'{\\fldrslt \\lang" + slang + " " + txt2rtf(targetr) + "}}"
+                + "{\\fldrslt \\lang" + slang + " " + txt2rtf(targetr) + "}}"
                 + soutrtf);
         }
 

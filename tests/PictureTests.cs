@@ -4,6 +4,7 @@ using System.Data;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
+using System.Text;
 using AldaTec;
 using BraviTo;
 using EkFunc;
@@ -16,6 +17,16 @@ namespace CyleTec.Tests
 		const string Head = "{\\rtf1\\ansi{\\fonttbl{\\f0 Arial;}}\\f0 ";
 		// a 40 x 20 image at 96 dpi is 1058 x 529 hundredths of a mm and 600 x 300 twips
 		const string Emf96 = "{\\pict\\emfblip\\picw1058\\pich529\\picwgoal600\\pichgoal300 ";
+
+		// the whole output: a picture changes the colour table
+		static string Run(CyleTecReport.CyleTec r, string template)
+		{
+			byte[] b = Encoding.ASCII.GetBytes(template);
+			r.SetTemplateBuffer(b, b.Length);
+			var ms = new MemoryStream();
+			r.ExecuteStream(ms);
+			return Encoding.ASCII.GetString(ms.ToArray());
+		}
 
 		static Bitmap Image40x20(float dpi)
 		{
@@ -49,7 +60,7 @@ namespace CyleTec.Tests
 		[Fact]
 		public void FimgOfAByteColumnWritesAnEmfGroupOfTheImageSize()
 		{
-			string o = ReportTests.Run(PhotoReport(), Head + "\\\\FIMG(A:Photo)\\\\\\par}");
+			string o = Run(PhotoReport(), Head + "\\\\FIMG(A:Photo)\\\\\\par}");
 			int p = o.IndexOf(Emf96);
 			Assert.True(p > 0, o);
 			// the stand-in's metafile: EMR_HEADER of 108 bytes, then EMR_EOF, hex-dumped
@@ -66,7 +77,7 @@ namespace CyleTec.Tests
 				var r = new CyleTecReport.CyleTec(new Container());
 				r.eoGraphicsWmfCompatible = true;
 				r.CreateVar("Logo", path);
-				string o = ReportTests.Run(r, Head + "\\\\FIMG(Logo)\\\\\\par}");
+				string o = Run(r, Head + "\\\\FIMG(Logo)\\\\\\par}");
 				Assert.Contains("{\\pict\\wmetafile8\\picw1058\\pich529\\picwgoal600\\pichgoal300 0100090000031A", o);
 			}
 			finally
@@ -80,7 +91,7 @@ namespace CyleTec.Tests
 		{
 			var r = new CyleTecReport.CyleTec(new Container());
 			r.CreateVar("Logo", "/nonexistent/logo.png");
-			string o = ReportTests.Run(r, Head + "\\\\FIMG(Logo)\\\\\\par}");
+			string o = Run(r, Head + "\\\\FIMG(Logo)\\\\\\par}");
 			Assert.Contains("Can't load file /nonexistent/logo.png", o);
 			Assert.DoesNotContain("\\pict", o);
 		}
@@ -96,7 +107,7 @@ namespace CyleTec.Tests
 				e.ImageFormat.ScaleX = 50;
 				e.ImageFormat.SetBorderType(EkImageBorderType.brDouble, 1, 12);
 			};
-			string o = ReportTests.Run(r, Head + "\\\\FIMG(A:Photo,3)\\\\\\par}");
+			string o = Run(r, Head + "\\\\FIMG(A:Photo,3)\\\\\\par}");
 			Assert.Equal(3, index);
 			Assert.Contains("{\\colortbl;\\red0\\green0\\blue255;}", o);
 			Assert.Contains("\\picw1058\\pich529\\picwgoal300\\pichgoal150\\brdrdb\\brdrw20\\brdrcf1 ", o);
@@ -113,7 +124,7 @@ namespace CyleTec.Tests
 			f.OnCalculate += (s, e) => e.UDFResult = Image40x20(192);
 			list.Functions.Add(f);
 			r.UDFList = list;
-			string o = ReportTests.Run(r, Head + "\\\\Logo()\\\\\\par}");
+			string o = Run(r, Head + "\\\\Logo()\\\\\\par}");
 			// at 192 dpi the same 40 x 20 pixels are half as large
 			Assert.Contains("{\\pict\\emfblip\\picw529\\pich265\\picwgoal300\\pichgoal150 ", o);
 		}
@@ -123,7 +134,7 @@ namespace CyleTec.Tests
 		{
 			var r = PhotoReport();
 			r.OnImageFormat += e => e.ImageFormat.SetBorderType(EkImageBorderType.brSingle, 1, 16);
-			string o = ReportTests.Run(r, Head + "\\\\FIMG(A:Photo)\\\\\\par}");
+			string o = Run(r, Head + "\\\\FIMG(A:Photo)\\\\\\par}");
 			Assert.Contains("{\\colortbl;\\red0\\green0\\blue0;}", o);
 			Assert.Contains("\\brdrs\\brdrw20\\brdrcf1 ", o);
 		}
@@ -136,7 +147,7 @@ namespace CyleTec.Tests
 			t.Columns.Add("Photo", typeof(byte[]));
 			t.Rows.Add(new object[] { Encoded(ImageFormat.Gif) });
 			r.ReportData.Add(t, "A");
-			string o = ReportTests.Run(r, Head + "\\\\FIMG(A:Photo)\\\\\\par}");
+			string o = Run(r, Head + "\\\\FIMG(A:Photo)\\\\\\par}");
 			Assert.Contains(Emf96 + "010000006C000000", o);
 		}
 

@@ -37,9 +37,9 @@ namespace CyleTec.Tests
 			return b;
 		}
 
-		static byte[] Encoded(ImageFormat format, float dpi = 96)
+		static byte[] Encoded(ImageFormat format)
 		{
-			using (var b = Image40x20(dpi))
+			using (var b = Image40x20(96))
 			{
 				var ms = new MemoryStream();
 				b.Save(ms, format);

@@ -1,3 +1,4 @@
+using System;
 using System.Data;
 using AldaTec;
 using Xunit;
@@ -7,14 +8,36 @@ namespace CyleTec.Tests
 	public class DataItemTests
 	{
 		[Fact]
-		public void NavigatesATable()
+		public void NavigatesATableAndShowsEmptyValuesPastTheEnd()
 		{
-			var t = new DataTable();
-			t.Columns.Add("Name", typeof(string));
-			t.Rows.Add("a");
 			var item = new EkReportDataItem();
-			item.Source = t;
-			Assert.Equal("a", item.GetItemByName("Name"));
+			item.Source = ReportTests.Orders();
+			item.Last();
+			Assert.Equal("Cake", item.GetItemByName("Name"));
+			item.Next();
+			Assert.True(item.Eof());
+			Assert.Equal("", item.GetItemByName("Name"));
+			Assert.Equal(0.0, item.GetItemByIndex(1));
+			item.Prior();
+			item.Prior();
+			Assert.True(item.Bof());
+			Assert.Equal("Tea", item.GetItemByIndex(0));
+			Assert.Throws<Exception>(() => item.Source = "not a data source");
+		}
+
+		[Fact]
+		public void ReadsADataReaderForwardOnly()
+		{
+			var item = new EkReportDataItem();
+			var reader = ReportTests.Orders().CreateDataReader();
+			reader.Read();
+			item.Source = reader;
+			Assert.Equal("Tea", item.GetItemByName("name"));
+			item.Next();
+			Assert.Equal(4.0, item.GetItemByIndex(1));
+			item.Next();
+			Assert.True(item.Eof());
+			Assert.Throws<Exception>(() => item.First());
 		}
 	}
 }

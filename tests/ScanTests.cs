@@ -128,7 +128,7 @@ namespace CyleTec.Tests
 			list.Functions.Add(twice);
 			list.Functions.Add(bold);
 			r.UDFList = list;
-			Assert.Equal("\\lang1033 5|", Run(r, "\\\\Twice(O:Price)\\\\|").Substring(0, 12).Replace("\\lang1033 5|", "\\lang1033 5|"));
+			Assert.Equal("\\lang1033 5|", Run(r, "\\\\Twice(O:Price)\\\\|"));
 			Assert.Contains("bold", Run(r, "\\\\Bold()\\\\"));
 			Assert.Throws<Exception>(() => Run(r, "\\\\Twice(1, 2)\\\\"));
 			Assert.Contains("more than maximum", r.LastErrMsg);

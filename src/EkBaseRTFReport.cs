@@ -46,21 +46,21 @@ namespace AldaTec
 		internal byte FCharset;
 
 		/// <summary>
-		/// The 16 standard colours, indexed by the colour index of an image border
+		/// The 16 standard colours (0x00BBGGRR), indexed by the colour index of an image border
 		/// </summary>
 		internal static readonly int[] StandardColors = new int[16] {
-			0x000000, 0x800000, 0x008000, 0x808000, 0x000080, 0x800080, 0x008080, 0x808080,
-			0xC0C0C0, 0xFF0000, 0x00FF00, 0xFFFF00, 0x0000FF, 0xFF00FF, 0x00FFFF, 0xFFFFFF };
+			0x000000, 0x000080, 0x008000, 0x008080, 0x800000, 0x800080, 0x808000, 0x808080,
+			0xC0C0C0, 0x0000FF, 0x00FF00, 0x00FFFF, 0xFF0000, 0xFF00FF, 0xFFFF00, 0xFFFFFF };
 
 		/// <summary>
 		/// Windows code pages of the font charsets
 		/// </summary>
 		internal static readonly int[,] CharsetCodePages = new int[,] {
-			{0, 1252}, {1, 0}, {2, 0}, {77, 10000}, {128, 932}, {129, 949}, {130, 1361}, {134, 936}, {136, 950},
+			{0, 1252}, {77, 10000}, {128, 932}, {129, 949}, {130, 1361}, {134, 936}, {136, 950},
 			{161, 1253}, {162, 1254}, {177, 1255}, {178, 1256}, {186, 1257}, {204, 1251}, {222, 874}, {238, 1250}, {255, 437} };
 
 		internal static readonly string[] BalancedGroups = new string[] {
-			"\\*", "\\pict", "\\object", "\\result", "\\fldrslt", "\\nonshppict", "\\shppict", "\\shp" };
+			"\\pict", "\\object", "\\result", "\\fldrslt", "\\nonshppict", "\\shppict", "\\shp" };
 
 		internal static readonly string[] BoundaryWords = new string[] {
 			"\\par", "\\cell", "\\row", "\\page", "\\sect", "\\line" };
@@ -84,7 +84,7 @@ namespace AldaTec
 			for (int i = 0; i < 16; i++)
 			{
 				FColorTable[i] = new EkColor();
-				FColorTable[i].color = (EkColorType)(((StandardColors[i] & 0xFF) << 16) | (StandardColors[i] & 0xFF00) | ((StandardColors[i] >> 16) & 0xFF));
+				FColorTable[i].color = (EkColorType)StandardColors[i];
 			}
 			FLang = 1033;
 			FCharset = 1;
@@ -470,7 +470,7 @@ namespace AldaTec
 
 		/// <summary>
 		/// Reads the control word at p (a back slash and letters, with its numeric parameter);
-		/// returns the word with its back slash and leaves p after it and its delimiting space
+		/// returns the word with its back slash and leaves p after it and its delimiting space (and the data of \bin)
 		/// </summary>
 		protected internal string ReadControlWord(ref int p, out string param)
 		{
@@ -487,7 +487,32 @@ namespace AldaTec
 			param = Encoding.ASCII.GetString(PFile, n - 1, p - n);
 			if (TChar(p) == ' ')
 				p++;
+			if ((word == "\\bin") && (param.Length > 0))
+				p += Convert.ToInt32(param);
 			return word;
+		}
+
+		/// <summary>
+		/// True when a group that begins with \* (an ignorable destination) stands at p
+		/// </summary>
+		protected internal bool IgnorableGroup(int p)
+		{
+			return (TChar(p) == '{') && (TChar(p + 1) == '\\') && (TChar(p + 2) == '*');
+		}
+
+		/// <summary>
+		/// Moves p over one control word, ignorable group, control symbol or character; returns the control word or ""
+		/// </summary>
+		protected internal string StepOver(ref int p)
+		{
+			string param;
+			if ((TChar(p) == '\\') && AldaTec.Letter(TChar(p + 1)))
+				return ReadControlWord(ref p, out param);
+			if (IgnorableGroup(p))
+				p = GroupEnd(p);
+			else
+				p += (TChar(p) == '\\') ? 2 : 1;
+			return "";
 		}
 
 		/// <summary>
@@ -504,9 +529,7 @@ namespace AldaTec
 					if (AldaTec.Letter(TChar(p + 1)))
 					{
 						string param;
-						string w = ReadControlWord(ref p, out param);
-						if ((w == "\\bin") && (param.Length > 0))
-							p += Convert.ToInt32(param);
+						ReadControlWord(ref p, out param);
 						continue;
 					}
 					p += 2;
@@ -558,6 +581,53 @@ namespace AldaTec
 			return Result;
 		}
 
+		/// <summary>
+		/// The fonts of a font table group as "{\fN...;}" strings
+		/// </summary>
+		protected internal static ArrayList FontStrings(string g)
+		{
+			g = g.Replace("\r", "").Replace("\n", "");
+			ArrayList Result = SubGroups(g);
+			if (Result.Count == 0)
+			{
+				int p = g.IndexOf("\\fonttbl") + 8;
+				foreach (string f in g.Substring(p, g.Length - p - 1).Split(';'))
+				{
+					if (f.Trim().Length > 0)
+						Result.Add("{" + f.Trim() + ";}");
+				}
+			}
+			return Result;
+		}
+
+		/// <summary>
+		/// The entries of a colour table group without their ';' (the first, auto colour, is "")
+		/// </summary>
+		protected internal static string[] ColorStrings(string g)
+		{
+			g = g.Replace("\r", "").Replace("\n", "");
+			int p = g.IndexOf("\\colortbl") + 9;
+			string[] Result = g.Substring(p, g.Length - p - 1).Split(';');
+			Array.Resize(ref Result, Result.Length - 1);
+			for (int i = 0; i < Result.Length; i++)
+				Result[i] = Result[i].Trim();
+			return Result;
+		}
+
+		/// <summary>
+		/// The {\listname ...} group of a list group, "" when it has none
+		/// </summary>
+		protected internal static string ListName(string l)
+		{
+			string Result = "";
+			foreach (string g in SubGroups(l))
+			{
+				if (g.StartsWith("{\\listname"))
+					Result = g;
+			}
+			return Result;
+		}
+
 		protected internal static string WordParam(string s, string word)
 		{
 			int i = 0;
@@ -589,27 +659,17 @@ namespace AldaTec
 			{
 				case "\\fonttbl":
 					IsFontTable = true;
-					ArrayList fonts = SubGroups(s);
-					if (fonts.Count == 0)
-					{
-						foreach (string f in s.Substring(9, s.Length - 10).Split(';'))
-						{
-							if (f.Trim().Length > 0)
-								fonts.Add("{" + f.Trim() + ";}");
-						}
-					}
-					foreach (string f in fonts)
-						RTFFont.Add(f.Replace("\r", "").Replace("\n", ""));
+					RTFFont.AddRange(FontStrings(s));
 					CmSaveTableItem(-17);
 					break;
 				case "\\colortbl":
 					IsColorTable = true;
-					string[] colors = s.Substring(10, s.Length - 11).Replace("\r", "").Replace("\n", "").Split(';');
-					DocColorCount = colors.Length - 1;
+					string[] colors = ColorStrings(s);
+					DocColorCount = colors.Length;
 					DocColorTable = new EkColor[DocColorCount];
 					for (int i = 0; i < DocColorCount; i++)
 					{
-						string c = colors[i].Trim();
+						string c = colors[i];
 						RTFColor.Add(c + ";");
 						DocColorTable[i] = new EkColor();
 						if (c.Length > 0)
@@ -636,15 +696,7 @@ namespace AldaTec
 					foreach (string l in SubGroups(s))
 					{
 						if (l.StartsWith("{\\list") && !AldaTec.Letter(l[6]))
-						{
-							string name = "";
-							foreach (string g in SubGroups(l))
-							{
-								if (g.StartsWith("{\\listname"))
-									name = g;
-							}
-							RTFListTable.AddListString(false, l, WordParam(l, "\\listtemplateid"), WordParam(l, "\\listid"), name, ListCompareString(l));
-						}
+							RTFListTable.AddListString(false, l, WordParam(l, "\\listtemplateid"), WordParam(l, "\\listid"), ListName(l), ListCompareString(l));
 						else
 							RTFListTable.PictList.Add(l);
 					}
@@ -686,21 +738,9 @@ namespace AldaTec
 			{
 				if (TypedSlash(p) > 0)
 					return p;
-				char c = TChar(p);
-				if ((c == '\\') && AldaTec.Letter(TChar(p + 1)))
-				{
-					string param;
-					string w = ReadControlWord(ref p, out param);
-					if (IsBoundary(w) || (w == "\\bin"))
-						return 0;
-					continue;
-				}
-				if ((c == '{') && (TChar(p + 1) == '\\') && (TChar(p + 2) == '*'))
-				{
-					p = GroupEnd(p);
-					continue;
-				}
-				p += (c == '\\') ? 2 : 1;
+				string w = StepOver(ref p);
+				if (IsBoundary(w) || (w == "\\bin"))
+					return 0;
 			}
 			return 0;
 		}
@@ -714,7 +754,6 @@ namespace AldaTec
 			var items = new ArrayList();
 			while (p <= Lent)
 			{
-				char c = TChar(p);
 				if (TypedSlash(p) > 0)
 				{
 					int e = FindItemEnd(p);
@@ -729,22 +768,8 @@ namespace AldaTec
 					p = e + TypedSlash(e);
 					continue;
 				}
-				if ((c == '{') && (TChar(p + 1) == '\\') && (TChar(p + 2) == '*'))
-				{
-					p = GroupEnd(p);
-					continue;
-				}
-				if ((c == '\\') && AldaTec.Letter(TChar(p + 1)))
-				{
-					string param;
-					string w = ReadControlWord(ref p, out param);
-					if (w == "\\bin")
-						p += (param.Length > 0) ? Convert.ToInt32(param) : 0;
-					if (w == "\\row")
-						break;
-					continue;
-				}
-				p += (c == '\\') ? 2 : 1;
+				if (StepOver(ref p) == "\\row")
+					break;
 			}
 			if (items.Count < 2)
 				return null;
@@ -781,7 +806,7 @@ namespace AldaTec
 					if ((TChar(q) == '\\') && AldaTec.Letter(TChar(q + 1)))
 						word = ReadControlWord(ref q, out param);
 					bool header = (word == "\\fonttbl") || (word == "\\colortbl") || (word == "\\stylesheet") || (word == "\\info") || (word == "\\listtable") || (word == "\\listoverridetable");
-					bool balanced = !header && ((TChar(p + 2) == '*') || ((word != "\\*") && (Array.IndexOf(BalancedGroups, word) >= 0)));
+					bool balanced = !header && (IgnorableGroup(p) || (Array.IndexOf(BalancedGroups, word) >= 0));
 					if (header || balanced)
 					{
 						CmSaveBlocItem();
@@ -835,8 +860,6 @@ namespace AldaTec
 					string param;
 					int q = p;
 					string word = ReadControlWord(ref q, out param);
-					if (word == "\\bin")
-						q += (param.Length > 0) ? Convert.ToInt32(param) : 0;
 					if ((word == "\\uc") && (param.Length > 0))
 						UnicodeSkipCount = Convert.ToInt32(param);
 					if ((word == "\\u") && (param.Length > 0))
@@ -910,7 +933,7 @@ namespace AldaTec
 					p++;
 					continue;
 				}
-				if ((c == '{') && (TChar(p + 1) == '\\') && (TChar(p + 2) == '*'))
+				if (IgnorableGroup(p))
 				{
 					int e = GroupEnd(p);
 					Result.Append(TString(p, e));

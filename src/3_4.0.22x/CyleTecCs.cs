@@ -90,7 +90,12 @@ namespace CyleTecReport
                         break;
                     }
                 case -4:
-                case -33: case -34: case -35: case -36: case -37: case -38:
+                case -33:
+                case -34:
+                case -35:
+                case -36:
+                case -37:
+                case -38:
                 case (int)EFunctions.vcCOPY:
                 case (int)EFunctions.vcSUBSTR:
                 case (int)EFunctions.vcSTRPOS:

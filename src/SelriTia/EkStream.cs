@@ -402,28 +402,15 @@ namespace CyleTecStream
 
 		protected internal void ReadFonts(string g)
 		{
-			g = g.Replace("\r", "").Replace("\n", "");
-			ArrayList fonts = EkBaseRTFReport.SubGroups(g);
-			if (fonts.Count == 0)
-			{
-				int p = g.IndexOf("\\fonttbl") + 8;
-				foreach (string f in g.Substring(p, g.Length - p - 1).Split(';'))
-				{
-					if (f.Trim().Length > 0)
-						fonts.Add("{" + f.Trim() + ";}");
-				}
-			}
-			foreach (string f in fonts)
+			foreach (string f in EkBaseRTFReport.FontStrings(g))
 				FontTable.AddNew(f);
 		}
 
 		protected internal void ReadColors(string g)
 		{
-			g = g.Replace("\r", "").Replace("\n", "");
-			int p = g.IndexOf("\\colortbl") + 9;
-			string[] colors = g.Substring(p, g.Length - p - 1).Split(';');
-			for (int i = 0; i < colors.Length - 1; i++)
-				ColorTable.AddNew(i, colors[i].Trim() + ";");
+			string[] colors = EkBaseRTFReport.ColorStrings(g);
+			for (int i = 0; i < colors.Length; i++)
+				ColorTable.AddNew(i, colors[i] + ";");
 		}
 
 		protected internal static string ReplaceParam(string s, string word, string oldValue, string newValue)
@@ -466,10 +453,7 @@ namespace CyleTecStream
 					s = ReplaceParam(s, "\\listid", id, nid = lt.GetNewListID().ToString());
 				if ((tid.Length > 0) && lt.ExistsListTemplateID(ToInt(tid)))
 					s = ReplaceParam(s, "\\listtemplateid", tid, ntid = lt.GetNewListTemplateID().ToString());
-				string name = "";
-				foreach (string sg in EkBaseRTFReport.SubGroups(l))
-					if (sg.StartsWith("{\\listname")) name = sg;
-				lt.AddListString(true, s, ntid.Length > 0 ? ntid : "-1", nid, name, cmp);
+				lt.AddListString(true, s, ntid.Length > 0 ? ntid : "-1", nid, EkBaseRTFReport.ListName(l), cmp);
 				FListIdTable.AddRepl(ToInt(id), ToInt(nid));
 			}
 		}

@@ -1417,6 +1417,7 @@ namespace AldaTec
 					f.Write(iempty);
 					break;
 
+				case 6:
 				case 10:
 				case 11:
 					f.Write(iempty);
@@ -1486,6 +1487,7 @@ namespace AldaTec
 					iempty = (int)f.Read();
 					break;
 
+				case 6:
 				case 10:
 				case 11:
 					iempty = (int)f.Read();

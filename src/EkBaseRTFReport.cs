@@ -87,7 +87,7 @@ namespace AldaTec
 				FColorTable[i].color = (EkColorType)StandardColors[i];
 			}
 			FLang = 1033;
-			FCharset = 1;
+			SetCharset(1);
 			FRTFStyleMode = 0;
 		}
 
@@ -314,7 +314,7 @@ namespace AldaTec
 				if (CharsetCodePages[i, 0] == Value)
 					cp = CharsetCodePages[i, 1];
 			}
-			FWriteEncoding = (cp == 0) ? Encoding.Default : Encoding.GetEncoding(cp);
+			FWriteEncoding = Encoding.GetEncoding((cp == 0) ? System.Globalization.CultureInfo.CurrentCulture.TextInfo.ANSICodePage : cp);
 			FWriteCodePage = cp;
 			FCharset = Value;
 		}

@@ -146,6 +146,40 @@ namespace CyleTec.Tests
 		}
 
 		[Fact]
+		public void WritesAHyperlinkOfADataFieldAndTheItemsAfterIt()
+		{
+			var t = new DataTable();
+			t.Columns.Add("Url", typeof(string));
+			t.Rows.Add("http://example.org/x|Example");
+			var r = NewReport();
+			r.ReportData.Add(t, "L");
+			Assert.Equal("{\\field{\\*\\fldinst {\\lang1033 HYPERLINK \"http://example.org/x\" }}{\\fldrslt \\lang1033 Example}}|\\lang1033 Tea",
+				Run(r, "\\\\FLNK(L:Url)\\\\|\\\\Orders:Name\\\\"));
+		}
+
+		[Fact]
+		public void ReadsNumbersWithTheReportsSeparatorsAndTemplateTextInTheCulturesCodePage()
+		{
+			var culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+			System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("en-US");
+			try
+			{
+				var r = NewReport();
+				r.CreateVar("N", 1234.5);
+				r.CreateVar("City", "Z\u00fcrich");
+				Assert.Equal("\\lang1033 Caf\\'e9|yes", Run(r, "\\\\\"Caf\\'e9\"\\\\|\\\\if(City = \"Z\\'fcrich\")\\\\yes\\\\endif\\\\"));
+				r.DecimalSeparator = ",";
+				r.ThousandSeparator = ".";
+				Assert.Equal("\\lang1033 1.234,50|\\lang1033 1234,500|\\lang1033 1234-50|\\lang1033 1235,5",
+					Run(r, "\\\\FNUM(1234.5,2)\\\\|\\\\FFIX(1234.5,3)\\\\|\\\\FFIXR(1234.5,2)\\\\|\\\\N + 1\\\\"));
+			}
+			finally
+			{
+				System.Threading.Thread.CurrentThread.CurrentCulture = culture;
+			}
+		}
+
+		[Fact]
 		public void WritesTheRunTimeTrace()
 		{
 			var r = NewReport();

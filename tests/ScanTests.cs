@@ -110,6 +110,18 @@ namespace CyleTec.Tests
 		}
 
 		[Fact]
+		public void KeepsDoublePrecisionInArithmeticAndSums()
+		{
+			var t = new DataTable();
+			t.Columns.Add("V", typeof(double));
+			t.Rows.Add(100000.01);
+			t.Rows.Add(200000.02);
+			t.Rows.Add(0.5);
+			Assert.Equal("\\lang1033 123456790|\\lang1033 16777217|\\lang1033 300000.53",
+				Run(With(t), "\\\\123456789 + 1\\\\|\\\\16777217 * 1\\\\|\\\\scan(O),SUM(O:V,T)\\\\\\\\endscan\\\\\\\\T\\\\"));
+		}
+
+		[Fact]
 		public void CallsUserDefinedFunctions()
 		{
 			var r = With(Orders());

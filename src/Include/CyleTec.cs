@@ -530,9 +530,11 @@ namespace CyleTecReport
                 }
                 double rr;
                 bool ok;
+                var NumFormat = (System.Globalization.NumberFormatInfo)(System.Threading.Thread.CurrentThread.CurrentCulture.NumberFormat.Clone());
+                AdjustFormatProvider(NumFormat, false);
                 try
                 {
-                    rr = Convert.ToDouble(s);
+                    rr = Convert.ToDouble(s, NumFormat);
                     ok = true;
                 }
                 catch

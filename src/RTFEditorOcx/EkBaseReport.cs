@@ -460,7 +460,9 @@ namespace AldaTec
 					Tmps = new String(s_chararray);
 				}
 			}
-			return Convert.ToDouble(Tmps);
+			var NumFormat = (System.Globalization.NumberFormatInfo)(System.Threading.Thread.CurrentThread.CurrentCulture.NumberFormat.Clone());
+			OwnerBaseReport.AdjustFormatProvider(NumFormat, false);
+			return Convert.ToDouble(Tmps, NumFormat);
 		}
 
 		/// <summary>
@@ -469,7 +471,7 @@ namespace AldaTec
 		/// <param name="Value"></param>
 		protected internal void SetAsFloat(double Value)
 		{
-			string Result = Convert.ToString(new decimal((Single)Value));
+			string Result = Convert.ToString(new decimal(Value));
 			String Sep = OwnerBaseReport.DecimalSeparator;
 			if (String.Compare(Sep, ".") != 0)
 			{

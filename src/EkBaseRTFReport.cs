@@ -695,8 +695,9 @@ namespace AldaTec
 					IsListTable = true;
 					foreach (string l in SubGroups(s))
 					{
+						string tid = WordParam(l, "\\listtemplateid");
 						if (l.StartsWith("{\\list") && !AldaTec.Letter(l[6]))
-							RTFListTable.AddListString(false, l, WordParam(l, "\\listtemplateid"), WordParam(l, "\\listid"), ListName(l), ListCompareString(l));
+							RTFListTable.AddListString(false, l, (tid.Length > 0) ? tid : "-1", WordParam(l, "\\listid"), ListName(l), ListCompareString(l));
 						else
 							RTFListTable.PictList.Add(l);
 					}

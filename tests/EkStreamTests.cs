@@ -134,23 +134,63 @@ namespace CyleTec.Tests
 			Assert.Equal("{\\*\\bkmkstart m}\\newword3 {\\pict\\f1 0a}\\bin3 }{x{\\f2\\u1046?\\'e9\\{}\\b z", Insert(Report(), rtf));
 		}
 
+		static string Frtf(CyleTecReport.CyleTec r, string template, string memo)
+		{
+			var t = new System.Data.DataTable();
+			t.Columns.Add("Memo", typeof(string));
+			t.Rows.Add(memo);
+			r.ReportData.Add(t, "A");
+			byte[] b = Encoding.ASCII.GetBytes(template);
+			r.SetTemplateBuffer(b, b.Length);
+			var o = new MemoryStream();
+			r.ExecuteStream(o);
+			return Encoding.ASCII.GetString(o.ToArray());
+		}
+
+		const string BulletMemo = "{\\rtf1{\\fonttbl{\\f0 Times;}{\\f1 Symbol;}}{\\*\\listtable{\\list\\listtemplateid7{\\listlevel\\levelnfc23{\\levelnumbers;}\\f1\\fi-360}\\listid9}}"
+			+ "{\\*\\listoverridetable{\\listoverride\\listid9\\listoverridecount0\\ls1}}\\pard\\ls1\\f1 a\\par}";
+
+		[Fact]
+		public void JoinedListLevelsPointAtTheRenumberedFonts()
+		{
+			var r = new CyleTecReport.CyleTec(new Container());
+			r.eoProcessLists = true;
+			string o = Frtf(r, "{\\rtf1\\ansi{\\fonttbl{\\f0 Arial;}{\\f1 Courier;}}\\f0 x\\\\FRTF(A:Memo)\\\\y}", BulletMemo);
+			Assert.Contains("{\\fonttbl{\\f0 Arial;}{\\f1 Courier;}{\\f2 Times;}{\\f3 Symbol;}}{\\*\\listtable{\\list\\listtemplateid7{\\listlevel\\levelnfc23{\\levelnumbers;}\\f3\\fi-360}\\listid9}}", o);
+			Assert.Contains("\\ls1\\f3 a", o);
+		}
+
+		[Fact]
+		public void ATemplateListWithoutTemplateIdTakesInsertedLists()
+		{
+			var r = new CyleTecReport.CyleTec(new Container());
+			r.eoProcessLists = true;
+			string o = Frtf(r, "{\\rtf1\\ansi{\\fonttbl{\\f0 Arial;}}{\\*\\listtable{\\list{\\listlevel\\levelnfc0;}\\listid5}}"
+				+ "{\\*\\listoverridetable{\\listoverride\\listid5\\listoverridecount0\\ls1}}\\f0 x\\\\FRTF(A:Memo)\\\\y}", BulletMemo);
+			Assert.Contains("{\\*\\listtable{\\list{\\listlevel\\levelnfc0;}\\listid5}{\\list\\listtemplateid7{", o);
+			Assert.Contains("{\\listoverride\\listid9\\listoverridecount0\\ls2}}\\f0 x\\pard\\f1\\ls2\\f2 a", o);
+		}
+
+		[Fact]
+		public void ThemeFontsOfTheTemplateStayAndThoseInsertedAreRenumbered()
+		{
+			Assert.Equal("{\\rtf1\\ansi{\\fonttbl{\\f0\\fswiss Arial;}{\\flominor\\f31506\\fswiss Calibri;}}\\f31506 xmy}",
+				Frtf(new CyleTecReport.CyleTec(new Container()), "{\\rtf1\\ansi{\\fonttbl{\\f0\\fswiss Arial;}{\\flominor\\f31506\\fswiss Calibri;}}\\f31506 x\\\\FRTF(A:Memo)\\\\y}", "{\\rtf1 m}"));
+			Assert.Equal("{\\rtf1\\ansi{\\fonttbl{\\f0\\fswiss Arial;}{\\flomajor\\f1\\froman Times New Roman;}{\\flominor\\f2\\fswiss Calibri;}}\\f0 x\\loch\\f2 m\\f1 ny}",
+				Frtf(new CyleTecReport.CyleTec(new Container()), "{\\rtf1\\ansi{\\fonttbl{\\f0\\fswiss Arial;}}\\f0 x\\\\FRTF(A:Memo)\\\\y}",
+				"{\\rtf1{\\fonttbl{\\f0\\fswiss Arial;}{\\flomajor\\f31500\\froman Times New Roman;}{\\flominor\\f31507\\fswiss Calibri;}}\\loch\\f31507 m\\f31500 n}"));
+		}
+
 		[Theory]
 		[InlineData(false, "x{\\f1\\cf2 M\\cf1 R}\r\r\r\r\ry}")]
 		[InlineData(true, "x{\\f1\\cf2 M\\cf1 R}\\par y}")]
 		public void FrtfInsertsTheFieldsRtfIntoTheReport(bool keepPar, string body)
 		{
-			var t = new System.Data.DataTable();
-			t.Columns.Add("Memo", typeof(string));
-			t.Rows.Add("{\\rtf1{\\fonttbl{\\f0 Courier;}}{\\colortbl;\\red0\\green0\\blue255;\\red255\\green0\\blue0;}{\\f0\\cf1 M\\cf2 R}\\par}");
 			var r = new CyleTecReport.CyleTec(new Container());
-			r.ReportData.Add(t, "A");
 			r.eoKeepFrtfPar = keepPar;
-			byte[] b = Encoding.ASCII.GetBytes("{\\rtf1\\ansi{\\fonttbl{\\f0 Arial;}}{\\colortbl;\\red255\\green0\\blue0;}\\f0 x\\\\FRTF(A:Memo)\\\\y}");
-			r.SetTemplateBuffer(b, b.Length);
-			var o = new MemoryStream();
-			r.ExecuteStream(o);
 			Assert.Equal("{\\rtf1\\ansi{\\fonttbl{\\f0 Arial;}{\\f1 Courier;}}{\\colortbl;\\red255\\green0\\blue0;\\red0\\green0\\blue255;}\\f0 " + body,
-				Encoding.ASCII.GetString(o.ToArray()));
+				Frtf(r, "{\\rtf1\\ansi{\\fonttbl{\\f0 Arial;}}{\\colortbl;\\red255\\green0\\blue0;}\\f0 x\\\\FRTF(A:Memo)\\\\y}",
+				"{\\rtf1{\\fonttbl{\\f0 Courier;}}{\\colortbl;\\red0\\green0\\blue255;\\red255\\green0\\blue0;}{\\f0\\cf1 M\\cf2 R}\\par}"));
 		}
 	}
 }

@@ -7,5 +7,6 @@ namespace CyleTecStream
 	{
 		public uint n;
 		public string text;
+		public string theme;
 	}
 }

@@ -44,7 +44,7 @@ namespace CyleTecStream
 			for (i = 0; i <= FCount - 1; i++)
 			{
 
-				if (FStrings[i].text == s)
+				if (FStrings[i].theme + FStrings[i].text == s)
 				{
 					result = i;
 					break;
@@ -58,7 +58,7 @@ namespace CyleTecStream
 		{
 			string result;
 			if (index >= 0 && index < FCount)
-				result = "{\\f" + FStrings[index].n.ToString() + FStrings[index].text;
+				result = "{" + FStrings[index].theme + "\\f" + FStrings[index].n.ToString() + FStrings[index].text;
 			else
 				result = "";
 			return result;
@@ -88,7 +88,9 @@ namespace CyleTecStream
 				return result;
 			}
 
-			if ((s[0] != '{') || (s[1] != '\\') || (s[2] != 'f') || !AldaTec.AldaTec.Digit(s[3]) || (s[sl - 1] != '}'))
+			int th = AldaTec.AldaTec.Letter(s[3]) ? s.IndexOf("\\f", 3) - 1 : 0;
+
+			if ((s[0] != '{') || (s[1] != '\\') || (s[2] != 'f') || (s[sl - 1] != '}') || (th < 0) || !AldaTec.AldaTec.Digit(s[th + 3]))
 			{
 				result = false;
 				return result;
@@ -98,14 +100,15 @@ namespace CyleTecStream
 			System.Array.Resize<EKFontStr>(ref FStrings, FCount);
 
 
-			int srcind = 4;
+			int srcind = 4 + th;
 			while ((srcind <= sl) && AldaTec.AldaTec.Digit(s[srcind - 1])) srcind++;
 
-			string srcStr = AldaTec.AldaTec.Copy(s, 4, srcind - 4);
+			string srcStr = AldaTec.AldaTec.Copy(s, 4 + th, srcind - 4 - th);
 
 			FStrings[FCount - 1].n = Convert.ToUInt32(srcStr);
 
 			FStrings[FCount - 1].text = AldaTec.AldaTec.Copy(s, srcind, sl);
+			FStrings[FCount - 1].theme = AldaTec.AldaTec.Copy(s, 2, th);
 
 			if (FStrings[FCount - 1].n > FHighNumber)
 				FHighNumber = (int)FStrings[FCount - 1].n;
@@ -128,26 +131,29 @@ namespace CyleTecStream
 				return result;
 			}
 
-			if ((s[0] != '{') || (s[1] != '\\') || (s[2] != 'f') || !AldaTec.AldaTec.Digit(s[3]) || (s[sl - 1] != '}'))
+			int th = AldaTec.AldaTec.Letter(s[3]) ? s.IndexOf("\\f", 3) - 1 : 0;
+
+			if ((s[0] != '{') || (s[1] != '\\') || (s[2] != 'f') || (s[sl - 1] != '}') || (th < 0) || !AldaTec.AldaTec.Digit(s[th + 3]))
 			{
 				result = false;
 				return result;
 			}
 
 
-			srcind = 4;
+			srcind = 4 + th;
 			while ((srcind <= sl) && AldaTec.AldaTec.Digit(s[srcind - 1])) srcind++;
 
-			srcStr = AldaTec.AldaTec.Copy(s, 4, srcind - 4);
+			srcStr = AldaTec.AldaTec.Copy(s, 4 + th, srcind - 4 - th);
 
 			stmp.n = Convert.ToUInt32(srcStr);
 
 			stmp.text = AldaTec.AldaTec.Copy(s, srcind, sl);
+			stmp.theme = AldaTec.AldaTec.Copy(s, 2, th);
 
 
 			int oldnumber = (int)stmp.n;
 
-			foundnumber = FindNumber(stmp.text);
+			foundnumber = FindNumber(stmp.theme + stmp.text);
 
 			if (foundnumber == -1)
 			{

@@ -391,11 +391,11 @@ namespace CyleTecStream
 					break;
 				case EKkwActionMethod.amProcessListTable:
 					if (FOwner.eoProcessLists)
-						ReadLists(g);
+						ReadLists(NewFonts(g));
 					break;
 				case EKkwActionMethod.amProcessListOverrideTable:
 					if (FOwner.eoProcessLists)
-						ReadListOverrides(g);
+						ReadListOverrides(NewFonts(g));
 					break;
 			}
 		}
@@ -416,6 +416,14 @@ namespace CyleTecStream
 		protected internal static string ReplaceParam(string s, string word, string oldValue, string newValue)
 		{
 			return System.Text.RegularExpressions.Regex.Replace(s, System.Text.RegularExpressions.Regex.Escape(word + oldValue) + "(?![0-9])", word + newValue);
+		}
+
+		/// <summary>
+		/// s with each \fN turned into the report's number of that font
+		/// </summary>
+		protected internal string NewFonts(string s)
+		{
+			return System.Text.RegularExpressions.Regex.Replace(s, "\\\\f([0-9]+)", m => "\\f" + FontTable.Old2New(ToInt(m.Groups[1].Value)).ToString());
 		}
 
 		protected internal static int ToInt(string s)

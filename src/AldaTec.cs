@@ -3092,7 +3092,9 @@ namespace AldaTec
 				throw new Exception("Can't add report variable " + Name + " - variable already exists");
 			}
 
-			string Vs = Convert.ToString(Value);
+			NumberFormatInfo NumFormat = (NumberFormatInfo)(System.Threading.Thread.CurrentThread.CurrentCulture.NumberFormat.Clone());
+			AdjustFormatProvider(NumFormat, false);
+			string Vs = Convert.ToString(Value, NumFormat);
 			if ((string.Compare(DecimalSeparator, ".") != 0))
 			{
 				int p = AldaTec.Pos(DecimalSeparator, Vs);

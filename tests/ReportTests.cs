@@ -180,6 +180,31 @@ namespace CyleTec.Tests
 		}
 
 		[Fact]
+		public void WritesNumbersWithTheReportsDecimalPointWhereTheCultureWritesAComma()
+		{
+			var culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+			System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+			try
+			{
+				var t = new DataTable();
+				t.Columns.Add("P", typeof(double));
+				t.Columns.Add("D", typeof(decimal));
+				t.Rows.Add(1234.5, 2.25m);
+				var r = NewReport();
+				r.ReportData.Add(t, "A");
+				r.DecimalSeparator = ".";
+				r.ThousandSeparator = ",";
+				r.CreateVar("VNum", 3.5);
+				Assert.Equal("\\lang1033 2.5|\\lang1033 7|\\lang1033 3.50|\\lang1033 1,234.50|\\lang1033 1235.5|\\lang1033 2.250|\\lang1033 1,234.50 \\'80|\\lang1033 1234,5",
+					Run(r, "\\\\1.5 + 1\\\\|\\\\VNum * 2\\\\|\\\\FNUM(VNum,2)\\\\|\\\\FNUM(A:P,2)\\\\|\\\\A:P + 1\\\\|\\\\FFIX(A:D,3)\\\\|\\\\FCUR(A:P)\\\\|\\\\A:P\\\\"));
+			}
+			finally
+			{
+				System.Threading.Thread.CurrentThread.CurrentCulture = culture;
+			}
+		}
+
+		[Fact]
 		public void WritesTheRunTimeTrace()
 		{
 			var r = NewReport();

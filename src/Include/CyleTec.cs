@@ -625,6 +625,9 @@ namespace CyleTecReport
             s2 = var.ToString().TrimEnd(new char[] { ' ' });
             if (FEkFormats.EkBaseFormatsArr[fmt.FmtNumber].IsFloat)
             {
+                var NumFormat = (System.Globalization.NumberFormatInfo)(System.Threading.Thread.CurrentThread.CurrentCulture.NumberFormat.Clone());
+                AdjustFormatProvider(NumFormat, false);
+                s2 = Convert.ToString(var, NumFormat).TrimEnd(new char[] { ' ' });
                 MakeFloatString(ref s2, fmt);
             }
             else

@@ -471,7 +471,9 @@ namespace AldaTec
 		/// <param name="Value"></param>
 		protected internal void SetAsFloat(double Value)
 		{
-			string Result = Convert.ToString(new decimal(Value));
+			var NumFormat = (System.Globalization.NumberFormatInfo)(System.Threading.Thread.CurrentThread.CurrentCulture.NumberFormat.Clone());
+			OwnerBaseReport.AdjustFormatProvider(NumFormat, false);
+			string Result = Convert.ToString(new decimal(Value), NumFormat);
 			String Sep = OwnerBaseReport.DecimalSeparator;
 			if (String.Compare(Sep, ".") != 0)
 			{

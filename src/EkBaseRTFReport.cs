@@ -1065,13 +1065,19 @@ namespace AldaTec
 					}
 					else if (n == '\'')
 					{
-						ch = chr(Convert.ToByte(raw.Substring(i + 2, 2), 16));
+						byte[] a = { Convert.ToByte(raw.Substring(i + 2, 2), 16) };
 						i += 4;
 						if (skip > 0)
 						{
 							skip--;
 							continue;
 						}
+						if ((FWriteEncoding.GetDecoder().GetCharCount(a, 0, 1) == 0) && (i + 3 < l) && (raw[i] == '\\') && (raw[i + 1] == '\''))
+						{
+							a = new byte[] { a[0], Convert.ToByte(raw.Substring(i + 2, 2), 16) };
+							i += 4;
+						}
+						ch = FWriteEncoding.GetString(a)[0];
 					}
 					else
 					{

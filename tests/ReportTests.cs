@@ -205,6 +205,26 @@ namespace CyleTec.Tests
 		}
 
 		[Fact]
+		public void ReadsItemsWrittenInADoubleByteCodePage()
+		{
+			var t = new DataTable();
+			t.Columns.Add("Item", typeof(string));
+			t.Rows.Add("Tea");
+			t.Rows.Add("\u4e2d\u6587");
+			var r = NewReport();
+			r.ReportData.Add(t, "L");
+			r.Charset = 134;
+			string head = "{\\rtf1\\ansi\\ansicpg936\\deff0{\\fonttbl{\\f0\\fnil\\fcharset134 \\'cb\\'ce\\'cc\\'e5;}}\n";
+			byte[] b = Encoding.ASCII.GetBytes(head + "\\pard\\f0 \\\\scan(L)\\\\\\\\L:Item\\\\=\\\\if(L:Item = \"\\'d6\\'d0\\'ce\\'c4\")\\\\yes\\\\else\\\\no\\\\endif\\\\;\\\\endscan\\\\\\par\n"
+				+ "{\\uc2 [\\\\\"\\u20013\\'d6\\'d0x\"\\\\]}\\par}");
+			r.SetTemplateBuffer(b, b.Length);
+			var ms = new MemoryStream();
+			r.ExecuteStream(ms);
+			Assert.Equal(head + "\\pard\\f0 \\lang1033 Tea=no;\\lang1033 \\u20013?\\u25991?=yes;\\par\n{\\uc2 [\\lang1033 \\u20013?x]}\\par}",
+				Encoding.ASCII.GetString(ms.ToArray()));
+		}
+
+		[Fact]
 		public void WritesTheRunTimeTrace()
 		{
 			var r = NewReport();

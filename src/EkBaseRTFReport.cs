@@ -1072,7 +1072,7 @@ namespace AldaTec
 							skip--;
 							continue;
 						}
-						if ((FWriteEncoding.GetDecoder().GetCharCount(a, 0, 1) == 0) && (i + 3 < l) && (raw[i] == '\\') && (raw[i + 1] == '\''))
+						if ((i + 3 < l) && (raw[i] == '\\') && (raw[i + 1] == '\'') && (FWriteEncoding.GetCharCount(new byte[] { a[0], Convert.ToByte(raw.Substring(i + 2, 2), 16) }) == 1))
 						{
 							a = new byte[] { a[0], Convert.ToByte(raw.Substring(i + 2, 2), 16) };
 							i += 4;

@@ -207,21 +207,29 @@ namespace CyleTec.Tests
 		[Fact]
 		public void ReadsItemsWrittenInADoubleByteCodePage()
 		{
+			string scan = "\\pard\\f0 \\\\scan(L)\\\\\\\\L:Item\\\\=\\\\if(L:Item = \"{0}\")\\\\yes\\\\else\\\\no\\\\endif\\\\;\\\\endscan\\\\\\par\n";
+			string head = "{\\rtf1\\ansi\\ansicpg936\\deff0{\\fonttbl{\\f0\\fnil\\fcharset134 \\'cb\\'ce\\'cc\\'e5;}}\n";
+			Assert.Equal(head + "\\pard\\f0 \\lang1033 Tea=no;\\lang1033 \\u20013?\\u25991?=yes;\\par\n{\\uc2 [\\lang1033 \\u20013?x]}\\par}",
+				Fill(134, head + string.Format(scan, "\\'d6\\'d0\\'ce\\'c4") + "{\\uc2 [\\\\\"\\u20013\\'d6\\'d0x\"\\\\]}\\par}", "Tea", "\u4e2d\u6587"));
+			head = "{\\rtf1\\ansi\\ansicpg932\\deff0{\\fonttbl{\\f0\\fnil\\fcharset128 MS Mincho;}}\n";
+			Assert.Equal(head + "\\pard\\f0 \\lang1033 Tea=no;\\lang1033 \\u26085?\\u26412?=yes;\\lang1033 \\u-143?=no;\\par\n\\lang1033 \\u-143?\\u-143?x\\par}",
+				Fill(128, head + string.Format(scan, "\\'93\\'fa\\'96\\'7b") + "\\\\\"\\'b1\\'b1\" + \"x\"\\\\\\par}", "Tea", "\u65e5\u672c", "\uff71"));
+		}
+
+		static string Fill(byte charset, string template, params string[] items)
+		{
 			var t = new DataTable();
 			t.Columns.Add("Item", typeof(string));
-			t.Rows.Add("Tea");
-			t.Rows.Add("\u4e2d\u6587");
+			foreach (string item in items)
+				t.Rows.Add(item);
 			var r = NewReport();
 			r.ReportData.Add(t, "L");
-			r.Charset = 134;
-			string head = "{\\rtf1\\ansi\\ansicpg936\\deff0{\\fonttbl{\\f0\\fnil\\fcharset134 \\'cb\\'ce\\'cc\\'e5;}}\n";
-			byte[] b = Encoding.ASCII.GetBytes(head + "\\pard\\f0 \\\\scan(L)\\\\\\\\L:Item\\\\=\\\\if(L:Item = \"\\'d6\\'d0\\'ce\\'c4\")\\\\yes\\\\else\\\\no\\\\endif\\\\;\\\\endscan\\\\\\par\n"
-				+ "{\\uc2 [\\\\\"\\u20013\\'d6\\'d0x\"\\\\]}\\par}");
+			r.Charset = charset;
+			byte[] b = Encoding.ASCII.GetBytes(template);
 			r.SetTemplateBuffer(b, b.Length);
 			var ms = new MemoryStream();
 			r.ExecuteStream(ms);
-			Assert.Equal(head + "\\pard\\f0 \\lang1033 Tea=no;\\lang1033 \\u20013?\\u25991?=yes;\\par\n{\\uc2 [\\lang1033 \\u20013?x]}\\par}",
-				Encoding.ASCII.GetString(ms.ToArray()));
+			return Encoding.ASCII.GetString(ms.ToArray());
 		}
 
 		[Fact]

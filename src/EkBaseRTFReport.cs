@@ -1072,10 +1072,14 @@ namespace AldaTec
 							skip--;
 							continue;
 						}
-						if ((i + 3 < l) && (raw[i] == '\\') && (raw[i + 1] == '\'') && (FWriteEncoding.GetCharCount(new byte[] { a[0], Convert.ToByte(raw.Substring(i + 2, 2), 16) }) == 1))
+						if ((i + 3 < l) && (raw[i] == '\\') && (raw[i + 1] == '\''))
 						{
-							a = new byte[] { a[0], Convert.ToByte(raw.Substring(i + 2, 2), 16) };
-							i += 4;
+							byte[] pair = { a[0], Convert.ToByte(raw.Substring(i + 2, 2), 16) };
+							if (FWriteEncoding.GetCharCount(pair) == 1)
+							{
+								a = pair;
+								i += 4;
+							}
 						}
 						ch = FWriteEncoding.GetString(a)[0];
 					}

@@ -932,15 +932,15 @@ namespace AldaTec
 					break;
 
 				case 12:
-					result = Format("%s %s", CurrSymbol, Value);
+					result = Format("%s -%s", CurrSymbol, Value);
 					break;
 
 				case 13:
-					result = Format("%s -%s", Value, CurrSymbol);
+					result = Format("%s- %s", Value, CurrSymbol);
 					break;
 
 				case 14:
-					result = Format("(%s- %s)", CurrSymbol, Value);
+					result = Format("(%s %s)", CurrSymbol, Value);
 					break;
 
 				case 15:
@@ -980,21 +980,21 @@ namespace AldaTec
 						while (true)
 						{
 							++J;
-							if ((J <= ((Format != null) ? Format.Length : 0)) && (Format[J - 1] == Ch))
+							if ((J <= ((Format != null) ? Format.Length : 0)) && (Format[J - 1] != Ch))
 								continue;
 							break;
 						}
 						break;
 					case '%':
-						Result.Insert(J - 1, "\\");
-						++J;
+						Result = Result.Insert(J - I - 1, "\\");
+						--I;
 						break;
 					case ',':
 						CommPos = J;
 						++CommCnt;
 						if ((!Precede) || (ExpDetected) || (J == 1) || ((Format[J - 1 - 1] != '0') && (Format[J - 1 - 1] != '#')) || ((J == (Format != null ? Format.Length : 0)) || ((Format[J + 1 - 1] != '0') && (Format[J + 1 - 1] != '#'))))
 						{
-							Result.Remove(J - I - 1, 1);
+							Result = Result.Remove(J - I - 1, 1);
 							++I;
 						}
 						else
@@ -1013,7 +1013,7 @@ namespace AldaTec
 				if ((Result[0] == '0') || (Result[0] == '#'))
 					Result = "#," + Result;
 				else
-					Result.Insert(CommPos - 1, "#,#");
+					Result = Result.Insert(CommPos - 1, "#,#");
 			return Result;
 		}
 

@@ -205,6 +205,25 @@ namespace CyleTec.Tests
 		}
 
 		[Fact]
+		public void FormatsNegativeCurrencyAndFormatFloatPatterns()
+		{
+			var r = NewReport();
+			r.CreateVar("N", -3.5);
+			r.CurrencyString = "$";
+			r.DecimalSeparator = ".";
+			r.ThousandSeparator = ",";
+			string o = "";
+			foreach (byte pattern in new byte[] { 12, 13, 14 })
+			{
+				r.NegCurrFormat = pattern;
+				o += Run(r, "\\\\FCUR(N)\\\\|");
+			}
+			Assert.Equal("\\lang1033 $ -3.50|\\lang1033 3.50- $|\\lang1033 ($ 3.50)|", o);
+			Assert.Equal("\\lang1033 12.5%|\\lang1033 5,000|\\lang1033 5 a,b",
+				Run(r, "\\\\FORMATFLOAT(\"0.0%\", 12.5)\\\\|\\\\FORMATFLOAT(\"0,\", 5000)\\\\|\\\\FORMATFLOAT(\"0 'a,b'\", 5)\\\\"));
+		}
+
+		[Fact]
 		public void ReadsItemsWrittenInADoubleByteCodePage()
 		{
 			string scan = "\\pard\\f0 \\\\scan(L)\\\\\\\\L:Item\\\\=\\\\if(L:Item = \"{0}\")\\\\yes\\\\else\\\\no\\\\endif\\\\;\\\\endscan\\\\\\par\n";

@@ -157,11 +157,15 @@ namespace CyleTec.Tests
 		}
 
 		[Fact]
-		public void FitScaleToXScalesBothSidesWhenProportional()
+		public void FitScaleScalesBothSidesFromTheCurrentScaleWhenProportional()
 		{
 			var f = Format40x20();
 			f.FitScaleToX(20);
 			Assert.Equal(new double[] { 50, 20, 529, 50, 10, 264.5 }, new double[] { f.ScaleX, f.SizeX, f.SizeXmm, f.ScaleY, f.SizeY, f.SizeYmm });
+			f.FitScaleToX(30);
+			Assert.Equal(new double[] { 75, 30, 75, 15 }, new double[] { f.ScaleX, f.SizeX, f.ScaleY, f.SizeY });
+			f.FitScaleToY(20);
+			Assert.Equal(new double[] { 100, 40, 100, 20 }, new double[] { f.ScaleX, f.SizeX, f.ScaleY, f.SizeY });
 		}
 
 		[Fact]

@@ -303,7 +303,7 @@ public class EkImageFormat
 		
 		if (x < 1) x = 1;
 		p = (double) x / FSizeX;
-		scale = (ushort) System.Math.Round(100.0 * p);
+		scale = (ushort) System.Math.Round(FScaleX * p);
 		SetScaleX(scale);
 	}
 	
@@ -314,7 +314,7 @@ public class EkImageFormat
 		
 		if (y < 1) y = 1;
 		p = (double) y / FSizeY;
-		scale = (ushort) System.Math.Round(100.0 * p);
+		scale = (ushort) System.Math.Round(FScaleY * p);
 		SetScaleY(scale);
 	}
 	

@@ -1,11 +1,11 @@
 /*
- * Stand-in for four Windows metafile calls, for machines without gdi32.dll and
+ * Stand-in for five Windows metafile calls, for machines without gdi32.dll and
  * a full gdiplus.dll (Mono on Linux with libgdiplus). IT RENDERS NOTHING: the
  * metafile it yields holds only its header and its end record, so a picture
  * that CyleTec writes through it is an empty frame of the image's real size.
  *
- * Exports CreateEnhMetaFile, CloseEnhMetaFile, GetEnhMetaFileBits and
- * GdipEmfToWmfBits, as CyleTec declares them (src/CyleTecCore/CyleTec.cs).
+ * Exports CreateEnhMetaFile, CloseEnhMetaFile, GetEnhMetaFileBits,
+ * DeleteEnhMetaFile and GdipEmfToWmfBits, as CyleTec declares them (src/CyleTecCore/CyleTec.cs).
  * CyleTec.dll.config maps gdi32.dll and gdiplus.dll to this library for the
  * CyleTec assembly only.
  *
@@ -16,8 +16,7 @@
  * frame are the rectangle the caller gives, or else the size and resolution
  * of the reference device (CyleTec passes the HDC of a graphics on the image).
  *
- * Like the callers, which never call DeleteEnhMetaFile, nothing frees a
- * metafile handle (a few hundred bytes each).
+ * DeleteEnhMetaFile frees a metafile handle and the bitmap kept with it.
  *
  * Build: gcc -shared -fPIC -O2 -o libcyletecgdi.so cyletecgdi.c -lgdiplus -lpthread
  */
@@ -35,6 +34,7 @@ GpStatus GdipCreateBitmapFromScan0(int width, int height, int stride, int format
 GpStatus GdipGetImageGraphicsContext(void *image, void **graphics);
 GpStatus GdipCreateFromHDC(void *hdc, void **graphics);
 GpStatus GdipDeleteGraphics(void *graphics);
+GpStatus GdipDisposeImage(void *image);
 GpStatus GdipGetVisibleClipBounds(void *graphics, GpRectF *rect);
 GpStatus GdipGetDpiX(void *graphics, float *dpi);
 GpStatus GdipGetDpiY(void *graphics, float *dpi);
@@ -196,6 +196,17 @@ uint32_t GetEnhMetaFileBits(void *hemf, uint32_t size, unsigned char *buffer)
 		return 0;
 	memcpy(buffer, m->bits, EMF_SIZE);
 	return EMF_SIZE;
+}
+
+int DeleteEnhMetaFile(void *hemf)
+{
+	emf *m = (emf *)valid(hemf);
+	if (!m)
+		return 0;
+	m->magic = 0;
+	GdipDisposeImage(m->bitmap);
+	free(m);
+	return 1;
 }
 
 /* a plain (not placeable) Windows metafile: map mode, window origin and extent (the

@@ -32,6 +32,9 @@ namespace CyleTecReport
 		internal static extern IntPtr CloseEnhMetaFile(IntPtr hdc);
 
 		[DllImport("gdi32.dll")]
+		internal static extern bool DeleteEnhMetaFile(IntPtr hemf);
+
+		[DllImport("gdi32.dll")]
 		internal static unsafe extern IntPtr CreateEnhMetaFile(IntPtr hdcRef, string lpFileName, void* p, string lpDescription);
 
 		[DllImport("gdiplus.dll", CharSet = CharSet.Ansi, SetLastError = true)]
@@ -219,7 +222,7 @@ namespace CyleTecReport
 					j = 0;
 					while (j <= ArgCount - 1)
 					{
-						S = Args[j] as string;
+						S = (Args[j] is EkReportVariable) ? (Args[j] as EkReportVariable).Name : Args[j] as string;
 						if (!VarList.ContainsKey(S))
 						{
 							CreateVar(S, "");
@@ -239,7 +242,7 @@ namespace CyleTecReport
 							throw new Exception("Illegal function use: " + ishexpr + " - SUM CTN CTS functions may be used only with second argument as a variable");
 						}
 					}
-					S = Args[1] as string;
+					S = (Args[1] is EkReportVariable) ? (Args[1] as EkReportVariable).Name : Args[1] as string;
 					if (!(VarList.ContainsKey(S)))
 					{
 						CreateVar(S, 0.0);

@@ -142,6 +142,7 @@ namespace CyleTecReport
                 UInt32 sizeWMF = GdipEmfToWmfBits(HenHMeta, 0, bytesFromEMFFile, 8, EmfToWmfBitsFlags.EmfToWmfBitsFlagsDefault);
                 Array.Resize(ref bytesFromEMFFile, (int)sizeWMF);
                 GdipEmfToWmfBits(HenHMeta, sizeWMF, bytesFromEMFFile, 8, EmfToWmfBitsFlags.EmfToWmfBitsFlagsDefault);
+                DeleteEnhMetaFile(HenHMeta);
                 return ByteArr2HexArr(bytesFromEMFFile);
             }
             finally
@@ -183,6 +184,7 @@ namespace CyleTecReport
                 uint sizeEMF = GetEnhMetaFileBits(HenHMeta, 0, bytesFromEMFFile);
                 Array.Resize(ref bytesFromEMFFile, (int)sizeEMF);
                 GetEnhMetaFileBits(HenHMeta, sizeEMF, bytesFromEMFFile);
+                DeleteEnhMetaFile(HenHMeta);
                 return ByteArr2HexArr(bytesFromEMFFile);
             }
             finally
@@ -299,7 +301,7 @@ namespace CyleTecReport
                     }
                 case 11:
                     {
-                        soutstr = ReportData[DataIndex].GetItemByIndex(FieldIndex).ToString();
+                        soutstr = Convert.ToString(ReportData[DataIndex].GetItemByIndex(FieldIndex));
                         if (eoKeepFrtfPar) CyleTecStream.CyleTecStream.InsertRtfMemo(this, this.Outf, ref soutstr);
                         else CyleTecStream.CyleTecStream.InsertRtfMemoPar(this, this.Outf, ref soutstr);
                         wr(soutrtf);

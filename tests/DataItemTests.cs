@@ -26,6 +26,19 @@ namespace CyleTec.Tests
 		}
 
 		[Fact]
+		public void AnEmptyRowArrayShowsEmptyValues()
+		{
+			foreach (object source in new object[] { new DataRow[0], new DataRowView[0] })
+			{
+				var item = new EkReportDataItem();
+				item.Source = source;
+				Assert.True(item.Eof());
+				Assert.Equal("", item.GetItemByName("Name"));
+				Assert.Equal("", item.GetItemByIndex(0));
+			}
+		}
+
+		[Fact]
 		public void ReadsADataReaderForwardOnly()
 		{
 			var item = new EkReportDataItem();

@@ -43,6 +43,7 @@ namespace CyleTec.Tests
 				Assert.Equal("\\lang1033 Tea,\\lang1033 Cake,", Run(With(s), "\\\\scan(O)\\\\\\\\O:Name\\\\,\\\\endscan\\\\"));
 			Assert.Equal("\\lang1033 Tea,", Run(With(t.Rows[0]), "\\\\scan(O)\\\\\\\\O:Name\\\\,\\\\endscan\\\\"));
 			Assert.Equal("\\lang1033 Tea,", Run(With(t.DefaultView[0]), "\\\\scan(O)\\\\\\\\O:Name\\\\,\\\\endscan\\\\"));
+			Assert.Equal("\\\\O:Name\\\\,", Run(With(new DataRow[0]), "\\\\scan(O)\\\\\\\\O:Name\\\\,\\\\endscan\\\\"));
 		}
 
 		[Fact]
@@ -57,6 +58,7 @@ namespace CyleTec.Tests
 			r.ReportData.Add(new DataTable(), "E");
 			o = Run(r, "\\\\scan(E),noeof\\\\x\\\\endscan\\\\|\\\\scan(O),noeof\\\\x\\\\endscan\\\\|\\\\scan(O),SUM(O:Price,S)\\\\\\\\endscan\\\\\\\\scan(O),SUM(O:Price,S,NORESET)\\\\\\\\endscan\\\\\\\\S\\\\");
 			Assert.Equal("|xx|\\lang1033 13", o);
+			Assert.Equal("z", Run(r, "\\\\scan(E),noeof\\\\{\\b \\\\scan(O)\\\\x\\\\endscan\\\\ y}\\\\endscan\\\\z"));
 			o = Run(r, "\\\\VAR(I)\\\\\\\\I := 0\\\\\\\\scan(),while(I < 3)\\\\\\\\I\\\\\\\\I := I + 1\\\\\\\\endscan\\\\");
 			Assert.Equal("\\lang1033 0\\lang1033 1\\lang1033 2", o);
 		}
@@ -85,6 +87,7 @@ namespace CyleTec.Tests
 			var r = With(Orders());
 			Assert.Equal("\\lang1033 Tea:mid \\lang1033 Cake:high ",
 				Run(r, "\\\\scan(O)\\\\\\\\O:Name\\\\:\\\\if(O:Price > 3)\\\\\\\\if(O:Name = \"Cake\")\\\\high\\\\endif\\\\\\\\elsif(O:Price > 2)\\\\mid\\\\else\\\\low\\\\endif\\\\ \\\\endscan\\\\"));
+			Assert.Equal("z", Run(r, "\\\\if(1 > 2)\\\\{\\b \\\\if(1 > 0)\\\\x\\\\endif\\\\ y}\\\\endif\\\\z"));
 			Assert.Throws<Exception>(() => Run(r, "\\\\if(1 > 0)\\\\x"));
 			Assert.Equal("Endif expected, but end of document found", r.LastErrMsg);
 			Assert.Throws<Exception>(() => Run(r, "\\\\endif\\\\"));
@@ -107,6 +110,23 @@ namespace CyleTec.Tests
 			Assert.StartsWith("Operator/operand type mismatch", r.LastErrMsg);
 			Assert.Throws<Exception>(() => Run(r, "\\\\(N + 1\\\\"));
 			Assert.Contains("\")\" expected", r.LastErrMsg);
+		}
+
+		[Fact]
+		public void VarAndSumTakeAVariableThatIsAlreadyResolved()
+		{
+			var r = With(Orders());
+			r.Scs = new CyleTecReport.EkScans(r);
+			r.CreateVar("T", 5.0);
+			var t = (AldaTec.EkReportVariable)r.VarList["T"];
+			string e = "";
+			var args = new object[] { t };
+			r.InitFunctions(-4, args, 1, ref e);
+			Assert.Same(t, args[0]);
+			args = new object[] { null, t };
+			r.InitFunctions(-1, args, 2, ref e);
+			Assert.Same(t, args[1]);
+			Assert.Equal(0, t.AsFloat);
 		}
 
 		[Fact]

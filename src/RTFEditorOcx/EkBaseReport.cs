@@ -1300,10 +1300,10 @@ namespace AldaTec
 					Result = (Source as DataView).Table.Columns[ColumnName].DataType;
 					break;
 				case 2:
-					Result = (Source as DataRow[])[0].Table.Columns[ColumnName].DataType;
+					Result = (Source as DataRow[]).Length > 0 ? (Source as DataRow[])[0].Table.Columns[ColumnName].DataType : null;
 					break;
 				case 3:
-					Result = (Source as DataRowView[])[0].DataView.Table.Columns[ColumnName].DataType;
+					Result = (Source as DataRowView[]).Length > 0 ? (Source as DataRowView[])[0].DataView.Table.Columns[ColumnName].DataType : null;
 					break;
 				case 4:
 					Result = (Source as DataRow).Table.Columns[ColumnName].DataType;
@@ -1340,10 +1340,10 @@ namespace AldaTec
 					Result = (Source as DataView).Table.Columns[Index].DataType;
 					break;
 				case 2:
-					Result = (Source as DataRow[])[0].Table.Columns[Index].DataType;
+					Result = (Source as DataRow[]).Length > 0 ? (Source as DataRow[])[0].Table.Columns[Index].DataType : null;
 					break;
 				case 3:
-					Result = (Source as DataRowView[])[0].DataView.Table.Columns[Index].DataType;
+					Result = (Source as DataRowView[]).Length > 0 ? (Source as DataRowView[])[0].DataView.Table.Columns[Index].DataType : null;
 					break;
 				case 4:
 					Result = (Source as DataRow).Table.Columns[Index].DataType;
@@ -1407,10 +1407,10 @@ namespace AldaTec
 					Result = (Source as DataView).Table.Columns.IndexOf(ColumnName);
 					break;
 				case 2:
-					Result = (Source as DataRow[])[0].Table.Columns.IndexOf(ColumnName);
+					Result = (Source as DataRow[]).Length > 0 ? (Source as DataRow[])[0].Table.Columns.IndexOf(ColumnName) : -1;
 					break;
 				case 3:
-					Result = (Source as DataRowView[])[0].DataView.Table.Columns.IndexOf(ColumnName);
+					Result = (Source as DataRowView[]).Length > 0 ? (Source as DataRowView[])[0].DataView.Table.Columns.IndexOf(ColumnName) : -1;
 					break;
 				case 4:
 					Result = (Source as DataRow).Table.Columns.IndexOf(ColumnName);
@@ -1447,10 +1447,10 @@ namespace AldaTec
 					Result = (Source as DataView).Table.Columns.Count; 
 					break;
 				case 2: 
-					Result = (Source as DataRow[])[0].Table.Columns.Count; 
+					Result = (Source as DataRow[]).Length > 0 ? (Source as DataRow[])[0].Table.Columns.Count : 0; 
 					break;
 				case 3: 
-					Result = (Source as DataRowView[])[0].DataView.Table.Columns.Count; 
+					Result = (Source as DataRowView[]).Length > 0 ? (Source as DataRowView[])[0].DataView.Table.Columns.Count : 0; 
 					break;
 				case 4: 
 					Result = (Source as DataRow).Table.Columns.Count; 

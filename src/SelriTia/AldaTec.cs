@@ -44,6 +44,7 @@ namespace AldaTec
 			return (n > 0) ? new string(ch, n) : "";
 		}
 
+		// index is 0-based: callers pass Pos(...) - 1
 		public static void StrReplace(ref string s, int index, char ch)
 		{
 			char[] chars = s.ToCharArray();

@@ -356,7 +356,7 @@ namespace CyleTecReport
             int Mcnt;
             String result = CountStringBalanceEmp(MPar);
             Mcnt = 1;
-            while (CmLastId != -24 && Mcnt > 0)
+            while (Mcnt > 0)
             {
                 CmReadItemInfo();
                 switch (CmLastId)
@@ -667,7 +667,7 @@ namespace CyleTecReport
 
             result = CountStringBalanceEmp(MPar);
             Mcnt = 1; // as it is implied that within UDF use our scan has already started
-            while (CmLastId != -4 && Mcnt > 0)
+            while (Mcnt > 0)
             {
                 CmReadItemInfo();
                 switch (CmLastId)

@@ -5,7 +5,8 @@
  * that CyleTec writes through it is an empty frame of the image's real size.
  *
  * Exports CreateEnhMetaFile, CloseEnhMetaFile, GetEnhMetaFileBits,
- * DeleteEnhMetaFile and GdipEmfToWmfBits, as CyleTec declares them (src/CyleTecCore/CyleTec.cs).
+ * DeleteEnhMetaFile and GdipEmfToWmfBits, as CyleTec declares them
+ * (src/CyleTecCore/CyleTec.cs).
  * CyleTec.dll.config maps gdi32.dll and gdiplus.dll to this library for the
  * CyleTec assembly only.
  *

@@ -6,7 +6,7 @@
  *
  * Exports CreateEnhMetaFile, CloseEnhMetaFile, GetEnhMetaFileBits,
  * DeleteEnhMetaFile and GdipEmfToWmfBits, as CyleTec declares them
- * (src/CyleTecCore/CyleTec.cs).
+ * (src/CyleTecReport/CyleTec.Core.cs).
  * CyleTec.dll.config maps gdi32.dll and gdiplus.dll to this library for the
  * CyleTec assembly only.
  *

@@ -37,8 +37,6 @@ namespace CyleTecReport
             string val = null;
             double numl;
 
-            int udfres;
-
             System.DateTime dateandtime;
             System.DateTime strtodate;
 
@@ -52,8 +50,7 @@ namespace CyleTecReport
             string[] LibArgs = new string[] { "In DoFinctions ", "Expression=[" + ishexpr + "] ", " udfnumber=" + udfnumber.ToString() + ((Args != null) ? " Args count=" + Args.Length.ToString() : " Args count=" + "null") };
             PrintRTI(string.Join("", LibArgs));
 
-            udfres = udfnumber;
-            switch (udfres)
+            switch (udfnumber)
             {
                 case -1:
                     /* --------------- Sum -------------- */
@@ -290,8 +287,7 @@ namespace CyleTecReport
 
                     if (LeftOpType == EkDataType.ekdtDateTime)
                     {
-                        DateTime d = RightOperand.AsDateTime;
-                        cond = d.CompareTo(LeftOperand.AsDateTime) >= 0;
+                        cond = RightOperand.AsDateTime.CompareTo(LeftOperand.AsDateTime) >= 0;
                     }
 
                     (UDFResult as EkReportVariable).AsBoolean = cond;
@@ -346,8 +342,7 @@ namespace CyleTecReport
 
                     if (LeftOpType == EkDataType.ekdtDateTime)
                     {
-                        DateTime d = RightOperand.AsDateTime;
-                        cond = d.CompareTo(LeftOperand.AsDateTime) == 0 ? false : true;
+                        cond = RightOperand.AsDateTime.CompareTo(LeftOperand.AsDateTime) == 0 ? false : true;
                     }
 
                     (UDFResult as EkReportVariable).AsBoolean = cond;
@@ -709,8 +704,7 @@ namespace CyleTecReport
 
                     if (LeftOpType == EkDataType.ekdtDateTime)
                     {
-                        DateTime d = RightOperand.AsDateTime;
-                        cond = d.CompareTo(LeftOperand.AsDateTime) > 0;
+                        cond = RightOperand.AsDateTime.CompareTo(LeftOperand.AsDateTime) > 0;
                     }
 
                     (UDFResult as EkReportVariable).AsBoolean = cond;
@@ -766,8 +760,7 @@ namespace CyleTecReport
 
                     if (LeftOpType == EkDataType.ekdtDateTime)
                     {
-                        DateTime d = RightOperand.AsDateTime;
-                        cond = d.CompareTo(LeftOperand.AsDateTime) < 0;
+                        cond = RightOperand.AsDateTime.CompareTo(LeftOperand.AsDateTime) < 0;
                     }
 
                     (UDFResult as EkReportVariable).AsBoolean = cond;
@@ -857,8 +850,7 @@ namespace CyleTecReport
 
                     if (LeftOpType == EkDataType.ekdtDateTime)
                     {
-                        DateTime d = RightOperand.AsDateTime;
-                        cond = d.CompareTo(LeftOperand.AsDateTime) == 0;
+                        cond = RightOperand.AsDateTime.CompareTo(LeftOperand.AsDateTime) == 0;
                     }
 
                     (UDFResult as EkReportVariable).AsBoolean = cond;

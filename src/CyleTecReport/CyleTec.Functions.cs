@@ -1096,7 +1096,7 @@ namespace CyleTecReport
 
                     RightOperand = new EkReportVariable(this);
                     RightOperand.Local = true;
-                    j = (int)0;
+                    j = 0;
                     lb = false;
 
                     if (Args.Length > 1)
@@ -1117,7 +1117,7 @@ namespace CyleTecReport
                         lb = true;
                     }
 
-                    i = (int)0;
+                    i = 0;
                     cond = false;
 
                     if (Args.Length > 2)
@@ -1155,17 +1155,17 @@ namespace CyleTecReport
                     }
 
                     if (lb && !cond)
-                        AldaTec.AldaTec.ProcStr(LeftOperand.AsFloat, (int)j, (int)0, ref val);
+                        AldaTec.AldaTec.ProcStr(LeftOperand.AsFloat, j, 0, ref val);
 
                     if (lb)
                         if (cond)
                             if (j < 1)
                             {
-                                AldaTec.AldaTec.ProcStr(LeftOperand.AsFloat, (int)18, (int)i, ref val);
+                                AldaTec.AldaTec.ProcStr(LeftOperand.AsFloat, 18, i, ref val);
                                 val = val.Trim();
                             }
                             else
-                                AldaTec.AldaTec.ProcStr(LeftOperand.AsFloat, (int)j, (int)i, ref val);
+                                AldaTec.AldaTec.ProcStr(LeftOperand.AsFloat, j, i, ref val);
 
                     (UDFResult as EkReportVariable).AsString = val;
 
@@ -1339,7 +1339,7 @@ namespace CyleTecReport
 
                     RightOperand = new EkReportVariable(this);
                     RightOperand.Local = true;
-                    i = (int)0;
+                    i = 0;
                     if (Args.Length > 1)
                     {
                         if (!(Args[1] is EkDataField) && !(Args[1] is EkReportVariable))
@@ -1361,13 +1361,13 @@ namespace CyleTecReport
                     LeftOperand.Local = true;
                     UDFArg2Var(Args[0], LeftOperand, ArgType);
                     tempnum = LeftOperand.AsFloat;
-                    j = (int)1;
+                    j = 1;
                     if (tempnum < (double)0)
                     {
                         tempnum = -(tempnum);
-                        j = (int)-1;
+                        j = -1;
                     }
-                    if (i == (int)0)
+                    if (i == 0)
                     {
                         intnum = (int)Math.Truncate(tempnum);
                         numl = tempnum - intnum;

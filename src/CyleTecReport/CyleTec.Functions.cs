@@ -76,7 +76,7 @@ namespace CyleTecReport
                     num = (Args[1] as EkReportVariable).AsFloat;
                     if (Args[0] is EkDataField)
                     {
-                        if (!(Args[0] as EkDataField).Source.Eof() && (Convert.ToDouble((Args[0] as EkDataField).Value) != (double)0))
+                        if (!(Args[0] as EkDataField).Source.Eof() && (Convert.ToDouble((Args[0] as EkDataField).Value) != 0))
                             num++;
                     }
                     else
@@ -495,7 +495,7 @@ namespace CyleTecReport
 
                     UDFArg2Var(Args[0], LeftOperand, LeftOpType);
 
-                    if (LeftOperand.AsFloat == (double)0)
+                    if (LeftOperand.AsFloat == 0)
                         throw new Exception("Division by zero. Operation \"/\", expression " + ishexpr);
 
                     UDFArg2Var(Args[1], RightOperand, RightOpType);
@@ -536,7 +536,7 @@ namespace CyleTecReport
 
                     UDFArg2Var(Args[0], LeftOperand, LeftOpType);
 
-                    if (LeftOperand.AsFloat == (double)0)
+                    if (LeftOperand.AsFloat == 0)
                         throw new Exception("Division by zero. Operation \"%\", expression " + ishexpr);
 
                     UDFArg2Var(Args[1], RightOperand, RightOpType);
@@ -1190,7 +1190,7 @@ namespace CyleTecReport
 
                     UDFArg2Var(Args[0], LeftOperand, ArgType);
                     isval = LeftOperand.AsString;
-                    tempnum = (double)0;
+                    tempnum = 0;
                     if (DecimalSeparator != ".")
                     {
                         pos = AldaTec.AldaTec.Pos(".", isval);
@@ -1204,7 +1204,7 @@ namespace CyleTecReport
                     }
                     catch
                     {
-                        tempnum = (double)0;
+                        tempnum = 0;
                     }
                     (UDFResult as EkReportVariable).AsFloat = tempnum;
 
@@ -1362,7 +1362,7 @@ namespace CyleTecReport
                     UDFArg2Var(Args[0], LeftOperand, ArgType);
                     tempnum = LeftOperand.AsFloat;
                     j = 1;
-                    if (tempnum < (double)0)
+                    if (tempnum < 0)
                     {
                         tempnum = -(tempnum);
                         j = -1;
@@ -1378,7 +1378,7 @@ namespace CyleTecReport
                     }
                     else
                     {
-                        mult = AldaTec.AldaTec.ipwr((double)10, i);
+                        mult = AldaTec.AldaTec.ipwr(10, i);
                         intnum = (int)Math.Truncate(tempnum * mult);
                         numl = (tempnum * mult) - intnum;
                         if (numl >= 0.5)

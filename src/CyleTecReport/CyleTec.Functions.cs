@@ -52,7 +52,7 @@ namespace CyleTecReport
 
             switch (udfnumber)
             {
-                case -1:
+                case (int)EFunctions.vcSUM:
                     /* --------------- Sum -------------- */
 
                     num = (Args[1] as EkReportVariable).AsFloat;
@@ -70,7 +70,7 @@ namespace CyleTecReport
 
                     break;
 
-                case -2:
+                case (int)EFunctions.vcCNT:
                     /* -------------- Count --------------- */
 
                     num = (Args[1] as EkReportVariable).AsFloat;
@@ -1868,7 +1868,7 @@ namespace CyleTecReport
 
                     break;
 
-                case -62:
+                case (int)EFunctions.vcsysIIF:
                     /* -------------  iif() --------------- */
                     if ((Args[0] as EkReportVariable).AsBoolean)
                     {
@@ -1958,7 +1958,7 @@ namespace CyleTecReport
                     (UDFResult as EkReportVariable).AsInteger = AldaTec.AldaTec.Pos(LeftOperand.AsString, strs);
                     break;
 
-                case -66:
+                case (int)EFunctions.vcsysIIFARG1:
                     /* ------------- Boolean() -------------- */
 
                     if (!(Args[0] is EkDataField) && !(Args[0] is EkReportVariable))

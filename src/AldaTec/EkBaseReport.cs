@@ -880,8 +880,7 @@ namespace AldaTec
 		internal string AddNegCurrencySymbol(string Value, string CurrSymbol, byte CurrFormat)
 		{
 			string result = "";
-			byte H = CurrFormat;
-			switch (H)
+			switch (CurrFormat)
 			{
 				case 0:
 					result = Format("(%s%s)", CurrSymbol, Value);
@@ -1804,11 +1803,10 @@ namespace AldaTec
 			char Qt;
 
 			Result = true;
-			var tmp = s;
-			if (tmp == null)
+			if (s == null)
 				return Result;
-			tmp.Trim();
-			L = (tmp != null) ? tmp.Length : 0;
+			s.Trim();
+			L = (s != null) ? s.Length : 0;
 			if (L == 0)
 				return Result;
 			s = s + ",";
@@ -1881,8 +1879,7 @@ namespace AldaTec
 
 			Result = new EkFieldFormat(0, 18, 2, 0, 0);
 
-			var tmp = s;
-			L = tmp != null ? tmp.Length : 0;
+			L = s != null ? s.Length : 0;
 			if (L == 0)
 				return Result;
 

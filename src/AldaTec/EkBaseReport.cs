@@ -966,7 +966,7 @@ namespace AldaTec
 			string Result = Format;
 			byte Cnt = 0;
 			byte CommCnt = 0;
-			bool ExpDetected = false;
+			bool CommKept = false;
 			bool Precede = true;
 			int I = 0, CommPos = 0;
 			for (int J = 1; J <= ((Format != null) ? Format.Length : 0); ++J)
@@ -991,13 +991,13 @@ namespace AldaTec
 					case ',':
 						CommPos = J;
 						++CommCnt;
-						if ((!Precede) || (ExpDetected) || (J == 1) || ((Format[J - 1 - 1] != '0') && (Format[J - 1 - 1] != '#')) || ((J == (Format != null ? Format.Length : 0)) || ((Format[J + 1 - 1] != '0') && (Format[J + 1 - 1] != '#'))))
+						if ((!Precede) || (CommKept) || (J == 1) || ((Format[J - 1 - 1] != '0') && (Format[J - 1 - 1] != '#')) || ((J == (Format != null ? Format.Length : 0)) || ((Format[J + 1 - 1] != '0') && (Format[J + 1 - 1] != '#'))))
 						{
 							Result = Result.Remove(J - I - 1, 1);
 							++I;
 						}
 						else
-							ExpDetected = true;
+							CommKept = true;
 						break;
 					case '.':
 						Precede = false;
@@ -1008,7 +1008,7 @@ namespace AldaTec
 						break;
 				}
 			}
-			if ((CommCnt > 0) && !(ExpDetected || (Cnt > 0)))
+			if ((CommCnt > 0) && !(CommKept || (Cnt > 0)))
 				if ((Result[0] == '0') || (Result[0] == '#'))
 					Result = "#," + Result;
 				else
@@ -2164,12 +2164,12 @@ namespace AldaTec
 						{
 							
 							int I = 1;
-							bool DigitTemp = false;
+							bool AfterPoint = false;
 							bool AfterE = false;
 							bool Afterop = false;
 							bool Signed = false;
 							bool Numeral = true;
-							bool Allnums = false;
+							bool HasTail = false;
 							char o = ex[0];
 							char p;
 
@@ -2183,11 +2183,11 @@ namespace AldaTec
 
 									if (!Afterop)
 									{
-										if (((AldaTec.Digit(p) || j == 2) && !DigitTemp && (AldaTec.Digit(o) || o == '.' || o == 'E' || o == 'e')) || ((AldaTec.Digit(p) || j == 2) && DigitTemp && (AldaTec.Digit(o) || o == 'E' || o == 'e')))
+										if (((AldaTec.Digit(p) || j == 2) && !AfterPoint && (AldaTec.Digit(o) || o == '.' || o == 'E' || o == 'e')) || ((AldaTec.Digit(p) || j == 2) && AfterPoint && (AldaTec.Digit(o) || o == 'E' || o == 'e')))
 											continue;
-										if (p == '.' && !DigitTemp && AldaTec.Digit(o))
+										if (p == '.' && !AfterPoint && AldaTec.Digit(o))
 										{
-											DigitTemp = true;
+											AfterPoint = true;
 											continue;
 										}
 										if ((p == 'E' || p == 'e') && (AldaTec.Digit(o) || o == '+' || o == '-'))
@@ -2199,7 +2199,7 @@ namespace AldaTec
 										{
 											Numeral = false;
 										}
-										Allnums = true;
+										HasTail = true;
 										break;
 									}
 
@@ -2224,17 +2224,17 @@ namespace AldaTec
 										{
 											Numeral = false;
 										}
-										Allnums = true;
+										HasTail = true;
 										break;
 									}
 								}
-								if (!Allnums && !AldaTec.Digit(o))
+								if (!HasTail && !AldaTec.Digit(o))
 								{
 									Numeral = false;
 								}
 								if ((Numeral))
 								{
-									if ((Allnums))
+									if ((HasTail))
 									{
 
 										nextfield = AldaTec.Copy(ex, 1, I - 1);
@@ -2293,7 +2293,7 @@ namespace AldaTec
 							o = p;
 							I = 1;
 							bool Single = true;
-							Allnums = false;
+							HasTail = false;
 							if ((AldaTec.Letter(p) || Letter192_255(p) || p == '_'))
 							{
 
@@ -2306,17 +2306,17 @@ namespace AldaTec
 									{
 										if (p == ' ')
 											Single = false;
-										Allnums = true;
+										HasTail = true;
 										break;
 									}
 								}
-								if (!Allnums && o == ' ')
+								if (!HasTail && o == ' ')
 								{
 									Single = false;
 								}
 								if ((Single) && o != '(' && o != ':' && o != '.')
 								{
-									if ((Allnums))
+									if ((HasTail))
 									{
 										nextfield = AldaTec.Copy(ex, 1, I - 1);
 										tail = AldaTec.Copy(ex, I, iLen - I + 1);
@@ -2329,7 +2329,7 @@ namespace AldaTec
 									Result = 0;
 									return Result;
 								}
-								if ((Allnums) && (o == '(') && iLen > I)
+								if ((HasTail) && (o == '(') && iLen > I)
 								{
 									if ((AldaTec.Letter(p) || (Letter192_255(p)) || (p == '_') || (AldaTec.Digit(p))))
 									{
@@ -2384,7 +2384,7 @@ namespace AldaTec
 										}
 									}
 								}
-								if ((Allnums))
+								if ((HasTail))
 								{
 									if (((o == ':') || (o == '.')))
 									{
@@ -2399,7 +2399,7 @@ namespace AldaTec
 												{
 													bool IsCorrect = false;
 													++I;
-													Allnums = false;
+													HasTail = false;
 													for (int j = I; j <= iLen; ++j)
 													{
 														o = ex[j - 1];
@@ -2410,7 +2410,7 @@ namespace AldaTec
 														}
 														else
 														{
-															Allnums = true;
+															HasTail = true;
 															break;
 														}
 													}
@@ -2423,7 +2423,7 @@ namespace AldaTec
 														return Result;
 													}
 													tail = "";
-													if (Allnums)
+													if (HasTail)
 													{
 														nextfield = AldaTec.Copy(ex, 1, I - 1);
 														tail = AldaTec.Copy(ex, I, iLen - I + 1);
@@ -3276,7 +3276,7 @@ namespace AldaTec
 		protected internal bool CheckUdfFormat(ref int udfnumber, ref EkFieldFormat infmtvar)
 		{
 			bool Result;
-			EkUDFResultType restype, infmttp;
+			EkUDFResultType restype, udfrestype;
 			Result = false;
 			restype = EkUDFResultType.udfrNil;
 			if ((udfnumber < 0))
@@ -3300,8 +3300,8 @@ namespace AldaTec
 			}
 			if ((UDFList != null) && (udfnumber > -1))
 			{
-				infmttp = UDFList.Functions[udfnumber].ResultType;
-				if ((infmtvar.FmtNumber > 0) && !ResultTypeInFormatsArgType(ref FEkFormats.EkBaseFormatsArr[infmtvar.FmtNumber].ArgType, infmttp))
+				udfrestype = UDFList.Functions[udfnumber].ResultType;
+				if ((infmtvar.FmtNumber > 0) && !ResultTypeInFormatsArgType(ref FEkFormats.EkBaseFormatsArr[infmtvar.FmtNumber].ArgType, udfrestype))
 				{
 					Result = false;
 				}
@@ -3316,7 +3316,7 @@ namespace AldaTec
 		protected internal bool ProcessUDFName(string fname, ArrayList udfargs, out int udfnumber)
 		{
 			bool Result = false;
-			int l, BrCount, FPar1, FPar2;
+			int l, ArgCount, FPar1, FPar2;
 			string tmps, fname1;
 
 			tmps = fname;
@@ -3343,14 +3343,14 @@ namespace AldaTec
 					throw new Exception("Wrong number of brackets in function " + tmps);
 				}
 
-				BrCount = udfargs.Count;
+				ArgCount = udfargs.Count;
 
-				if ((BrCount < GetArgMinCount(udfnumber)))
+				if ((ArgCount < GetArgMinCount(udfnumber)))
 				{
 					throw new Exception("Illegal function use: " + tmps + " - number of arguments is less than minimum required");
 				}
 
-				if ((BrCount > GetArgMaxCount(udfnumber)))
+				if ((ArgCount > GetArgMaxCount(udfnumber)))
 				{
 					throw new Exception("Illegal function use: " + tmps + " - number of arguments is more than maximum allowed");
 				}

@@ -92,7 +92,6 @@ public class EKReplTable : IDisposable {
 	}
 
 	protected internal int Old2New (int n) {
-		int Old2New;
 		var Result = n;
 		if (FReplCount != 0) {
 			if (!FReplSorted) {
@@ -118,12 +117,10 @@ public class EKReplTable : IDisposable {
 				Result = FRepl[High].new_;
 			}
 		}
-		Old2New = Result;
-		return Old2New;
+		return Result;
 	}
 
 	protected internal bool Exists (int n) {
-		bool Exists;
 		int h;
 		int i, j;
 		var Result = false;
@@ -151,8 +148,7 @@ public class EKReplTable : IDisposable {
 				Result = true;
 			}
 		}
-		Exists = Result;
-		return Exists;
+		return Result;
 	}
 
 	public virtual void Dispose () {

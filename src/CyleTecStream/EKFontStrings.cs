@@ -123,7 +123,7 @@ namespace CyleTecStream
 			int srcind, foundnumber;
 			EKFontStr stmp;
 			string srcStr;
-			int sl = s == null ? 0 : s.Length;;
+			int sl = s == null ? 0 : s.Length;
 
 			if (sl < 6)
 			{

@@ -25,8 +25,7 @@ namespace CyleTecReport
 			EkFieldFormat FieldFormat;
 			string DummyData;
 			bool DummyBool, IfFirstPass;
-			int tempA;
-			int i, EntryCmPosition;
+			int i;
 			int j;
 
 			// initialization
@@ -170,9 +169,9 @@ namespace CyleTecReport
 
 				if (Scs.ScLevel > 0)
 				{
-					if (Scs.CurrentTopScanInfo.EkLngId == 0 || Scs.CurrentTopScanInfo.EkLngId == 1 || Scs.CurrentTopScanInfo.EkLngId == 2)
+					if (Scs.CurrentTopScanInfo.EkLngId == EkRules.eklngScan || Scs.CurrentTopScanInfo.EkLngId == EkRules.eklngScanEntry || Scs.CurrentTopScanInfo.EkLngId == EkRules.eklngScanFooter)
 						throw new Exception("Nesting error - endscan expected, but end of document found");
-					if (Scs.CurrentTopScanInfo.EkLngId == 4 || Scs.CurrentTopScanInfo.EkLngId == 5 || Scs.CurrentTopScanInfo.EkLngId == 7)
+					if (Scs.CurrentTopScanInfo.EkLngId == EkRules.eklngIf || Scs.CurrentTopScanInfo.EkLngId == EkRules.eklngElse || Scs.CurrentTopScanInfo.EkLngId == EkRules.eklngElsIf)
 						throw new Exception("Endif expected, but end of document found");
 				}
 
@@ -301,9 +300,8 @@ namespace CyleTecReport
 						case -4:
 							{
 								PrintRTI("-12 -4 ScanFooter or EndScan\r\n");
-								tempA = CmLastId;
 								ScIfPos = 0;
-								if (tempA == -4)
+								if (CmLastId == -4)
 									CmReadEndScanItem(ref Level, ref BoolExpression, ref ScIfPos);
 								else
 									CmReadScanFooterItem(ref Level, ref BoolExpression, ref ScIfPos);
@@ -326,8 +324,7 @@ namespace CyleTecReport
 										wr("}");
 
 									// back to scan item
-									EntryCmPosition = Scs.CurrentScanInfo.EntryCmPosition;
-									CmStream.Position = EntryCmPosition;
+									CmStream.Position = Scs.CurrentScanInfo.EntryCmPosition;
 									CmReadItemInfo();
 									// scanwhile, scanentry, scan
 									switch (CmLastId)
@@ -399,9 +396,8 @@ namespace CyleTecReport
 						case -21:
 							{
 								PrintRTI("-3 -21 Scan or ScanWhile\r\n");
-								tempA = CmLastId;
 								ScIfPos = 0;
-								if (tempA == -3)
+								if (CmLastId == -3)
 									CmReadScanItem(ref Level, ref BoolExpression, ref ScIfPos);
 								else
 									CmReadScanWhileItem(ref Level, ref BoolExpression, ref ScIfPos);

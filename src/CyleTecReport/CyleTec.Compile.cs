@@ -396,8 +396,7 @@ namespace CyleTecReport
             ArrayList args = new ArrayList();
             ArrayList sourceargs = new ArrayList();
             string tudfexpr;
-            string nh = fldname;
-            SplitArgs(nh, ref args);
+            SplitArgs(fldname, ref args);
             if (args.Count > 1)
                 throw (new Exception("Illegal using of \"elsif\" command: " + fldname));
             string s = args[0] as string;
@@ -464,8 +463,7 @@ namespace CyleTecReport
 
             string tudfexpr = "";
 
-            string nh = fldname;
-            SplitArgs(nh, ref args);
+            SplitArgs(fldname, ref args);
             if (args.Count > 1)
                 throw (new Exception("Illegal using of \"Else\" command: " + fldname));
             if (Scs.ScLevel > 0)
@@ -508,8 +506,7 @@ namespace CyleTecReport
             ArrayList sourceargs = new ArrayList();
             string tudfexpr = "";
 
-            string nh = fldname;
-            SplitArgs(nh, ref args);
+            SplitArgs(fldname, ref args);
             if (args.Count > 1)
                 throw (new Exception("Illegal using of \"if\" command: " + fldname));
             ifdef = false;
@@ -550,8 +547,7 @@ namespace CyleTecReport
             ArrayList args = new ArrayList();
             ArrayList sourceargs = new ArrayList();
 
-            string nh = fldname;
-            SplitArgs(nh, ref args);
+            SplitArgs(fldname, ref args);
             if (args.Count > 1)
                 throw (new Exception("Illegal using of \"endif\" command: " + fldname));
 
@@ -649,8 +645,7 @@ namespace CyleTecReport
             int ir;
             ArrayList args = new ArrayList();
             ArrayList sourceargs = new ArrayList();
-            string nh = fldname;
-            SplitArgs(nh, ref args);
+            SplitArgs(fldname, ref args);
             switch (ItemId)
             {
                 case (int)EFunctions.vcif_INIT_SCANENTRY:
@@ -747,13 +742,13 @@ namespace CyleTecReport
                         {
                             CmSaveScanWhileItem(ref fldoutstr, ref MPar, Scs.ScCount + 1);
                             Scs.EnterScan(MCMpos, Pnt, dataconnection, pagetoscan, noeoftoscan, true,
-                                predicate, 0);
+                                predicate, EkRules.eklngScan);
                         }
                         else
                         {
                             CmSaveScanItem(ref fldoutstr, ref MPar, Scs.ScCount + 1);
                             Scs.EnterScan(MCMpos, Pnt, dataconnection, pagetoscan, noeoftoscan, false,
-                            "", 0);
+                            "", EkRules.eklngScan);
                         }
                         if (LastBoundaryPnt == -1)
                             LastBoundaryPnt = KwdPnt;

@@ -21,10 +21,10 @@ namespace CyleTecReport
 			// var
 			int Id, ScIfIndex;
 			ushort ScIfPos;
-			string ScIfExpName, BoolExpression, SomeString, Level;
+			string ScIfExpName, BoolExpression, RawField, Level;
 			EkFieldFormat FieldFormat;
-			string DummyData;
-			bool DummyBool, IfFirstPass;
+			string RtfOut;
+			bool ElseFlag, IfFirstPass;
 			int i;
 			int j;
 
@@ -55,7 +55,7 @@ namespace CyleTecReport
 			ScIfPos = 0;
 			ScIfExpName = "";
 			ScIfIndex = 0;
-			DummyBool = false;
+			ElseFlag = false;
 			try
 			{
 				// load default fonttable
@@ -70,7 +70,7 @@ namespace CyleTecReport
 				RTFListTable = new CyleTecListTable();
 
 				Level = "";
-				DummyData = "";
+				RtfOut = "";
 
 				// read file
 				PrintRTI("--------- Read template ---------\r\n");
@@ -98,9 +98,9 @@ namespace CyleTecReport
 
 				while (!(FileEof()))
 				{
-					SomeString = GetNextReportField();
-					PrintRTI("testf=" + SomeString);
-					CutRtString(SomeString, ref Level, ref DummyData);
+					RawField = GetNextReportField();
+					PrintRTI("testf=" + RawField);
+					CutRtString(RawField, ref Level, ref RtfOut);
 					FieldFormat = new EkFieldFormat(0, 0, 0, 0, 0);
 					FieldFormat.FmtNumber = 0;
 					Id = fldnum(ref Level, ref FieldFormat);
@@ -110,23 +110,23 @@ namespace CyleTecReport
 					{
 						// elseif scan
 						case -27:
-							ProcessElsIfDefinition(ref Level, ref DummyData, ref ScIfExpName, ref ScIfIndex);
+							ProcessElsIfDefinition(ref Level, ref RtfOut, ref ScIfExpName, ref ScIfIndex);
 							break; // elsif
 						// else scan
 						case -25:
-							ProcessElseDefinition(ref Level, ref DummyData, ref ScIfExpName, ref ScIfIndex);
+							ProcessElseDefinition(ref Level, ref RtfOut, ref ScIfExpName, ref ScIfIndex);
 							break; // else
 						// endif scan
 						case -24:
-							ProcessEndIfDefinition(ref Level, ref DummyData, ref ScIfExpName, ref ScIfIndex);
+							ProcessEndIfDefinition(ref Level, ref RtfOut, ref ScIfExpName, ref ScIfIndex);
 							break; // endif
 						// if scan
 						case -23:
-							ProcessIfDefinition(ref Level, ref DummyData, ref ScIfExpName, ref ScIfIndex);
+							ProcessIfDefinition(ref Level, ref RtfOut, ref ScIfExpName, ref ScIfIndex);
 							break; // if
 						// expression
 						case -13:
-							ProcessExpression(ref Level, ref DummyData, ref FieldFormat);
+							ProcessExpression(ref Level, ref RtfOut, ref FieldFormat);
 							break;
 						// scanwhile
 						case -12:
@@ -134,7 +134,7 @@ namespace CyleTecReport
 						// scan
 						case -4:
 						case -3:
-							ProcessScanDefinition(Id, ref Level, ref DummyData, ref ScIfExpName, ref ScIfIndex);
+							ProcessScanDefinition(Id, ref Level, ref RtfOut, ref ScIfExpName, ref ScIfIndex);
 							break; // scan / scanwhile
 						// tablestart
 						case -5:
@@ -143,22 +143,22 @@ namespace CyleTecReport
 						// pict + fld
 						case -2:
 						case -1:
-							CmSaveField(Id, ProcessField(Id, ref Level, ref DummyData, ref SomeString, ref FieldFormat));
+							CmSaveField(Id, ProcessField(Id, ref Level, ref RtfOut, ref RawField, ref FieldFormat));
 							break;
 						// var
 						case 0:
-							CmSaveField(0, ProcessVar(ref Level, ref DummyData, ref SomeString, ref FieldFormat));
+							CmSaveField(0, ProcessVar(ref Level, ref RtfOut, ref RawField, ref FieldFormat));
 							break;
 						// udf
 						case 1:
-							ProcessUDF(ref Level, ref Level, ref DummyData, ref FieldFormat);
+							ProcessUDF(ref Level, ref Level, ref RtfOut, ref FieldFormat);
 							break;
 						// icase toupper tolower fieldenum
 						case 2:
 						case 3:
 						case 4:
 						case 5:
-							CmSaveField(Id, ProcessConst(Id, ref Level, ref DummyData, ref SomeString, ref FieldFormat));
+							CmSaveField(Id, ProcessConst(Id, ref Level, ref RtfOut, ref RawField, ref FieldFormat));
 							break;
 					} // switch
 				}
@@ -366,7 +366,7 @@ namespace CyleTecReport
 						case -23:
 							PrintRTI("[-23 IF]");
 							ScIfPos = 0;
-							CmReadIfItem(ref Level, ref BoolExpression, ref ScIfPos, ref DummyBool);
+							CmReadIfItem(ref Level, ref BoolExpression, ref ScIfPos, ref ElseFlag);
 							wr(Level);
 							if (Scs.ScLevel > 0)
 								IfFirstPass = Scs.CurrentScanInfo.FirstPass;
@@ -376,13 +376,13 @@ namespace CyleTecReport
 							Scs.CurrentScanInfo.FirstPass = IfFirstPass;
 							
 							if (!(Scs.CurrentScanInfo.Balance))
-								CountIfBalance(ref Level, ref BoolExpression, ref ScIfPos, ref DummyBool);
+								CountIfBalance(ref Level, ref BoolExpression, ref ScIfPos, ref ElseFlag);
 							Scs.CurrentScanInfo.ScanManageResult = Scs.LastManageResult();
 
 							// Skip if block
-							if (DummyBool == Scs.LastManageResult())
+							if (ElseFlag == Scs.LastManageResult())
 							{
-								SkipIfBlock(ref Level, ref BoolExpression, ref ScIfPos, ref DummyBool);
+								SkipIfBlock(ref Level, ref BoolExpression, ref ScIfPos, ref ElseFlag);
 								Scs.CurrentScanInfo.IsCompleted = true;
 							}
 							else
@@ -407,7 +407,7 @@ namespace CyleTecReport
 								Scs.CurrentScanInfo.FirstPass = true;
 								if (!(Scs.CurrentScanInfo.Balance))
 								{
-									CountScanBalance(ref Level, ref BoolExpression, ref ScIfPos, ref DummyBool);
+									CountScanBalance(ref Level, ref BoolExpression, ref ScIfPos, ref ElseFlag);
 								}
 								// user event before open
 								if (get_OnScanBefore() != null)
@@ -417,7 +417,7 @@ namespace CyleTecReport
 
 								if (Scs.CurrentScanInfo.NoEof && !Scs.NotEof())
 								{
-									SkipScanBlock(ref Level, ref BoolExpression, ref ScIfPos, ref DummyBool);
+									SkipScanBlock(ref Level, ref BoolExpression, ref ScIfPos, ref ElseFlag);
 									// user event eof
 									if (get_OnScanEof() != null)
 									{

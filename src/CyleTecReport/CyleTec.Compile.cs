@@ -674,9 +674,9 @@ namespace CyleTecReport
                         aliasdefined = false;
                         predicate = "";
 
-                        string tstfliname = (string)args[0]; int cs = tstfliname.Length;
-                        if (tstfliname[cs - 1] != ')') throw (new Exception("Illegal using of \"scan\" keyword: " + tstfliname));
-                        s = AldaTec.AldaTec.Copy(tstfliname, AldaTec.AldaTec.Pos("(", tstfliname) + 1, cs - AldaTec.AldaTec.Pos("(", tstfliname) - 1);
+                        string scankeyword = (string)args[0]; int cs = scankeyword.Length;
+                        if (scankeyword[cs - 1] != ')') throw (new Exception("Illegal using of \"scan\" keyword: " + scankeyword));
+                        s = AldaTec.AldaTec.Copy(scankeyword, AldaTec.AldaTec.Pos("(", scankeyword) + 1, cs - AldaTec.AldaTec.Pos("(", scankeyword) - 1);
                         alias = s.ToUpper().Trim();
                         if (alias.Length > 0)
                         {

@@ -23,10 +23,10 @@ namespace CyleTecReport
 		internal string FLastErrMsg;
 
 		[DllImport("gdi32.dll", SetLastError = true, CharSet = CharSet.Ansi)]
-		internal static extern uint GetEnhMetaFileBits(IntPtr Handle, uint Size, [Out] params byte[] p3);
+		internal static extern uint GetEnhMetaFileBits(IntPtr Handle, uint Size, [Out] params byte[] Data);
 
 		[DllImport("gdi32.dll", CharSet = CharSet.Ansi, SetLastError = true)]
-		internal static extern uint GetEnhMetaFileBits(IntPtr Handle, uint Size, IntPtr p3);
+		internal static extern uint GetEnhMetaFileBits(IntPtr Handle, uint Size, IntPtr Data);
 
 		[DllImport("gdi32.dll", SetLastError = true, CharSet = CharSet.Ansi)]
 		internal static extern IntPtr CloseEnhMetaFile(IntPtr hdc);

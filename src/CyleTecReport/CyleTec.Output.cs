@@ -63,7 +63,7 @@ namespace CyleTecReport
             }
 
             Result = Result + "\\picw" + Math.Round(sizexmm) + "\\pich" + Math.Round(sizeymm);
-            Result = Result + "\\picwgoal" + Math.Round((double)sizextwips) + "\\pichgoal" + Math.Round((double)sizeytwips);
+            Result = Result + "\\picwgoal" + Math.Round(sizextwips) + "\\pichgoal" + Math.Round(sizeytwips);
             string s;
             switch (ImageFormat.Border.BrType)
             {
@@ -717,15 +717,13 @@ namespace CyleTecReport
         protected internal void SkipIifPart(int endnumber, int iifcommandnumber, ref object[] ArgStack, ref int ArgStackPos, ref int ArgStackCount, ref object[] ArgStackNested, ref ushort MyCount, ref object[] MyCreated, ref EkRowContent RCont, ref EkRowContent RContExpr)
         {
             int i;
-            int count = 0;
-            int index;
-            int strnumb = 0;
-            int command;
+            int udfNumber = 0;
+            int argCount;
+            int iifNumber = 0;
             do
             {
                 CmReadItemInfo();
-                command = (int)CmLastId;
-                switch ((EkSymbolTypes)command)
+                switch ((EkSymbolTypes)CmLastId)
 
                 {
 
@@ -765,13 +763,13 @@ namespace CyleTecReport
                         }
 
                     case EkSymbolTypes.EXECSTR:
-                        CmReadExecuteUDFItem(out count, out index, out strnumb, out i, out i);
-                        Array.Resize<object>(ref ArgStackNested, index);
-                        for (i = index - 1; i >= 0; i--)
-                            ArgStackNested[i] = ArgStack[ArgStackPos - index + (i + 1)];
-                        if (count < 0) InitFunctions(count, ArgStackNested, index, ref RContExpr.Field);
+                        CmReadExecuteUDFItem(out udfNumber, out argCount, out iifNumber, out i, out i);
+                        Array.Resize<object>(ref ArgStackNested, argCount);
+                        for (i = argCount - 1; i >= 0; i--)
+                            ArgStackNested[i] = ArgStack[ArgStackPos - argCount + (i + 1)];
+                        if (udfNumber < 0) InitFunctions(udfNumber, ArgStackNested, argCount, ref RContExpr.Field);
                         ArgStackNested = null;
-                        ArgStackPos = ArgStackPos - index;
+                        ArgStackPos = ArgStackPos - argCount;
                         ArgStackPos++; if ((ArgStackCount < ArgStackPos + 1)) { ArgStackCount++; Array.Resize(ref ArgStack, ArgStackCount); }
                         ArgStack[ArgStackPos] = null;
                         break;
@@ -781,7 +779,7 @@ namespace CyleTecReport
                 }
 
             }
-            while ((count != endnumber) || (strnumb != (iifcommandnumber)));
+            while ((udfNumber != endnumber) || (iifNumber != (iifcommandnumber)));
 
         }
     }

@@ -30,7 +30,7 @@ namespace CyleTecReport
 
             ushort Mcnt, Mscan;
             int Msspr, Mssr, Mmnspr = 0;
-            int MssprExpr = 0, MssrExpr, MparmCount, MspareVar, MExtResultSize;
+            int udfNumber = 0, argCount, argNumber, iifNumber, mainUdfNumber;
             EkUDFResultType Mtpe;
 
             String MUDFstr;
@@ -140,16 +140,16 @@ namespace CyleTecReport
                             break;
                         case -15:
                             {
-                                CmReadExecuteUDFItem(out MssprExpr, out MssrExpr, out MspareVar, out MparmCount, out MExtResultSize);
-                                Array.Resize(ref MPA2, MssrExpr);
-                                for (Mssr = MssrExpr - 1; Mssr >= 0; Mssr--)
+                                CmReadExecuteUDFItem(out udfNumber, out argCount, out iifNumber, out argNumber, out mainUdfNumber);
+                                Array.Resize(ref MPA2, argCount);
+                                for (Mssr = argCount - 1; Mssr >= 0; Mssr--)
                                 {
-                                    MPA2[Mssr] = PA[Mp - MssrExpr + Mssr + 1];
+                                    MPA2[Mssr] = PA[Mp - argCount + Mssr + 1];
 
                                 }
 
                                 IIfConst = null;
-                                Mtpe = GetUDFResultType(MssprExpr);
+                                Mtpe = GetUDFResultType(udfNumber);
 
                                 switch (Mtpe)
                                 {
@@ -177,13 +177,13 @@ namespace CyleTecReport
                                         }
                                     default:
                                         throw new Exception(
-                                            "Result type defined in function" + UDFList.Functions[MssprExpr].FunctionName + " is not supported"
+                                            "Result type defined in function" + UDFList.Functions[udfNumber].FunctionName + " is not supported"
                                         );
                                     case EkUDFResultType.udfrNil:
                                         {
-                                            ExecUDF(MssprExpr, MPA2, MssrExpr, ref IIfConst, ref fdp.Field);
+                                            ExecUDF(udfNumber, MPA2, argCount, ref IIfConst, ref fdp.Field);
                                             MPA2 = null;
-                                            Mp = Mp - MssrExpr;
+                                            Mp = Mp - argCount;
                                             Mp++;
                                             if (Pp < Mp + 1)
                                             {
@@ -191,36 +191,36 @@ namespace CyleTecReport
                                                 Array.Resize(ref PA, Pp);
                                             }
                                             if (
-                                                MssprExpr != -67 &&
-                                                MssprExpr != -68
+                                                udfNumber != (int)EFunctions.vcsysIIFARG2 &&
+                                                udfNumber != (int)EFunctions.vcsysIIFARG3
                                             )
                                             {
                                                 PA[Mp] = IIfConst;
                                             }
 
-                                            if (MssprExpr == -66)
+                                            if (udfNumber == (int)EFunctions.vcsysIIFARG1)
                                             {
                                                 if (((EkReportVariable)IIfConst).AsBoolean)
                                                 {
                                                     Msskans++;
                                                     Array.Resize(ref Mauafi, Msskans);
-                                                    Mauafi[Msskans - 1] = MspareVar;
+                                                    Mauafi[Msskans - 1] = iifNumber;
                                                 }
                                                 else
                                                 {
-                                                    SkipIifPart(-67, MspareVar, ref PA, ref Mp, ref Pp, ref MPA2, ref Mcnt, ref MPA1, ref fld, ref fdp);
+                                                    SkipIifPart((int)EFunctions.vcsysIIFARG2, iifNumber, ref PA, ref Mp, ref Pp, ref MPA2, ref Mcnt, ref MPA1, ref fld, ref fdp);
                                                 }
                                             }
 
                                             bool skipBlocOfThatIif = false;
-                                            if (Msskans > 0 && Array.IndexOf(Mauafi, MspareVar) > -1)
+                                            if (Msskans > 0 && Array.IndexOf(Mauafi, iifNumber) > -1)
                                                 skipBlocOfThatIif = true;
 
-                                            if (MssprExpr == -67)
+                                            if (udfNumber == (int)EFunctions.vcsysIIFARG2)
                                             {
                                                 if (skipBlocOfThatIif)
                                                 {
-                                                    SkipIifPart(-68, MspareVar, ref PA, ref Mp,
+                                                    SkipIifPart((int)EFunctions.vcsysIIFARG3, iifNumber, ref PA, ref Mp,
                                                         ref Pp, ref MPA2, ref Mcnt, 
                                                         ref MPA1, ref fld, ref fdp);
                                                 }
@@ -241,7 +241,7 @@ namespace CyleTecReport
 
                 if (MResultFunction)
                 {
-                    Mtpe = GetUDFResultType(MssprExpr);
+                    Mtpe = GetUDFResultType(udfNumber);
                     switch (Mtpe)
                     {
                         case EkUDFResultType.udfrNil:
@@ -817,7 +817,7 @@ namespace CyleTecReport
             object[] MPA1 = new object[0];
             object[] MPA2 = new object[0];
             int Mp = 0, Msspr = 0, Mssr = 0;
-            int MssprExpr, MssrExpr, MparmCount, MspareVar, MExtResultSize;
+            int udfNumber, argCount, argNumber, iifNumber, mainUdfNumber;
 
             Mp = -1;
             Pp = 0;
@@ -879,20 +879,20 @@ namespace CyleTecReport
                             break;
                         case -15:
                             {
-                                CmReadExecuteUDFItem(out MssprExpr, out MssrExpr, out MspareVar, out MparmCount, out MExtResultSize);
-                                Array.Resize(ref MPA2, MssrExpr);
-                                for (Mssr = MssrExpr - 1; Mssr >= 0; Mssr--)
+                                CmReadExecuteUDFItem(out udfNumber, out argCount, out iifNumber, out argNumber, out mainUdfNumber);
+                                Array.Resize(ref MPA2, argCount);
+                                for (Mssr = argCount - 1; Mssr >= 0; Mssr--)
                                 {
-                                    MPA2[Mssr] = PA[Mp - MssrExpr + Mssr + 1];
+                                    MPA2[Mssr] = PA[Mp - argCount + Mssr + 1];
 
                                 }
-                                if (MssprExpr < 0)
+                                if (udfNumber < 0)
                                 {
-                                    InitFunctions(MssprExpr, MPA2, MssrExpr, ref fdp.Field);
+                                    InitFunctions(udfNumber, MPA2, argCount, ref fdp.Field);
                                 }
 
                                 MPA2 = null;
-                                Mp = Mp - MssrExpr;
+                                Mp = Mp - argCount;
                                 Mp++;
                                 if (Pp < Mp + 1)
                                 {

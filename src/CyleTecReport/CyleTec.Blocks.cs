@@ -26,14 +26,14 @@ namespace CyleTecReport
             object[] MPA1 = new object[0];
             object[] MPA2 = new object[0];
 
-            object IIfConst;
+            object udfResult;
 
             ushort Mcnt, Mscan;
-            int Msspr, Mssr, Mmnspr = 0;
+            int Msspr, Mssr, itemId = 0;
             int udfNumber = 0, argCount, argNumber, iifNumber, mainUdfNumber;
-            EkUDFResultType Mtpe;
+            EkUDFResultType resultType;
 
-            String MUDFstr;
+            String resultString;
             Mp = -1;
             Pp = 0;
 
@@ -41,10 +41,10 @@ namespace CyleTecReport
             Array.Resize(ref MPA2, 0);
             Mcnt = 0;
             Array.Resize(ref PA, 0);
-            int Msskans = 0; int[] Mauafi = new int[0];
-            Array.Resize(ref Mauafi, 0);
+            int trueIifCount = 0; int[] trueIifs = new int[0];
+            Array.Resize(ref trueIifs, 0);
 
-            IIfConst = null;
+            udfResult = null;
             MResultFunction = false;
             Mscan = 0;
             CmReadExprBeginItem(ref fdp, ref MResultFunction, ref MunitResultStruct, ref Mscan);
@@ -54,8 +54,8 @@ namespace CyleTecReport
                 do
                 {
                     CmReadItemInfo();
-                    Mmnspr = CmLastId;
-                    switch (Mmnspr)
+                    itemId = CmLastId;
+                    switch (itemId)
                     {
                         case -2:
                         case -1:
@@ -117,12 +117,12 @@ namespace CyleTecReport
 
                                 PA[Mp] = new EkReportVariable(this);
                                 ((EkReportVariable)(PA[Mp])).Local = true;
-                                if (Mmnspr == 5)
+                                if (itemId == 5)
                                     ((EkReportVariable)(PA[Mp])).AsDate = AldaTec.AldaTec.VarStrToDate(fld.Field);
                                 else
                                     ((EkReportVariable)(PA[Mp])).AsString = fld.Field;
 
-                                switch (Mmnspr)
+                                switch (itemId)
                                 {
                                     case 2: ((EkReportVariable)(PA[Mp])).DataType = EkDataType.ekdtNumber; break;
                                     case 3: ((EkReportVariable)(PA[Mp])).DataType = EkDataType.ekdtString; break;
@@ -148,31 +148,31 @@ namespace CyleTecReport
 
                                 }
 
-                                IIfConst = null;
-                                Mtpe = GetUDFResultType(udfNumber);
+                                udfResult = null;
+                                resultType = GetUDFResultType(udfNumber);
 
-                                switch (Mtpe)
+                                switch (resultType)
                                 {
                                     case EkUDFResultType.udfrEkReportVariable:
                                         {
-                                            IIfConst = new EkReportVariable(this);
-                                            ((EkReportVariable)(IIfConst)).Local = true;
+                                            udfResult = new EkReportVariable(this);
+                                            ((EkReportVariable)(udfResult)).Local = true;
                                             Mcnt++;
                                             Array.Resize(ref MPA1, Mcnt);
-                                            MPA1[Mcnt - 1] = IIfConst;
+                                            MPA1[Mcnt - 1] = udfResult;
                                             goto case EkUDFResultType.udfrNil;
                                         }
                                     case EkUDFResultType.udfrImage:
                                         {
-                                            IIfConst = null;
+                                            udfResult = null;
                                             goto case EkUDFResultType.udfrNil;
                                         }
                                     case EkUDFResultType.udfrMemoryStream:
                                         {
-                                            IIfConst = new MemoryStream();
+                                            udfResult = new MemoryStream();
                                             Mcnt++;
                                             Array.Resize(ref MPA1, Mcnt);
-                                            MPA1[Mcnt - 1] = IIfConst;
+                                            MPA1[Mcnt - 1] = udfResult;
                                             goto case EkUDFResultType.udfrNil;
                                         }
                                     default:
@@ -181,7 +181,7 @@ namespace CyleTecReport
                                         );
                                     case EkUDFResultType.udfrNil:
                                         {
-                                            ExecUDF(udfNumber, MPA2, argCount, ref IIfConst, ref fdp.Field);
+                                            ExecUDF(udfNumber, MPA2, argCount, ref udfResult, ref fdp.Field);
                                             MPA2 = null;
                                             Mp = Mp - argCount;
                                             Mp++;
@@ -195,16 +195,16 @@ namespace CyleTecReport
                                                 udfNumber != (int)EFunctions.vcsysIIFARG3
                                             )
                                             {
-                                                PA[Mp] = IIfConst;
+                                                PA[Mp] = udfResult;
                                             }
 
                                             if (udfNumber == (int)EFunctions.vcsysIIFARG1)
                                             {
-                                                if (((EkReportVariable)IIfConst).AsBoolean)
+                                                if (((EkReportVariable)udfResult).AsBoolean)
                                                 {
-                                                    Msskans++;
-                                                    Array.Resize(ref Mauafi, Msskans);
-                                                    Mauafi[Msskans - 1] = iifNumber;
+                                                    trueIifCount++;
+                                                    Array.Resize(ref trueIifs, trueIifCount);
+                                                    trueIifs[trueIifCount - 1] = iifNumber;
                                                 }
                                                 else
                                                 {
@@ -213,7 +213,7 @@ namespace CyleTecReport
                                             }
 
                                             bool skipBlocOfThatIif = false;
-                                            if (Msskans > 0 && Array.IndexOf(Mauafi, iifNumber) > -1)
+                                            if (trueIifCount > 0 && Array.IndexOf(trueIifs, iifNumber) > -1)
                                                 skipBlocOfThatIif = true;
 
                                             if (udfNumber == (int)EFunctions.vcsysIIFARG2)
@@ -241,31 +241,31 @@ namespace CyleTecReport
 
                 if (MResultFunction)
                 {
-                    Mtpe = GetUDFResultType(udfNumber);
-                    switch (Mtpe)
+                    resultType = GetUDFResultType(udfNumber);
+                    switch (resultType)
                     {
                         case EkUDFResultType.udfrNil:
                             wr(fdp.sout);
                             break;
                         case EkUDFResultType.udfrEkReportVariable:
-                            MUDFstr = ((EkReportVariable)IIfConst).AsString;
-                            WriteVarRTF(ref MUDFstr, ref fdp.fmt, ref fdp.sout);
+                            resultString = ((EkReportVariable)udfResult).AsString;
+                            WriteVarRTF(ref resultString, ref fdp.fmt, ref fdp.sout);
                             break;
                         case EkUDFResultType.udfrImage:
-                            if (IIfConst != null && IIfConst is Image)
+                            if (udfResult != null && udfResult is Image)
                             {
                                 if (eoGraphicsWmfCompatible)
-                                    WritePictureWMF((Image)IIfConst, ref fdp.fmt);
+                                    WritePictureWMF((Image)udfResult, ref fdp.fmt);
                                 else
-                                    WritePictureEMF((Image)IIfConst, ref fdp.fmt);
+                                    WritePictureEMF((Image)udfResult, ref fdp.fmt);
                                 wr(fdp.sout);
                             }
                             break;
                         case EkUDFResultType.udfrMemoryStream:
-                            ((MemoryStream)IIfConst).Seek(0L, SeekOrigin.Begin);
-                            if (((MemoryStream)IIfConst).Length > 0)
+                            ((MemoryStream)udfResult).Seek(0L, SeekOrigin.Begin);
+                            if (((MemoryStream)udfResult).Length > 0)
                             {
-                                AldaTec.AldaTec.CopyStream((MemoryStream)IIfConst, Outf, 0L);
+                                AldaTec.AldaTec.CopyStream((MemoryStream)udfResult, Outf, 0L);
                             }
                             wr(fdp.sout);
                             break;
@@ -274,7 +274,7 @@ namespace CyleTecReport
 
                 if (MunitResultStruct)
                 {
-                    ManageResult = ((EkReportVariable)IIfConst).AsBoolean;
+                    ManageResult = ((EkReportVariable)udfResult).AsBoolean;
                 }
             }
             finally
@@ -286,7 +286,7 @@ namespace CyleTecReport
                 PA = null;
                 MPA2 = null;
                 MPA1 = null;
-                Mauafi = null;
+                trueIifs = null;
             }
 
         }

@@ -293,18 +293,18 @@ namespace CyleTecReport
 
         protected internal String CountStringBalanceEmp(String st)
         {
-            int Mbroj;
-            char Mznak, Mzz;
-            int MUBss;
+            int i;
+            char ch, chprev;
+            int len;
             String result ="";
-            Mzz = ' ';
-            MUBss = st.Length;
-            for (Mbroj = 1; Mbroj <= MUBss; Mbroj++)
+            chprev = ' ';
+            len = st.Length;
+            for (i = 1; i <= len; i++)
             {
-                Mznak = st[Mbroj - 1];
-                if ((Mznak == '{') && (Mzz != '\\')) result += '{';
-                if ((Mznak == '}') && (Mzz != '\\')) result += '}';
-                Mzz = Mznak;
+                ch = st[i - 1];
+                if ((ch == '{') && (chprev != '\\')) result += '{';
+                if ((ch == '}') && (chprev != '\\')) result += '}';
+                chprev = ch;
             }
 
             return result;
@@ -312,16 +312,16 @@ namespace CyleTecReport
 
         protected internal String CountBlockBalanceEmp(byte[] pnt, int index, int ln)
         {
-            int Mbroj;
-            char Mznak, Mzz;
+            int i;
+            char ch, chprev;
             String result = "";
-            Mzz = ' ';
-            for (Mbroj = 1; Mbroj <= ln; Mbroj++)
+            chprev = ' ';
+            for (i = 1; i <= ln; i++)
             {
-                Mznak = chr(pnt[index + Mbroj - 1]);
-                if ((Mznak == '{') && (Mzz != '\\')) result += '{';
-                if ((Mznak == '}') && (Mzz != '\\')) result += '}';
-                Mzz = Mznak;
+                ch = chr(pnt[index + i - 1]);
+                if ((ch == '{') && (chprev != '\\')) result += '{';
+                if ((ch == '}') && (chprev != '\\')) result += '}';
+                chprev = ch;
             }
             return result;
         }
@@ -431,30 +431,30 @@ namespace CyleTecReport
 
         protected internal int CountBlockBalance(byte[] pnt, int index, int ln)
         {
-            int Mbroj;
-            char Mznak, Mzz;
+            int i;
+            char ch, chprev;
             int result = 0;
-            Mzz = ' ';
-            for (Mbroj = 1; Mbroj <= ln; Mbroj++)
+            chprev = ' ';
+            for (i = 1; i <= ln; i++)
             {
 
-                Mznak = (char)pnt[index + Mbroj - 1];
-                if (Mznak == '{')
+                ch = (char)pnt[index + i - 1];
+                if (ch == '{')
                 {
-                    if (Mzz != '\\')
+                    if (chprev != '\\')
                     {
                         result++;
                     }
                 }
 
-                if (Mznak == '}')
+                if (ch == '}')
                 {
-                    if (Mzz != '\\')
+                    if (chprev != '\\')
                     {
                         result--;
                     }
                 }
-                Mzz = Mznak;
+                chprev = ch;
 
             }
 
@@ -463,31 +463,31 @@ namespace CyleTecReport
 
         protected internal int CountStringBalance(String s)
         {
-            int MUBrol;
-            int MUBss;
-            char Mznak, Mzz;
+            int i;
+            int len;
+            char ch, chprev;
             int result = 0;
-            Mzz = ' ';
-            MUBss = s.Length;
-            for (MUBrol = 1; MUBrol <= MUBss; MUBrol++)
+            chprev = ' ';
+            len = s.Length;
+            for (i = 1; i <= len; i++)
             {
-                Mznak = s[MUBrol - 1];
-                if (Mznak == '{')
+                ch = s[i - 1];
+                if (ch == '{')
                 {
-                    if (Mzz != '\\')
+                    if (chprev != '\\')
                     {
                         result++;
                     }
                 }
 
-                if (Mznak == '}')
+                if (ch == '}')
                 {
-                    if (Mzz != '\\')
+                    if (chprev != '\\')
                     {
                         result--;
                     }
                 }
-                Mzz = Mznak;
+                chprev = ch;
             }
 
             return result;

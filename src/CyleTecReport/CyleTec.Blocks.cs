@@ -500,8 +500,8 @@ namespace CyleTecReport
             bool MResultFunction = false;
             bool MunitResultStruct = false;
             EkRowContent fld = new EkRowContent();
-            int Mcnt, MssprFin;
-            bool MUBotv;
+            int Mcnt, endItemId;
+            bool done;
             String s1 = "";
             if (Scs.CurrentScanInfo.IsEntry)
             {
@@ -551,11 +551,11 @@ namespace CyleTecReport
 
             int result = CountStringBalance(MPar);
             if (Scs.CurrentScanInfo.IsFooter)
-                MssprFin = -12;
+                endItemId = -12;
             else
-                MssprFin = -4;
-            MUBotv = false;
-            while (!MUBotv)
+                endItemId = -4;
+            done = false;
+            while (!done)
             {
                 CmReadItemInfo();
                 switch (CmLastId)
@@ -567,12 +567,12 @@ namespace CyleTecReport
                     case -12:
                         CmReadScanFooterItem(ref fldoutstr, ref MPar, ref Mn);
                         result += CountStringBalance(fldoutstr);
-                        if (MssprFin == -12) MUBotv = true;
+                        if (endItemId == -12) done = true;
                         break;
                     case -4:
                         CmReadEndScanItem(ref fldoutstr, ref MPar, ref Mn);
                         result += CountStringBalance(fldoutstr);
-                        if (MssprFin == -4) MUBotv = true;
+                        if (endItemId == -4) done = true;
                         break;
                     case -24:
                         CmReadEndIfItem(ref fldoutstr, ref MPar, ref Mn);

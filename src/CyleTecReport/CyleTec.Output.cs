@@ -435,17 +435,17 @@ namespace CyleTecReport
             CmReadField(ref R);
             string s2 = R.Field;
             string s;
-            EkReportVariable small;
+            EkReportVariable constVar;
             switch (i)
             {
                 case 2: // CONSTSTR
                     {
-                        small = new EkReportVariable(this);
-                        small.Local = true;
-                        small.AsString = s2;
-                        small.DataType = EkDataType.ekdtNumber;
-                        s2 = small.AsString;
-                        small = null;
+                        constVar = new EkReportVariable(this);
+                        constVar.Local = true;
+                        constVar.AsString = s2;
+                        constVar.DataType = EkDataType.ekdtNumber;
+                        s2 = constVar.AsString;
+                        constVar = null;
                         WriteVarRTF(ref s2, ref R.fmt, ref R.sout);
                         break;
                     }

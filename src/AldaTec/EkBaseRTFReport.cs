@@ -86,7 +86,7 @@ namespace AldaTec
 				FColorTable[i] = new EkColor();
 				FColorTable[i].color = (EkColorType)StandardColors[i];
 			}
-			FLang = 1033;
+			FLang = EkLangID.wdEnglishUS;
 			SetCharset(1);
 			FRTFStyleMode = 0;
 		}

@@ -33,13 +33,13 @@ namespace AldaTec
 				lv.Columns[0].Text = "Charset"; 
 				lv.Columns[0].Width = 140;
 				ListView.ListViewItemCollection lvic = lv.Items;
-				int coicnt = BraviTo.BraviTo.EkFontCharsets.Length;
-				for(int i=0; i < coicnt; i++)
+				int count = BraviTo.BraviTo.EkFontCharsets.Length;
+				for(int i=0; i < count; i++)
 				{
 					lvic.Add(BraviTo.BraviTo.EkFontCharsets[i].Name);
 				}
 				byte bval = Convert.ToByte(value);
-				for(int i=0; i < coicnt; i++)
+				for(int i=0; i < count; i++)
 				{
 					if (bval == BraviTo.BraviTo.EkFontCharsets[i].Value)
 					{
@@ -52,13 +52,13 @@ namespace AldaTec
 				edSvc.DropDownControl(lv);
  
 				int slcnt = lv.SelectedIndices.Count; 
-				int six = -1; 
-				if (slcnt > 0) {six = lv.SelectedIndices[0]; } 
-				if (lv.Escape) {six = -1; } 
+				int selected = -1; 
+				if (slcnt > 0) {selected = lv.SelectedIndices[0]; } 
+				if (lv.Escape) {selected = -1; } 
 
-				if (six > -1)
+				if (selected > -1)
 				{
-					value = (byte)BraviTo.BraviTo.EkFontCharsets[six].Value; 
+					value = (byte)BraviTo.BraviTo.EkFontCharsets[selected].Value; 
 				}
 
 			}
@@ -126,13 +126,13 @@ namespace AldaTec
 				lv.Columns[0].Text = "Lang"; 
 				lv.Columns[0].Width = 140;
 				ListView.ListViewItemCollection lvic = lv.Items;
-				int coicnt = BraviTo.BraviTo.EkLanguageIDs.Length;
-				for(int i=0; i < coicnt; i++)
+				int count = BraviTo.BraviTo.EkLanguageIDs.Length;
+				for(int i=0; i < count; i++)
 				{
 					lvic.Add(BraviTo.BraviTo.EkLanguageIDs[i].Name);
 				}
 				UInt16 bval = Convert.ToUInt16(value);
-				for(int i=0; i < coicnt; i++)
+				for(int i=0; i < count; i++)
 				{
 					if (bval == BraviTo.BraviTo.EkLanguageIDs[i].Value)
 					{
@@ -145,13 +145,13 @@ namespace AldaTec
 				edSvc.DropDownControl(lv);
  
 				int slcnt = lv.SelectedIndices.Count; 
-				int six = -1; 
-				if (slcnt > 0) {six = lv.SelectedIndices[0]; } 
-				if (lv.Escape) {six = -1; } 
+				int selected = -1; 
+				if (slcnt > 0) {selected = lv.SelectedIndices[0]; } 
+				if (lv.Escape) {selected = -1; } 
 
-				if (six > -1)
+				if (selected > -1)
 				{
-					value = (ushort)BraviTo.BraviTo.EkLanguageIDs[six].Value; 
+					value = (ushort)BraviTo.BraviTo.EkLanguageIDs[selected].Value; 
 				}
 
 			}

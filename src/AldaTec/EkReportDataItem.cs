@@ -241,8 +241,7 @@ namespace AldaTec
 				case 6:
 					IDataReader ds = (Source as IDataReader);
 					int cnt = ds.FieldCount;
-					int Index = 0;
-					for (int cntr = Index, cnt_ = (cnt - 1); (cntr <= cnt_); cntr++)
+					for (int cntr = 0, cnt_ = (cnt - 1); (cntr <= cnt_); cntr++)
 					{
 						if (String.Compare(ds.GetName(cntr).ToUpper(), ColumnName.ToUpper()) == 0)
 						{
@@ -302,12 +301,12 @@ namespace AldaTec
 					Result = (Position>=(Source as DataView).Count); 
 					break;
 				case 2: 
-					int LenSODR = ((Source as DataRow[])!=null)?(Source as DataRow[]).Length:0;  
-					Result = (Position>=LenSODR); 
+					int rowCount = ((Source as DataRow[])!=null)?(Source as DataRow[]).Length:0;  
+					Result = (Position>=rowCount); 
 					break;
 				case 3: 
-					int LenSODRV = ((Source as DataRowView[])!=null)?(Source as DataRowView[]).Length:0; 
-					Result = (Position>=LenSODRV); 
+					int rowViewCount = ((Source as DataRowView[])!=null)?(Source as DataRowView[]).Length:0; 
+					Result = (Position>=rowViewCount); 
 					break;
 				case 4: 
 					Result = (Position>0); 
@@ -348,8 +347,7 @@ namespace AldaTec
 				case 6:
 					IDataReader ds = (Source as IDataReader);
 					int cnt = ds.FieldCount;
-					int Index = 0;
-					for (int cntr = Index, cnt_ = (cnt - 1); (cntr <= cnt_); cntr++)
+					for (int cntr = 0, cnt_ = (cnt - 1); (cntr <= cnt_); cntr++)
 					{
 						if (String.Compare(ds.GetName(cntr).ToUpper(), ColumnName.ToUpper()) == 0)
 						{
@@ -442,12 +440,12 @@ namespace AldaTec
 					Position = (Source as DataView).Count - 1; 
 					break;
 				case 2: 
-					int LenSODR = ((Source as DataRow[])!=null)?(Source as DataRow[]).Length:0;  
-					Position = LenSODR - 1; 
+					int rowCount = ((Source as DataRow[])!=null)?(Source as DataRow[]).Length:0;  
+					Position = rowCount - 1; 
 					break;
 				case 3: 
-					int LenSODRV = ((Source as DataRowView[])!=null)?(Source as DataRowView[]).Length:0;  
-					Position = LenSODRV - 1; 
+					int rowViewCount = ((Source as DataRowView[])!=null)?(Source as DataRowView[]).Length:0;  
+					Position = rowViewCount - 1; 
 					break;
 				case 4: 
 					Position = 0; 

@@ -84,9 +84,8 @@ namespace EkFunc
 		{
 			// check for C++ compiler identificator
 			bool Result = true;
-            var loopTo = s.Length;
             char c;           
-            for (int iter = 0; iter < loopTo; iter++)       
+            for (int iter = 0; iter < s.Length; iter++)       
             {                        
                 c = s[iter];
 				//'0'..'9', 'a'..'z', '_', 'A'..'Z'

@@ -109,55 +109,55 @@ namespace CyleTecReport
 					switch (Id)
 					{
 						// elseif scan
-						case -27:
+						case (int)EFunctions.vcif_INIT_ELSIF:
 							ProcessElsIfDefinition(ref Level, ref RtfOut, ref ScIfExpName, ref ScIfIndex);
 							break; // elsif
 						// else scan
-						case -25:
+						case (int)EFunctions.vcif_INIT_ELSE:
 							ProcessElseDefinition(ref Level, ref RtfOut, ref ScIfExpName, ref ScIfIndex);
 							break; // else
 						// endif scan
-						case -24:
+						case (int)EFunctions.vcif_INIT_IFEND:
 							ProcessEndIfDefinition(ref Level, ref RtfOut, ref ScIfExpName, ref ScIfIndex);
 							break; // endif
 						// if scan
-						case -23:
+						case (int)EFunctions.vcif_INIT_IF:
 							ProcessIfDefinition(ref Level, ref RtfOut, ref ScIfExpName, ref ScIfIndex);
 							break; // if
 						// expression
-						case -13:
+						case (int)EFunctions.udfrEHint:
 							ProcessExpression(ref Level, ref RtfOut, ref FieldFormat);
 							break;
 						// scanwhile
-						case -12:
-						case -11:
+						case (int)EFunctions.vcif_INIT_SCANFOOTER:
+						case (int)EFunctions.vcif_INIT_SCANENTRY:
 						// scan
-						case -4:
-						case -3:
+						case (int)EFunctions.vcif_INIT_SCANEND:
+						case (int)EFunctions.vcif_INIT_SCAN:
 							ProcessScanDefinition(Id, ref Level, ref RtfOut, ref ScIfExpName, ref ScIfIndex);
 							break; // scan / scanwhile
 						// tablestart
-						case -5:
+						case (int)EFunctions.udfrENoName:
 							CmSaveBlocItem(); // Tablestart
 							break;
 						// pict + fld
-						case -2:
-						case -1:
+						case (int)EFunctions.udfrCID:
+						case (int)EFunctions.udfrnDataField:
 							CmSaveField(Id, ProcessField(Id, ref Level, ref RtfOut, ref RawField, ref FieldFormat));
 							break;
 						// var
-						case 0:
+						case (int)EFunctions.udfrTEkReportVariable:
 							CmSaveField(0, ProcessVar(ref Level, ref RtfOut, ref RawField, ref FieldFormat));
 							break;
 						// udf
-						case 1:
+						case (int)EFunctions.udfrTUDF:
 							ProcessUDF(ref Level, ref Level, ref RtfOut, ref FieldFormat);
 							break;
 						// icase toupper tolower fieldenum
-						case 2:
-						case 3:
-						case 4:
-						case 5:
+						case (int)EFunctions.udfrCINT:
+						case (int)EFunctions.udfrCSTR:
+						case (int)EFunctions.udfrCDOUBLE:
+						case (int)EFunctions.udfrCANY:
 							CmSaveField(Id, ProcessConst(Id, ref Level, ref RtfOut, ref RawField, ref FieldFormat));
 							break;
 					} // switch

@@ -15,40 +15,40 @@ namespace CyleTecReport
 
         protected internal void OutUDF()
         {
-            bool MunitResultStruct = false;
-            bool MResultFunction = false;
+            bool IsManage = false;
+            bool InDocument = false;
 
             EkRowContent fdp = new EkRowContent();
             EkRowContent fld = new EkRowContent();
 
-            object[] PA = new object[0];
-            int Pp, Mp;
-            object[] MPA1 = new object[0];
-            object[] MPA2 = new object[0];
+            object[] ArgStack = new object[0];
+            int ArgStackCount, ArgStackPos;
+            object[] Created = new object[0];
+            object[] ArgStackNested = new object[0];
 
             object udfResult;
 
-            ushort Mcnt, Mscan;
-            int Msspr, Mssr, itemId = 0;
+            ushort CreatedCount, ScanNum;
+            int k, j, itemId = 0;
             int udfNumber = 0, argCount, argNumber, iifNumber, mainUdfNumber;
             EkUDFResultType resultType;
 
             String resultString;
-            Mp = -1;
-            Pp = 0;
+            ArgStackPos = -1;
+            ArgStackCount = 0;
 
-            Array.Resize(ref MPA1, 0);
-            Array.Resize(ref MPA2, 0);
-            Mcnt = 0;
-            Array.Resize(ref PA, 0);
+            Array.Resize(ref Created, 0);
+            Array.Resize(ref ArgStackNested, 0);
+            CreatedCount = 0;
+            Array.Resize(ref ArgStack, 0);
             int trueIifCount = 0; int[] trueIifs = new int[0];
             Array.Resize(ref trueIifs, 0);
 
             udfResult = null;
-            MResultFunction = false;
-            Mscan = 0;
-            CmReadExprBeginItem(ref fdp, ref MResultFunction, ref MunitResultStruct, ref Mscan);
-            Scs.SetCurrentScan(Mscan);
+            InDocument = false;
+            ScanNum = 0;
+            CmReadExprBeginItem(ref fdp, ref InDocument, ref IsManage, ref ScanNum);
+            Scs.SetCurrentScan(ScanNum);
             try
             {
                 do
@@ -71,18 +71,18 @@ namespace CyleTecReport
 
                                 if (fld.DefinedType == 0)
                                 {
-                                    Mp++;
-                                    if (Pp < Mp + 1)
+                                    ArgStackPos++;
+                                    if (ArgStackCount < ArgStackPos + 1)
                                     {
-                                        Pp++;
-                                        Array.Resize(ref PA, Pp);
+                                        ArgStackCount++;
+                                        Array.Resize(ref ArgStack, ArgStackCount);
                                     }
-                                    PA[Mp] = new EkDataField();
-                                    ((EkDataField)(PA[Mp])).Source = ReportData[CtoN(fld.Dalias)];
-                                    ((EkDataField)(PA[Mp])).ColumnIndex = fld.NField;
-                                    Mcnt++;
-                                    Array.Resize(ref MPA1, Mcnt);
-                                    MPA1[Mcnt - 1] = PA[Mp];
+                                    ArgStack[ArgStackPos] = new EkDataField();
+                                    ((EkDataField)(ArgStack[ArgStackPos])).Source = ReportData[CtoN(fld.Dalias)];
+                                    ((EkDataField)(ArgStack[ArgStackPos])).ColumnIndex = fld.NField;
+                                    CreatedCount++;
+                                    Array.Resize(ref Created, CreatedCount);
+                                    Created[CreatedCount - 1] = ArgStack[ArgStackPos];
                                 }
                                 else throw new Exception(
                                     "Illegal function use: " + fdp.Field + " - dataset field " + fld.Field + " not found"
@@ -93,13 +93,13 @@ namespace CyleTecReport
                         case 0:
                             {
                                 CmReadField(ref fld);
-                                Mp++;
-                                if (Pp < Mp + 1)
+                                ArgStackPos++;
+                                if (ArgStackCount < ArgStackPos + 1)
                                 {
-                                    Pp++;
-                                    Array.Resize(ref PA, Pp);
+                                    ArgStackCount++;
+                                    Array.Resize(ref ArgStack, ArgStackCount);
                                 }
-                                PA[Mp] = fld.Field;
+                                ArgStack[ArgStackPos] = fld.Field;
                                 break;
                             }
                         case 2:
@@ -108,30 +108,30 @@ namespace CyleTecReport
                         case 5:
                             {
                                 CmReadField(ref fld);
-                                Mp++;
-                                if (Pp < Mp + 1)
+                                ArgStackPos++;
+                                if (ArgStackCount < ArgStackPos + 1)
                                 {
-                                    Pp++;
-                                    Array.Resize(ref PA, Pp);
+                                    ArgStackCount++;
+                                    Array.Resize(ref ArgStack, ArgStackCount);
                                 }
 
-                                PA[Mp] = new EkReportVariable(this);
-                                ((EkReportVariable)(PA[Mp])).Local = true;
+                                ArgStack[ArgStackPos] = new EkReportVariable(this);
+                                ((EkReportVariable)(ArgStack[ArgStackPos])).Local = true;
                                 if (itemId == 5)
-                                    ((EkReportVariable)(PA[Mp])).AsDate = AldaTec.AldaTec.VarStrToDate(fld.Field);
+                                    ((EkReportVariable)(ArgStack[ArgStackPos])).AsDate = AldaTec.AldaTec.VarStrToDate(fld.Field);
                                 else
-                                    ((EkReportVariable)(PA[Mp])).AsString = fld.Field;
+                                    ((EkReportVariable)(ArgStack[ArgStackPos])).AsString = fld.Field;
 
                                 switch (itemId)
                                 {
-                                    case 2: ((EkReportVariable)(PA[Mp])).DataType = EkDataType.ekdtNumber; break;
-                                    case 3: ((EkReportVariable)(PA[Mp])).DataType = EkDataType.ekdtString; break;
-                                    case 4: ((EkReportVariable)(PA[Mp])).DataType = EkDataType.ekdtBoolean; break;
-                                    case 5: ((EkReportVariable)(PA[Mp])).DataType = EkDataType.ekdtDateTime; break;
+                                    case 2: ((EkReportVariable)(ArgStack[ArgStackPos])).DataType = EkDataType.ekdtNumber; break;
+                                    case 3: ((EkReportVariable)(ArgStack[ArgStackPos])).DataType = EkDataType.ekdtString; break;
+                                    case 4: ((EkReportVariable)(ArgStack[ArgStackPos])).DataType = EkDataType.ekdtBoolean; break;
+                                    case 5: ((EkReportVariable)(ArgStack[ArgStackPos])).DataType = EkDataType.ekdtDateTime; break;
                                 }
-                                Mcnt++;
-                                Array.Resize(ref MPA1, Mcnt);
-                                MPA1[Mcnt - 1] = PA[Mp];
+                                CreatedCount++;
+                                Array.Resize(ref Created, CreatedCount);
+                                Created[CreatedCount - 1] = ArgStack[ArgStackPos];
 
                                 break;
                             }
@@ -141,10 +141,10 @@ namespace CyleTecReport
                         case -15:
                             {
                                 CmReadExecuteUDFItem(out udfNumber, out argCount, out iifNumber, out argNumber, out mainUdfNumber);
-                                Array.Resize(ref MPA2, argCount);
-                                for (Mssr = argCount - 1; Mssr >= 0; Mssr--)
+                                Array.Resize(ref ArgStackNested, argCount);
+                                for (j = argCount - 1; j >= 0; j--)
                                 {
-                                    MPA2[Mssr] = PA[Mp - argCount + Mssr + 1];
+                                    ArgStackNested[j] = ArgStack[ArgStackPos - argCount + j + 1];
 
                                 }
 
@@ -157,9 +157,9 @@ namespace CyleTecReport
                                         {
                                             udfResult = new EkReportVariable(this);
                                             ((EkReportVariable)(udfResult)).Local = true;
-                                            Mcnt++;
-                                            Array.Resize(ref MPA1, Mcnt);
-                                            MPA1[Mcnt - 1] = udfResult;
+                                            CreatedCount++;
+                                            Array.Resize(ref Created, CreatedCount);
+                                            Created[CreatedCount - 1] = udfResult;
                                             goto case EkUDFResultType.udfrNil;
                                         }
                                     case EkUDFResultType.udfrImage:
@@ -170,9 +170,9 @@ namespace CyleTecReport
                                     case EkUDFResultType.udfrMemoryStream:
                                         {
                                             udfResult = new MemoryStream();
-                                            Mcnt++;
-                                            Array.Resize(ref MPA1, Mcnt);
-                                            MPA1[Mcnt - 1] = udfResult;
+                                            CreatedCount++;
+                                            Array.Resize(ref Created, CreatedCount);
+                                            Created[CreatedCount - 1] = udfResult;
                                             goto case EkUDFResultType.udfrNil;
                                         }
                                     default:
@@ -181,21 +181,21 @@ namespace CyleTecReport
                                         );
                                     case EkUDFResultType.udfrNil:
                                         {
-                                            ExecUDF(udfNumber, MPA2, argCount, ref udfResult, ref fdp.Field);
-                                            MPA2 = null;
-                                            Mp = Mp - argCount;
-                                            Mp++;
-                                            if (Pp < Mp + 1)
+                                            ExecUDF(udfNumber, ArgStackNested, argCount, ref udfResult, ref fdp.Field);
+                                            ArgStackNested = null;
+                                            ArgStackPos = ArgStackPos - argCount;
+                                            ArgStackPos++;
+                                            if (ArgStackCount < ArgStackPos + 1)
                                             {
-                                                Pp++;
-                                                Array.Resize(ref PA, Pp);
+                                                ArgStackCount++;
+                                                Array.Resize(ref ArgStack, ArgStackCount);
                                             }
                                             if (
                                                 udfNumber != (int)EFunctions.vcsysIIFARG2 &&
                                                 udfNumber != (int)EFunctions.vcsysIIFARG3
                                             )
                                             {
-                                                PA[Mp] = udfResult;
+                                                ArgStack[ArgStackPos] = udfResult;
                                             }
 
                                             if (udfNumber == (int)EFunctions.vcsysIIFARG1)
@@ -208,7 +208,7 @@ namespace CyleTecReport
                                                 }
                                                 else
                                                 {
-                                                    SkipIifPart((int)EFunctions.vcsysIIFARG2, iifNumber, ref PA, ref Mp, ref Pp, ref MPA2, ref Mcnt, ref MPA1, ref fld, ref fdp);
+                                                    SkipIifPart((int)EFunctions.vcsysIIFARG2, iifNumber, ref ArgStack, ref ArgStackPos, ref ArgStackCount, ref ArgStackNested, ref CreatedCount, ref Created, ref fld, ref fdp);
                                                 }
                                             }
 
@@ -220,9 +220,9 @@ namespace CyleTecReport
                                             {
                                                 if (skipBlocOfThatIif)
                                                 {
-                                                    SkipIifPart((int)EFunctions.vcsysIIFARG3, iifNumber, ref PA, ref Mp,
-                                                        ref Pp, ref MPA2, ref Mcnt, 
-                                                        ref MPA1, ref fld, ref fdp);
+                                                    SkipIifPart((int)EFunctions.vcsysIIFARG3, iifNumber, ref ArgStack, ref ArgStackPos,
+                                                        ref ArgStackCount, ref ArgStackNested, ref CreatedCount, 
+                                                        ref Created, ref fld, ref fdp);
                                                 }
                                             }
                                             break;
@@ -239,7 +239,7 @@ namespace CyleTecReport
                     }
                 } while (CmLastId != -14);
 
-                if (MResultFunction)
+                if (InDocument)
                 {
                     resultType = GetUDFResultType(udfNumber);
                     switch (resultType)
@@ -272,20 +272,20 @@ namespace CyleTecReport
                     }
                 }
 
-                if (MunitResultStruct)
+                if (IsManage)
                 {
                     ManageResult = ((EkReportVariable)udfResult).AsBoolean;
                 }
             }
             finally
             {
-                for (Msspr = 0; Msspr <= (Mcnt - 1); Msspr++)
+                for (k = 0; k <= (CreatedCount - 1); k++)
                 {
-                    MPA1[Msspr] = null;
+                    Created[k] = null;
                 }
-                PA = null;
-                MPA2 = null;
-                MPA1 = null;
+                ArgStack = null;
+                ArgStackNested = null;
+                Created = null;
                 trueIifs = null;
             }
 
@@ -350,8 +350,8 @@ namespace CyleTecReport
             ref bool MElseFlag
         )
         {
-            bool MResultFunction = false;
-            bool MunitResultStruct = false;
+            bool InDocument = false;
+            bool IsManage = false;
             EkRowContent fld = new EkRowContent();
             int Mcnt;
             String result = CountStringBalanceEmp(MPar);
@@ -396,7 +396,7 @@ namespace CyleTecReport
                         result += CountStringBalanceEmp(fld.sout);
                         break;
                     case -13:
-                        CmReadExprBeginItem(ref fld, ref MResultFunction, ref MunitResultStruct, ref Mn);
+                        CmReadExprBeginItem(ref fld, ref InDocument, ref IsManage, ref Mn);
                         result += CountStringBalanceEmp(fld.sout);
                         while (CmLastId != -14)
                         {
@@ -497,8 +497,8 @@ namespace CyleTecReport
             ref String fldoutstr, ref String MPar, ref ushort Mn, ref bool MElseFlag
         )
         {
-            bool MResultFunction = false;
-            bool MunitResultStruct = false;
+            bool InDocument = false;
+            bool IsManage = false;
             EkRowContent fld = new EkRowContent();
             int Mcnt, endItemId;
             bool done;
@@ -612,7 +612,7 @@ namespace CyleTecReport
                         CmReadField(ref fld);
                         result += CountStringBalance(fld.sout); break;
                     case -13:
-                        CmReadExprBeginItem(ref fld, ref MResultFunction, ref MunitResultStruct, ref Mn);
+                        CmReadExprBeginItem(ref fld, ref InDocument, ref IsManage, ref Mn);
                         result += CountStringBalance(fld.sout);
                         while (CmLastId != -14)
                         {
@@ -659,8 +659,8 @@ namespace CyleTecReport
             ref String fldoutstr, ref String MPar, ref ushort Mn, ref bool MElseFlag
         )
         {
-            bool MResultFunction = false;
-            bool MunitResultStruct = false;
+            bool InDocument = false;
+            bool IsManage = false;
             EkRowContent fld = new EkRowContent();
             int Mcnt = 0;
             String result = "", s1 = "";
@@ -719,7 +719,7 @@ namespace CyleTecReport
                         result += CountStringBalanceEmp(fld.sout);
                         break;
                     case -13:
-                        CmReadExprBeginItem(ref fld, ref MResultFunction, ref MunitResultStruct, ref Mn);
+                        CmReadExprBeginItem(ref fld, ref InDocument, ref IsManage, ref Mn);
                         result += CountStringBalanceEmp(fld.sout);
                         while (CmLastId != -14)
                         {
@@ -806,30 +806,30 @@ namespace CyleTecReport
 
         protected internal void InitSkipUDF()
         {
-            bool MResultFunction = false;
-            bool MunitResultStruct = false;
+            bool InDocument = false;
+            bool IsManage = false;
             EkRowContent fdp = new EkRowContent();
             EkRowContent fld = new EkRowContent();
-            object[] PA = new object[0];
-            int Pp = 0;
-            ushort Mcnt = 0;
-            ushort Mscan = 0;
-            object[] MPA1 = new object[0];
-            object[] MPA2 = new object[0];
-            int Mp = 0, Msspr = 0, Mssr = 0;
+            object[] ArgStack = new object[0];
+            int ArgStackCount = 0;
+            ushort CreatedCount = 0;
+            ushort ScanNum = 0;
+            object[] Created = new object[0];
+            object[] ArgStackNested = new object[0];
+            int ArgStackPos = 0, k = 0, j = 0;
             int udfNumber, argCount, argNumber, iifNumber, mainUdfNumber;
 
-            Mp = -1;
-            Pp = 0;
-            Array.Resize(ref MPA1, 0);
-            Array.Resize(ref MPA2, 0);
-            Mcnt = 0;
-            Array.Resize(ref PA, 0);
+            ArgStackPos = -1;
+            ArgStackCount = 0;
+            Array.Resize(ref Created, 0);
+            Array.Resize(ref ArgStackNested, 0);
+            CreatedCount = 0;
+            Array.Resize(ref ArgStack, 0);
 
-            MResultFunction = false;
-            Mscan = 0;
-            CmReadExprBeginItem(ref fdp, ref MResultFunction, ref MunitResultStruct, ref Mscan);
-            Scs.SetCurrentScan(Mscan);
+            InDocument = false;
+            ScanNum = 0;
+            CmReadExprBeginItem(ref fdp, ref InDocument, ref IsManage, ref ScanNum);
+            Scs.SetCurrentScan(ScanNum);
             try
             {
                 do
@@ -839,40 +839,40 @@ namespace CyleTecReport
                     {
                         case -2: case -1:
                             CmReadField(ref fld);
-                            Mp++;
-                            if (Pp < Mp + 1)
+                            ArgStackPos++;
+                            if (ArgStackCount < ArgStackPos + 1)
                             {
-                                Pp++;
-                                Array.Resize(ref PA, Pp);
+                                ArgStackCount++;
+                                Array.Resize(ref ArgStack, ArgStackCount);
                             }
 
-                            PA[Mp] = null;
+                            ArgStack[ArgStackPos] = null;
                             break;
                         case 0:
                             CmReadField(ref fld);
-                            Mp++;
-                            if (Pp < Mp + 1)
+                            ArgStackPos++;
+                            if (ArgStackCount < ArgStackPos + 1)
                             {
-                                Pp++;
-                                Array.Resize(ref PA, Pp);
+                                ArgStackCount++;
+                                Array.Resize(ref ArgStack, ArgStackCount);
                             }
 
-                            PA[Mp] = fld.Field;
+                            ArgStack[ArgStackPos] = fld.Field;
                             break;
                         case 2: case 3: case 4: case 5:
                             CmReadField(ref fld);
-                            Mp++;
-                            if (Pp < Mp + 1)
+                            ArgStackPos++;
+                            if (ArgStackCount < ArgStackPos + 1)
                             {
-                                Pp++;
-                                Array.Resize(ref PA, Pp);
+                                ArgStackCount++;
+                                Array.Resize(ref ArgStack, ArgStackCount);
                             }
 
-                            PA[Mp] = new EkReportVariable(this);
-                            ((EkReportVariable)(PA[Mp])).Local = true;
-                            Mcnt++;
-                            Array.Resize(ref MPA1, Mcnt);
-                            MPA1[Mcnt - 1] = PA[Mp];
+                            ArgStack[ArgStackPos] = new EkReportVariable(this);
+                            ((EkReportVariable)(ArgStack[ArgStackPos])).Local = true;
+                            CreatedCount++;
+                            Array.Resize(ref Created, CreatedCount);
+                            Created[CreatedCount - 1] = ArgStack[ArgStackPos];
                             break;
                         case -14:
                             CmReadExprEndItem();
@@ -880,27 +880,27 @@ namespace CyleTecReport
                         case -15:
                             {
                                 CmReadExecuteUDFItem(out udfNumber, out argCount, out iifNumber, out argNumber, out mainUdfNumber);
-                                Array.Resize(ref MPA2, argCount);
-                                for (Mssr = argCount - 1; Mssr >= 0; Mssr--)
+                                Array.Resize(ref ArgStackNested, argCount);
+                                for (j = argCount - 1; j >= 0; j--)
                                 {
-                                    MPA2[Mssr] = PA[Mp - argCount + Mssr + 1];
+                                    ArgStackNested[j] = ArgStack[ArgStackPos - argCount + j + 1];
 
                                 }
                                 if (udfNumber < 0)
                                 {
-                                    InitFunctions(udfNumber, MPA2, argCount, ref fdp.Field);
+                                    InitFunctions(udfNumber, ArgStackNested, argCount, ref fdp.Field);
                                 }
 
-                                MPA2 = null;
-                                Mp = Mp - argCount;
-                                Mp++;
-                                if (Pp < Mp + 1)
+                                ArgStackNested = null;
+                                ArgStackPos = ArgStackPos - argCount;
+                                ArgStackPos++;
+                                if (ArgStackCount < ArgStackPos + 1)
                                 {
-                                    Pp++;
-                                    Array.Resize(ref PA, Pp);
+                                    ArgStackCount++;
+                                    Array.Resize(ref ArgStack, ArgStackCount);
                                 }
 
-                                PA[Mp] = null;
+                                ArgStack[ArgStackPos] = null;
                                 break;
                             }
                         default:
@@ -911,13 +911,13 @@ namespace CyleTecReport
             }
             finally
             {
-                for (Msspr = 0; Msspr <= (Mcnt - 1); Msspr++)
+                for (k = 0; k <= (CreatedCount - 1); k++)
                 {
-                    MPA1[Msspr] = null;
+                    Created[k] = null;
                 }
-                PA = null;
-                MPA2 = null;
-                MPA1 = null;
+                ArgStack = null;
+                ArgStackNested = null;
+                Created = null;
             }
         }
         protected internal void SkipScanBlock(ref String fldoutstr, ref String MPar, ref ushort Mn, ref bool MElseFlag)

@@ -2165,8 +2165,8 @@ namespace AldaTec
 							
 							int I = 1;
 							bool AfterPoint = false;
-							bool AfterE = false;
-							bool Afterop = false;
+							bool ExpDigits = false;
+							bool InExponent = false;
 							bool Signed = false;
 							bool Numeral = true;
 							bool HasTail = false;
@@ -2181,7 +2181,7 @@ namespace AldaTec
 									o = ex[j - 1];
 									I = j;
 
-									if (!Afterop)
+									if (!InExponent)
 									{
 										if (((AldaTec.Digit(p) || j == 2) && !AfterPoint && (AldaTec.Digit(o) || o == '.' || o == 'E' || o == 'e')) || ((AldaTec.Digit(p) || j == 2) && AfterPoint && (AldaTec.Digit(o) || o == 'E' || o == 'e')))
 											continue;
@@ -2192,7 +2192,7 @@ namespace AldaTec
 										}
 										if ((p == 'E' || p == 'e') && (AldaTec.Digit(o) || o == '+' || o == '-'))
 										{
-											Afterop = true;
+											InExponent = true;
 											continue;
 										}
 										if (!AldaTec.Digit(p))
@@ -2205,11 +2205,11 @@ namespace AldaTec
 
 									if (AldaTec.Digit(p) && (AldaTec.Digit(o)))
 									{
-										AfterE = true;
+										ExpDigits = true;
 									}
 									else
 									{
-										if ((!AfterE) && (!Signed))
+										if ((!ExpDigits) && (!Signed))
 										{
 											if ((p == '+') || (p == '-'))
 											{

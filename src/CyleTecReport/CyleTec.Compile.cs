@@ -386,13 +386,13 @@ namespace CyleTecReport
         /// <param name="MCMpos">memory position of the ELSEIF definition</param>
         protected internal void ProcessElsIfDefinition(ref string fldname, ref string fldoutstr, ref string MPar, ref int MCMpos)
         {
-            bool cmsendelseiffind = false;
+            bool indocument = false;
             bool createrecord = true;
             bool ExitOnNoneFound = false;
             bool searchfornone = true;
             string expression = "";
-            bool ifdef = false;
-            bool whilewassucces = false;
+            bool page = false;
+            bool noeof = false;
             ArrayList args = new ArrayList();
             ArrayList sourceargs = new ArrayList();
             string tudfexpr;
@@ -418,10 +418,10 @@ namespace CyleTecReport
             MCMpos = CmPos;
             AldaTec.EkReportDataItem dataconnection = null;
             expression = "";
-            ifdef = false;
-            whilewassucces = false;
+            page = false;
+            noeof = false;
             CmSaveIfItem(ref fldoutstr, ref MPar, Scs.ScCount + 1, searchfornone);
-            Scs.EnterScan(MCMpos, Pnt, dataconnection, ifdef, whilewassucces, createrecord, expression, (int)EFunctions.vcif_RET_ELSE);
+            Scs.EnterScan(MCMpos, Pnt, dataconnection, page, noeof, createrecord, expression, (int)EFunctions.vcif_RET_ELSE);
             
             expression = (args[0] as string).Trim();
             sourceargs.Clear();
@@ -431,7 +431,7 @@ namespace CyleTecReport
 
             EkFieldFormat dummyformat = new EkFieldFormat(0, 0, 0, 0, 0);
 
-            CmSaveExprBeginItem(ProcessUDFExprBegin(udfnumber, ref expression, ref tudfexpr, ref dummyformat), cmsendelseiffind, true, Scs.CurrentScanNum);
+            CmSaveExprBeginItem(ProcessUDFExprBegin(udfnumber, ref expression, ref tudfexpr, ref dummyformat), indocument, true, Scs.CurrentScanNum);
             ProcessUDFArgs(udfnumber, sourceargs, 0, 0, 0);
             // here is also finish the bookmark
             CmSaveExprEndItem();
@@ -439,7 +439,7 @@ namespace CyleTecReport
             MPar = KillPar();
             dataconnection = null;
             CmSaveIfItem(ref fldoutstr, ref MPar, Scs.ScCount + 1, ExitOnNoneFound);
-            Scs.EnterScan(MCMpos, Pnt, dataconnection, ifdef, whilewassucces, createrecord, expression, (int)EFunctions.vcif_RET_ELSIF);
+            Scs.EnterScan(MCMpos, Pnt, dataconnection, page, noeof, createrecord, expression, (int)EFunctions.vcif_RET_ELSIF);
             // additional variables of scan, for error handling convinience only
             Scs.ScElsIfCount = Scs.ScElsIfCount + 1;
             if (LastBoundaryPnt == -1)
@@ -479,12 +479,12 @@ namespace CyleTecReport
             MCMpos = CmPos;
             AldaTec.EkReportDataItem dataconnection = null;
             expression = "";
-            bool ifdef = false;
-            bool whilewassucces = false;
+            bool page = false;
+            bool noeof = false;
 
             MPar = "";
             CmSaveIfItem(ref tudfexpr, ref MPar, Scs.ScCount + 1, ExitOnNoneFound);
-            Scs.EnterScan(MCMpos, Pnt, dataconnection, ifdef, whilewassucces, createrecord, expression, (int)EFunctions.vcif_RET_ELSE);
+            Scs.EnterScan(MCMpos, Pnt, dataconnection, page, noeof, createrecord, expression, (int)EFunctions.vcif_RET_ELSE);
         }
 
         /// <summary>
@@ -496,12 +496,12 @@ namespace CyleTecReport
         /// <param name="MCMpos">memory position of the if function definition</param>
         protected internal void ProcessIfDefinition(ref string fldname, ref string fldoutstr, ref string MPar, ref int MCMpos)
         {
-            bool cmsendelseiffind = false;
+            bool indocument = false;
             bool createrecord = true;
             bool ExitOnNoneFound = false;
             string expression;
-            bool ifdef = false;
-            bool whilewassucces = false;
+            bool page = false;
+            bool noeof = false;
             ArrayList args = new ArrayList();
             ArrayList sourceargs = new ArrayList();
             string tudfexpr = "";
@@ -509,8 +509,8 @@ namespace CyleTecReport
             SplitArgs(fldname, ref args);
             if (args.Count > 1)
                 throw (new Exception("Illegal using of \"if\" command: " + fldname));
-            ifdef = false;
-            whilewassucces = false;
+            page = false;
+            noeof = false;
             string s = args[0] as string;
             if (s[s.Length - 1] != ')')
                 throw (new Exception("Illegal using of \"if\" keyword: " + s));
@@ -522,7 +522,7 @@ namespace CyleTecReport
             tudfexpr = "";
             EkFieldFormat dummyformat = new EkFieldFormat(0, 0, 0, 0, 0);
 
-            CmSaveExprBeginItem(ProcessUDFExprBegin(udfnumber, ref expression, ref tudfexpr, ref dummyformat), cmsendelseiffind, createrecord, Scs.CurrentScanNum);
+            CmSaveExprBeginItem(ProcessUDFExprBegin(udfnumber, ref expression, ref tudfexpr, ref dummyformat), indocument, createrecord, Scs.CurrentScanNum);
             ProcessUDFArgs(udfnumber, sourceargs, 0, 0, 0);
             // here is also finish the bookmark
             CmSaveExprEndItem();
@@ -530,7 +530,7 @@ namespace CyleTecReport
             MPar = KillPar();
             AldaTec.EkReportDataItem dataconnection = null;
             CmSaveIfItem(ref fldoutstr, ref MPar, Scs.ScCount + 1, ExitOnNoneFound);
-            Scs.EnterScan(MCMpos, Pnt, dataconnection, ifdef, whilewassucces, createrecord, expression, (int)EFunctions.vcif_RET_IF);
+            Scs.EnterScan(MCMpos, Pnt, dataconnection, page, noeof, createrecord, expression, (int)EFunctions.vcif_RET_IF);
             if (LastBoundaryPnt == -1)
                 LastBoundaryPnt = KwdPnt;
         }
@@ -579,7 +579,7 @@ namespace CyleTecReport
         /// <param name="infmtvar">Format of the expression</param>
         protected internal void ProcessUDF(ref string infldname, ref string inishexpr, ref string infldoutstr, ref EkFieldFormat infmtvar)
         {
-            bool cmsendelseiffind = true;
+            bool indocument = true;
             bool createrecord = false;
             int udfnumber;
             PrintRTI("In ProcessUDF infldname=[" + infldname + "] source expression=[" + inishexpr + "]");
@@ -598,7 +598,7 @@ namespace CyleTecReport
 
 
             
-                CmSaveExprBeginItem(ProcessUDFExprBegin(udfnumber, ref inishexpr, ref infldoutstr, ref infmtvar), cmsendelseiffind, createrecord, Scs.CurrentScanNum);
+                CmSaveExprBeginItem(ProcessUDFExprBegin(udfnumber, ref inishexpr, ref infldoutstr, ref infmtvar), indocument, createrecord, Scs.CurrentScanNum);
                 ProcessUDFArgs(udfnumber, args, 0, 0, 0);
                 // here is also finish the bookmark
                 CmSaveExprEndItem();
@@ -625,8 +625,7 @@ namespace CyleTecReport
         /// <param name="MCMpos">memory position of the scan command</param>
         protected internal void ProcessScanDefinition(int ItemId, ref string fldname, ref string fldoutstr, ref string MPar, ref int MCMpos)
         {
-            bool cmsendelseiffind = false;
-            bool cmsendiffind = true;
+            bool indocument = false;
             bool cmcreatenewrecord = false;
             string s;
             AldaTec.EkReportDataItem dataconnection = null;
@@ -726,7 +725,7 @@ namespace CyleTecReport
                         if (whilesetted)
                         {
                             ss = "";
-                            CmSaveExprBeginItem(ProcessUDFExprBegin(udfnumber, ref predicate, ref ss, ref dummyfmtvar0), cmsendelseiffind, true,
+                            CmSaveExprBeginItem(ProcessUDFExprBegin(udfnumber, ref predicate, ref ss, ref dummyfmtvar0), indocument, true,
                                 Scs.CurrentScanNum);
                             ProcessUDFArgs(udfnumber, sourceargs, 0, 0, 0);
                             CmSaveExprEndItem();
@@ -825,7 +824,7 @@ namespace CyleTecReport
                             };
                     }
                     ss = "";
-                    CmSaveExprBeginItem(ProcessUDFExprBegin(udfnumber, ref s, ref ss, ref dummyfmtvar0), cmsendelseiffind, cmcreatenewrecord, Scs.CurrentScanNum);
+                    CmSaveExprBeginItem(ProcessUDFExprBegin(udfnumber, ref s, ref ss, ref dummyfmtvar0), indocument, cmcreatenewrecord, Scs.CurrentScanNum);
                     ProcessUDFArgs(udfnumber, sourceargs, 0, 0, 0);
                     CmSaveExprEndItem();
                 }
@@ -848,7 +847,7 @@ namespace CyleTecReport
                                     if (!ProcessUDFName(s, sourceargs, out udfnumber))
                                         throw (new Exception("Function not found: " + s));
                                     ss = "";
-                                    CmSaveExprBeginItem(ProcessUDFExprBegin(udfnumber, ref s, ref ss, ref dummyfmtvar0), cmsendelseiffind, true, Scs.CurrentScanNum);
+                                    CmSaveExprBeginItem(ProcessUDFExprBegin(udfnumber, ref s, ref ss, ref dummyfmtvar0), indocument, true, Scs.CurrentScanNum);
                                     ProcessUDFArgs(udfnumber, sourceargs, 0, 0, 0);
                                     CmSaveExprEndItem();
                                 }
@@ -877,7 +876,7 @@ namespace CyleTecReport
                                         if (!ProcessUDFName(s, sourceargs, out udfnumber))
                                             throw (new Exception("Function not found: " + s));
                                         ss = "";
-                                        CmSaveExprBeginItem(ProcessUDFExprBegin(udfnumber, ref s, ref ss, ref dummyfmtvar0), cmsendelseiffind, true, Scs.CurrentScanNum);
+                                        CmSaveExprBeginItem(ProcessUDFExprBegin(udfnumber, ref s, ref ss, ref dummyfmtvar0), indocument, true, Scs.CurrentScanNum);
                                         ProcessUDFArgs(udfnumber, sourceargs, 0, 0, 0);
                                         CmSaveExprEndItem();
                                     }

@@ -198,13 +198,11 @@ namespace CyleTecReport
         }
         protected internal void WritePictureWMF(Image b1, ref EkFieldFormat fmt)
         {
-            string h1;
             if ((b1.Width == 0) || (b1.Height == 0))
             {
                 return;
             }
-            h1 = GetImagePrefix(b1, ((byte)GraphicsImageType.WMF), ref fmt);
-            wr(h1);
+            wr(GetImagePrefix(b1, ((byte)GraphicsImageType.WMF), ref fmt));
             Byte[] ss4 = CreateRtfImageWMF(b1);
             wrBlock(ss4, 0, ss4 != null ? ss4.Length : 0);
             wr("}");
@@ -212,13 +210,11 @@ namespace CyleTecReport
         }
         protected internal void WritePictureEMF(Image b1, ref EkFieldFormat fmt)
         {
-            string h1;
             if ((b1.Width == 0) || (b1.Height == 0))
             {
                 return;
             }
-            h1 = GetImagePrefix(b1, ((byte)GraphicsImageType.EMF), ref fmt);
-            wr(h1);
+            wr(GetImagePrefix(b1, ((byte)GraphicsImageType.EMF), ref fmt));
             Byte[] ss4 = CreateRtfImageEMF(b1);
             wrBlock(ss4, 0, ss4 != null ? ss4.Length : 0);
             wr("}");

@@ -231,9 +231,9 @@ namespace CyleTecReport
 						j++;
 					}
 					break;
-				case -3:
-				case -2:
-				case -1:
+				case (int)EFunctions.vcAVG:
+				case (int)EFunctions.vcCNT:
+				case (int)EFunctions.vcSUM:
 					if (Args[1] is string)
 					{
 						DataName = (Args[1] as string).Trim();

@@ -89,7 +89,7 @@ namespace CyleTecReport
 
                     break;
 
-                case -3:
+                case (int)EFunctions.vcAVG:
                     /* -------------- CountD -------------- */
 
                     num = (Args[1] as EkReportVariable).AsFloat;

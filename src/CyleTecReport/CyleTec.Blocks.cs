@@ -30,7 +30,7 @@ namespace CyleTecReport
 
             ushort CreatedCount, ScanNum;
             int k, j, itemId = 0;
-            int udfNumber = 0, argCount, argNumber, iifNumber, mainUdfNumber;
+            int udfnumber = 0, parcount, argnumber, iifnumber, mainudfnumber;
             EkUDFResultType resultType;
 
             String resultString;
@@ -140,16 +140,16 @@ namespace CyleTecReport
                             break;
                         case -15:
                             {
-                                CmReadExecuteUDFItem(out udfNumber, out argCount, out iifNumber, out argNumber, out mainUdfNumber);
-                                Array.Resize(ref ArgStackNested, argCount);
-                                for (j = argCount - 1; j >= 0; j--)
+                                CmReadExecuteUDFItem(out udfnumber, out parcount, out iifnumber, out argnumber, out mainudfnumber);
+                                Array.Resize(ref ArgStackNested, parcount);
+                                for (j = parcount - 1; j >= 0; j--)
                                 {
-                                    ArgStackNested[j] = ArgStack[ArgStackPos - argCount + j + 1];
+                                    ArgStackNested[j] = ArgStack[ArgStackPos - parcount + j + 1];
 
                                 }
 
                                 udfResult = null;
-                                resultType = GetUDFResultType(udfNumber);
+                                resultType = GetUDFResultType(udfnumber);
 
                                 switch (resultType)
                                 {
@@ -177,13 +177,13 @@ namespace CyleTecReport
                                         }
                                     default:
                                         throw new Exception(
-                                            "Result type defined in function" + UDFList.Functions[udfNumber].FunctionName + " is not supported"
+                                            "Result type defined in function" + UDFList.Functions[udfnumber].FunctionName + " is not supported"
                                         );
                                     case EkUDFResultType.udfrNil:
                                         {
-                                            ExecUDF(udfNumber, ArgStackNested, argCount, ref udfResult, ref fdp.Field);
+                                            ExecUDF(udfnumber, ArgStackNested, parcount, ref udfResult, ref fdp.Field);
                                             ArgStackNested = null;
-                                            ArgStackPos = ArgStackPos - argCount;
+                                            ArgStackPos = ArgStackPos - parcount;
                                             ArgStackPos++;
                                             if (ArgStackCount < ArgStackPos + 1)
                                             {
@@ -191,36 +191,36 @@ namespace CyleTecReport
                                                 Array.Resize(ref ArgStack, ArgStackCount);
                                             }
                                             if (
-                                                udfNumber != (int)EFunctions.vcsysIIFARG2 &&
-                                                udfNumber != (int)EFunctions.vcsysIIFARG3
+                                                udfnumber != (int)EFunctions.vcsysIIFARG2 &&
+                                                udfnumber != (int)EFunctions.vcsysIIFARG3
                                             )
                                             {
                                                 ArgStack[ArgStackPos] = udfResult;
                                             }
 
-                                            if (udfNumber == (int)EFunctions.vcsysIIFARG1)
+                                            if (udfnumber == (int)EFunctions.vcsysIIFARG1)
                                             {
                                                 if (((EkReportVariable)udfResult).AsBoolean)
                                                 {
                                                     trueIifCount++;
                                                     Array.Resize(ref trueIifs, trueIifCount);
-                                                    trueIifs[trueIifCount - 1] = iifNumber;
+                                                    trueIifs[trueIifCount - 1] = iifnumber;
                                                 }
                                                 else
                                                 {
-                                                    SkipIifPart((int)EFunctions.vcsysIIFARG2, iifNumber, ref ArgStack, ref ArgStackPos, ref ArgStackCount, ref ArgStackNested, ref CreatedCount, ref Created, ref fld, ref fdp);
+                                                    SkipIifPart((int)EFunctions.vcsysIIFARG2, iifnumber, ref ArgStack, ref ArgStackPos, ref ArgStackCount, ref ArgStackNested, ref CreatedCount, ref Created, ref fld, ref fdp);
                                                 }
                                             }
 
                                             bool skipBlocOfThatIif = false;
-                                            if (trueIifCount > 0 && Array.IndexOf(trueIifs, iifNumber) > -1)
+                                            if (trueIifCount > 0 && Array.IndexOf(trueIifs, iifnumber) > -1)
                                                 skipBlocOfThatIif = true;
 
-                                            if (udfNumber == (int)EFunctions.vcsysIIFARG2)
+                                            if (udfnumber == (int)EFunctions.vcsysIIFARG2)
                                             {
                                                 if (skipBlocOfThatIif)
                                                 {
-                                                    SkipIifPart((int)EFunctions.vcsysIIFARG3, iifNumber, ref ArgStack, ref ArgStackPos,
+                                                    SkipIifPart((int)EFunctions.vcsysIIFARG3, iifnumber, ref ArgStack, ref ArgStackPos,
                                                         ref ArgStackCount, ref ArgStackNested, ref CreatedCount, 
                                                         ref Created, ref fld, ref fdp);
                                                 }
@@ -241,7 +241,7 @@ namespace CyleTecReport
 
                 if (InDocument)
                 {
-                    resultType = GetUDFResultType(udfNumber);
+                    resultType = GetUDFResultType(udfnumber);
                     switch (resultType)
                     {
                         case EkUDFResultType.udfrNil:
@@ -817,7 +817,7 @@ namespace CyleTecReport
             object[] Created = new object[0];
             object[] ArgStackNested = new object[0];
             int ArgStackPos = 0, k = 0, j = 0;
-            int udfNumber, argCount, argNumber, iifNumber, mainUdfNumber;
+            int udfnumber, parcount, argnumber, iifnumber, mainudfnumber;
 
             ArgStackPos = -1;
             ArgStackCount = 0;
@@ -879,20 +879,20 @@ namespace CyleTecReport
                             break;
                         case -15:
                             {
-                                CmReadExecuteUDFItem(out udfNumber, out argCount, out iifNumber, out argNumber, out mainUdfNumber);
-                                Array.Resize(ref ArgStackNested, argCount);
-                                for (j = argCount - 1; j >= 0; j--)
+                                CmReadExecuteUDFItem(out udfnumber, out parcount, out iifnumber, out argnumber, out mainudfnumber);
+                                Array.Resize(ref ArgStackNested, parcount);
+                                for (j = parcount - 1; j >= 0; j--)
                                 {
-                                    ArgStackNested[j] = ArgStack[ArgStackPos - argCount + j + 1];
+                                    ArgStackNested[j] = ArgStack[ArgStackPos - parcount + j + 1];
 
                                 }
-                                if (udfNumber < 0)
+                                if (udfnumber < 0)
                                 {
-                                    InitFunctions(udfNumber, ArgStackNested, argCount, ref fdp.Field);
+                                    InitFunctions(udfnumber, ArgStackNested, parcount, ref fdp.Field);
                                 }
 
                                 ArgStackNested = null;
-                                ArgStackPos = ArgStackPos - argCount;
+                                ArgStackPos = ArgStackPos - parcount;
                                 ArgStackPos++;
                                 if (ArgStackCount < ArgStackPos + 1)
                                 {

@@ -713,9 +713,9 @@ namespace CyleTecReport
         protected internal void SkipIifPart(int endnumber, int iifcommandnumber, ref object[] ArgStack, ref int ArgStackPos, ref int ArgStackCount, ref object[] ArgStackNested, ref ushort MyCount, ref object[] MyCreated, ref EkRowContent RCont, ref EkRowContent RContExpr)
         {
             int i;
-            int udfNumber = 0;
-            int argCount;
-            int iifNumber = 0;
+            int udfnumber = 0;
+            int parcount;
+            int iifnumber = 0;
             do
             {
                 CmReadItemInfo();
@@ -759,13 +759,13 @@ namespace CyleTecReport
                         }
 
                     case EkSymbolTypes.EXECSTR:
-                        CmReadExecuteUDFItem(out udfNumber, out argCount, out iifNumber, out i, out i);
-                        Array.Resize<object>(ref ArgStackNested, argCount);
-                        for (i = argCount - 1; i >= 0; i--)
-                            ArgStackNested[i] = ArgStack[ArgStackPos - argCount + (i + 1)];
-                        if (udfNumber < 0) InitFunctions(udfNumber, ArgStackNested, argCount, ref RContExpr.Field);
+                        CmReadExecuteUDFItem(out udfnumber, out parcount, out iifnumber, out i, out i);
+                        Array.Resize<object>(ref ArgStackNested, parcount);
+                        for (i = parcount - 1; i >= 0; i--)
+                            ArgStackNested[i] = ArgStack[ArgStackPos - parcount + (i + 1)];
+                        if (udfnumber < 0) InitFunctions(udfnumber, ArgStackNested, parcount, ref RContExpr.Field);
                         ArgStackNested = null;
-                        ArgStackPos = ArgStackPos - argCount;
+                        ArgStackPos = ArgStackPos - parcount;
                         ArgStackPos++; if ((ArgStackCount < ArgStackPos + 1)) { ArgStackCount++; Array.Resize(ref ArgStack, ArgStackCount); }
                         ArgStack[ArgStackPos] = null;
                         break;
@@ -775,7 +775,7 @@ namespace CyleTecReport
                 }
 
             }
-            while ((udfNumber != endnumber) || (iifNumber != (iifcommandnumber)));
+            while ((udfnumber != endnumber) || (iifnumber != (iifcommandnumber)));
 
         }
     }

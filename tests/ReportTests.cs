@@ -92,6 +92,8 @@ namespace CyleTec.Tests
 			Assert.Equal("Tea \\lang1033 Cake", Run(r, "Tea \\\\FFIX(\"Cake\")\\\\").Replace("\\lang1033 Tea", "Tea"));
 			r.FreeTemplate();
 			Assert.ThrowsAny<Exception>(() => r.ExecuteStream(new MemoryStream()));
+			r.Dispose();
+			r.Dispose();
 		}
 
 		[Fact]
@@ -262,6 +264,10 @@ namespace CyleTec.Tests
 			Assert.Contains("--------- Compile template ---------", t);
 			Assert.Contains("testf=Orders:Name", t);
 			Assert.Contains("[Stop RTI]", t);
+			r.StartRTInfo(trace);
+			r.PrintRTI("first");
+			r.StartRTInfo(Path.GetTempFileName());
+			Assert.StartsWith("first", File.ReadAllText(trace));
 		}
 
 		[Fact]

@@ -104,8 +104,8 @@ namespace CyleTec.Tests
 			r.CreateVar("B", true);
 			r.CreateVar("D", new DateTime(2024, 5, 6), true);
 			string o = Run(r, "\\\\(N + 1) * 2 - 4 / 2\\\\|\\\\-N\\\\|\\\\!B && N >= 3 || N % 2 = 1.5\\\\|\\\\N <> 3.5\\\\|\\\\UPPER(O:Name)\\\\|\\\\COPY(\"abcdef\", 2, 3)\\\\|"
-				+ "\\\\IIF(N > 3, \"big\", \"small\")\\\\|\\\\YEAR(D)\\\\|\\\\SET(N, 7)\\\\\\\\N\\\\|\\\\NEXT(O)\\\\\\\\O:Name\\\\|\\\\EOF(O)\\\\|\\\\FIRST(O)\\\\\\\\O:Name\\\\");
-			Assert.Equal("\\lang1033 7|\\lang1033 -3.5|\\lang1033 True|\\lang1033 False|\\lang1033 TEA|\\lang1033 bcd|\\lang1033 big|\\lang1033 2024|\\lang1033 7|\\lang1033 Cake|\\lang1033 False|\\lang1033 Tea", o);
+				+ "\\\\IIF(N > 3, \"big\", \"small\")\\\\|\\\\YEAR(D)\\\\|\\\\SET(N, 7)\\\\\\\\N\\\\|\\\\NEXT(O)\\\\\\\\O:Name\\\\|\\\\EOF(O)\\\\|\\\\FIRST(O)\\\\\\\\O:Name\\\\|\\\\YEAR(DATE([ ]))\\\\");
+			Assert.Equal("\\lang1033 7|\\lang1033 -3.5|\\lang1033 True|\\lang1033 False|\\lang1033 TEA|\\lang1033 bcd|\\lang1033 big|\\lang1033 2024|\\lang1033 7|\\lang1033 Cake|\\lang1033 False|\\lang1033 Tea|\\lang1033 " + DateTime.Today.Year, o);
 			Assert.Throws<Exception>(() => Run(r, "\\\\N + \"a\"\\\\"));
 			Assert.StartsWith("Operator/operand type mismatch", r.LastErrMsg);
 			Assert.Throws<Exception>(() => Run(r, "\\\\(N + 1\\\\"));
@@ -139,6 +139,8 @@ namespace CyleTec.Tests
 			t.Rows.Add(0.5);
 			Assert.Equal("\\lang1033 123456790|\\lang1033 16777217|\\lang1033 300000.53",
 				Run(With(t), "\\\\123456789 + 1\\\\|\\\\16777217 * 1\\\\|\\\\scan(O),SUM(O:V,T)\\\\\\\\endscan\\\\\\\\T\\\\"));
+			Assert.Equal("\\lang1033 30000000.13|\\lang1033 -3000000000|\\lang1033 0.25",
+				Run(With(t), "\\\\ROUND(30000000.126, 2)\\\\|\\\\INT(-3000000000.5)\\\\|\\\\FRAC(3000000000.25)\\\\"));
 		}
 
 		[Fact]

@@ -85,7 +85,8 @@ namespace AldaTec
 			FreePFile();
 			FCmStrings = null;
 			FreeTemplate();
-			VarList.Clear();
+			if (VarList != null)
+				VarList.Clear();
 			FVarList = null;
 			FReportData = null;
 			base.Dispose(Disposing);
@@ -596,8 +597,7 @@ namespace AldaTec
 
 			try
 			{
-				p.Start();
-				result = p.Id;
+				result = p.Start() ? p.Id : 0;
 			}
 			catch (Win32Exception e)
 			{
@@ -1805,7 +1805,7 @@ namespace AldaTec
 			Result = true;
 			if (s == null)
 				return Result;
-			s.Trim();
+			s = s.Trim();
 			L = (s != null) ? s.Length : 0;
 			if (L == 0)
 				return Result;
@@ -3014,10 +3014,8 @@ namespace AldaTec
 			System.Array.Resize(ref FPFile, TSize);
 			try
 			{
-				System.IO.FileStream InStr;
-				InStr = fi.Open(FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
-				len = InStr.Read(FPFile, 0, TSize);
-				InStr.Close();
+				using (System.IO.FileStream InStr = fi.Open(FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+					len = InStr.Read(FPFile, 0, TSize);
 				Flent = len;
 			}
 			catch (System.IO.IOException Err)
@@ -3159,6 +3157,7 @@ namespace AldaTec
 
 		public void StartRTInfo(string FileName)
 		{
+			StopRTInfo();
 			FRTIFile = new System.IO.StreamWriter(FileName);
 			FRTInfo = true;
 		}

@@ -20,7 +20,7 @@ namespace CyleTecReport
             int j;
             int i;
             int t;
-            int intnum;
+            double intnum;
             bool lb;
             bool cond;
             EkDataType LeftOpType;
@@ -1293,7 +1293,7 @@ namespace CyleTecReport
 
                     UDFArg2Var(Args[0], LeftOperand, ArgType);
                     tempnum = LeftOperand.AsFloat;
-                    (UDFResult as EkReportVariable).AsFloat = (int)Math.Truncate(tempnum);
+                    (UDFResult as EkReportVariable).AsFloat = Math.Truncate(tempnum);
 
                     break;
 
@@ -1319,7 +1319,7 @@ namespace CyleTecReport
 
                     UDFArg2Var(Args[0], LeftOperand, ArgType);
                     tempnum = LeftOperand.AsFloat;
-                    (UDFResult as EkReportVariable).AsFloat = tempnum - (int)Math.Truncate(tempnum);
+                    (UDFResult as EkReportVariable).AsFloat = tempnum - Math.Truncate(tempnum);
 
                     break;
 
@@ -1369,7 +1369,7 @@ namespace CyleTecReport
                     }
                     if (i == 0)
                     {
-                        intnum = (int)Math.Truncate(tempnum);
+                        intnum = Math.Truncate(tempnum);
                         numl = tempnum - intnum;
                         if (numl >= 0.5)
                             (UDFResult as EkReportVariable).AsFloat = j * (intnum + 1);
@@ -1379,7 +1379,7 @@ namespace CyleTecReport
                     else
                     {
                         mult = AldaTec.AldaTec.ipwr(10, i);
-                        intnum = (int)Math.Truncate(tempnum * mult);
+                        intnum = Math.Truncate(tempnum * mult);
                         numl = (tempnum * mult) - intnum;
                         if (numl >= 0.5)
                             (UDFResult as EkReportVariable).AsFloat = j * AldaTec.AldaTec.ipwr(10, -i) * (intnum + 1);

@@ -23,6 +23,11 @@ namespace CyleTec.Tests
 			Assert.True(item.Bof());
 			Assert.Equal("Tea", item.GetItemByIndex(0));
 			Assert.Throws<Exception>(() => item.Source = "not a data source");
+			var data = new EkReportDataCollection();
+			data.Add(ReportTests.Orders(), "A");
+			data.Add(ReportTests.Orders(), "B");
+			data[1] = new EkReportDataItem { Alias = "B" };
+			Assert.Throws<Exception>(() => data[1] = new EkReportDataItem { Alias = " a" });
 		}
 
 		[Fact]

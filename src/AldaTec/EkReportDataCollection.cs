@@ -97,6 +97,8 @@ namespace AldaTec
 		{
 			base.OnSet(Index, OldValue, NewValue);
 			VerifyType(NewValue);
+			if (FindAlias((NewValue as EkReportDataItem).Alias) != Index)
+				this.CheckExceptionExistingName((NewValue as EkReportDataItem).Alias);
 		}
         
 		/// <summary>

@@ -16,6 +16,7 @@ namespace CyleTecReport
         {
             string Result = "";
             Graphics graph;
+            Bitmap bmp = null;
             try
             {
                 graph = Graphics.FromImage(_image);
@@ -23,12 +24,15 @@ namespace CyleTecReport
             }
             catch
             {
-                Bitmap bmp = new Bitmap(_image.Width, _image.Height, PixelFormat.Format32bppArgb);
+                bmp = new Bitmap(_image.Width, _image.Height, PixelFormat.Format32bppArgb);
                 bmp.SetResolution(_image.HorizontalResolution, _image.VerticalResolution);
                 graph = Graphics.FromImage(bmp);
             }
             double dpix = graph.DpiX;
             double dpiy = graph.DpiY;
+            graph.Dispose();
+            if (bmp != null)
+                bmp.Dispose();
 
             //   now we have image size in twips
             double sizexmm = _image.Width * 2540 / dpix;
@@ -115,6 +119,7 @@ namespace CyleTecReport
         protected internal unsafe Byte[] CreateRtfImageWMF(Image _image)
         {
             Graphics g = null;
+            Bitmap bmp = null;
             try
             {
                 try
@@ -123,7 +128,7 @@ namespace CyleTecReport
                 }
                 catch
                 {
-                    Bitmap bmp = new Bitmap(_image.Width, _image.Height, PixelFormat.Format32bppArgb);
+                    bmp = new Bitmap(_image.Width, _image.Height, PixelFormat.Format32bppArgb);
                     bmp.SetResolution(_image.HorizontalResolution, _image.VerticalResolution);
                     g = Graphics.FromImage(bmp);
                 }
@@ -151,12 +156,17 @@ namespace CyleTecReport
                 {
                     g.Dispose();
                 }
+                if (bmp != null)
+                {
+                    bmp.Dispose();
+                }
             }
 
         }
         protected internal unsafe Byte[] CreateRtfImageEMF(Image _image)
         {
             Graphics g = null;
+            Bitmap bmp = null;
             try
             {
                 try
@@ -165,7 +175,7 @@ namespace CyleTecReport
                 }
                 catch
                 {
-                    Bitmap bmp = new Bitmap(_image.Width, _image.Height, PixelFormat.Format32bppArgb);
+                    bmp = new Bitmap(_image.Width, _image.Height, PixelFormat.Format32bppArgb);
                     bmp.SetResolution(_image.HorizontalResolution, _image.VerticalResolution);
                     g = Graphics.FromImage(bmp);
                 }
@@ -192,6 +202,10 @@ namespace CyleTecReport
                 if (g != null)
                 {
                     g.Dispose();
+                }
+                if (bmp != null)
+                {
+                    bmp.Dispose();
                 }
             }
 
@@ -328,15 +342,21 @@ namespace CyleTecReport
                 return;
             }
 
-            if (eoGraphicsWmfCompatible)
+            try
             {
-                WritePictureWMF(b1, ref fmt);
+                if (eoGraphicsWmfCompatible)
+                {
+                    WritePictureWMF(b1, ref fmt);
+                }
+                else
+                {
+                    WritePictureEMF(b1, ref fmt);
+                }
             }
-            else
+            finally
             {
-                WritePictureEMF(b1, ref fmt);
+                b1.Dispose();
             }
-            b1.Dispose();
             wr(soutrtf);
         }
         protected internal void WriteVarRTF(ref string s, ref EkFieldFormat fmt, ref string soutrtf)
